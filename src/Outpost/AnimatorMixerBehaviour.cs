@@ -1,0 +1,13 @@
+using UnityEngine;
+
+
+namespace Outpost
+{
+    /// <summary>
+    /// Empty cutscene type with no members.
+    /// </summary>
+    public class AnimatorMixerBehaviour
+    {
+
+    }
+}

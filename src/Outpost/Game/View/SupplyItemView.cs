@@ -1,0 +1,44 @@
+using UnityEngine;
+using Pellabex.Parzival.Pooling;
+using Pellabex.Outpost.Graphics;
+
+namespace Pellabex.Outpost.Game.View
+{
+    public class SupplyItemView : ItemView
+    {
+        [SerializeField] private GameObject shadow;
+        [SerializeField] private Transform parachute;
+
+        private bool dropped;
+
+        public override void Show()
+        {
+            base.Show();
+            parachute.gameObject.SetActive(true);
+            shadow.SetActive(true);
+        }
+
+        public override void Hide()
+        {
+            base.Hide();
+            parachute.gameObject.SetActive(false);
+            shadow.SetActive(false);
+        }
+
+        protected override void Update()
+        {
+            base.Update();
+
+            if (dropped)
+                return;
+
+            // The parachute is switched off once, when the item comes down to within 0.01 of
+            // ground height. Hide/Show turns it back on, but dropped stays true.
+            if (transform.position.y > 0.01f)
+                return;
+
+            dropped = true;
+            parachute.gameObject.SetActive(false);
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace Pellabex.Parzival.Animation
+{
+	/// <summary>
+	/// Marker with no members of its own.
+	/// </summary>
+	public class AnimationCallbackAttribute : Attribute
+	{
+	}
+}
