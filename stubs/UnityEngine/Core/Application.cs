@@ -1,0 +1,136 @@
+// Stand-in for Unity's Application: platform, paths, frame-rate settings, Quit and OpenURL (logged only).
+using System;
+using System.IO;
+
+namespace UnityEngine
+{
+    public static class Application
+    {
+        private static string s_PersistentDataPath;
+
+        public static RuntimePlatform platform => Environment.OSVersion.Platform == PlatformID.Win32NT
+            ? RuntimePlatform.WindowsPlayer
+            : (Environment.OSVersion.Platform == PlatformID.MacOSX ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer);
+
+        public static bool isEditor => false;
+
+        public static bool isMobilePlatform => false;
+
+        public static bool isPlaying => true;
+
+        public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
+
+        public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
+
+        // A folder for saved data: $UNITY_PERSISTENT_DATA_PATH if set, else <user data folder>/Pellabex/Outpost.
+        public static string persistentDataPath
+        {
+            get
+            {
+                if (s_PersistentDataPath == null)
+                {
+                    var path = Environment.GetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH");
+                    if (string.IsNullOrEmpty(path))
+                    {
+                        var home = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
+                        if (string.IsNullOrEmpty(home))
+                        {
+                            home = Path.GetTempPath();
+                        }
+                        path = Path.Combine(home, "Pellabex", "Outpost");
+                    }
+                    Directory.CreateDirectory(path);
+                    s_PersistentDataPath = path;
+                }
+                return s_PersistentDataPath;
+            }
+        }
+
+        public static string temporaryCachePath => Path.GetTempPath();
+
+        public static string version => "1.0";
+
+        public static string identifier => "com.pellabex.outpost";
+
+        public static bool runInBackground { get; set; }
+
+        public static int targetFrameRate { get; set; } = -1;
+
+        public static SystemLanguage systemLanguage => SystemLanguage.English;
+
+        public static void Quit()
+        {
+            if (FrameLoop.QuitRequested)
+            {
+                return;
+            }
+            FrameLoop.QuitRequested = true;
+            Engine.Broadcast("OnApplicationQuit");
+        }
+
+        public static void OpenURL(string url)
+        {
+            Debug.Log("Application.OpenURL: " + url);
+        }
+    }
+
+    public enum RuntimePlatform
+    {
+        OSXEditor = 0,
+        OSXPlayer = 1,
+        WindowsPlayer = 2,
+        WindowsEditor = 7,
+        IPhonePlayer = 8,
+        Android = 11,
+        LinuxPlayer = 13,
+        LinuxEditor = 16,
+        WebGLPlayer = 17
+    }
+
+    public enum SystemLanguage
+    {
+        Afrikaans = 0,
+        Arabic = 1,
+        Basque = 2,
+        Belarusian = 3,
+        Bulgarian = 4,
+        Catalan = 5,
+        Chinese = 6,
+        Czech = 7,
+        Danish = 8,
+        Dutch = 9,
+        English = 10,
+        Estonian = 11,
+        Faroese = 12,
+        Finnish = 13,
+        French = 14,
+        German = 15,
+        Greek = 16,
+        Hebrew = 17,
+        Icelandic = 19,
+        Indonesian = 20,
+        Italian = 21,
+        Japanese = 22,
+        Korean = 23,
+        Latvian = 24,
+        Lithuanian = 25,
+        Norwegian = 26,
+        Polish = 27,
+        Portuguese = 28,
+        Romanian = 29,
+        Russian = 30,
+        SerboCroatian = 31,
+        Slovak = 32,
+        Slovenian = 33,
+        Spanish = 34,
+        Swedish = 35,
+        Thai = 36,
+        Turkish = 37,
+        Ukrainian = 38,
+        Vietnamese = 39,
+        ChineseSimplified = 40,
+        ChineseTraditional = 41,
+        Unknown = 42,
+        Hungarian = 18
+    }
+}

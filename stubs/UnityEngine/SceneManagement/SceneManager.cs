@@ -1,0 +1,326 @@
+// Stand-in for Unity's SceneManagement: the loaded scenes and their root objects, loading (a loaded scene starts empty:
+// the stand-in has no scene files), unloading and the scene events. Scene 0 is "Main", loaded at start and active.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine.SceneManagement
+{
+    public enum LoadSceneMode
+    {
+        Single = 0,
+        Additive = 1
+    }
+
+    public struct Scene : IEquatable<Scene>
+    {
+        internal int m_Handle;
+
+        internal SceneManager.SceneData Data => SceneManager.Get(m_Handle);
+
+        public int handle => m_Handle;
+
+        public string name => Data?.Name;
+
+        public string path => Data?.Path;
+
+        public int buildIndex => Data?.BuildIndex ?? -1;
+
+        public bool isLoaded => Data != null && Data.Loaded;
+
+        public int rootCount => Data?.Roots.Count ?? 0;
+
+        public bool IsValid() => Data != null;
+
+        public GameObject[] GetRootGameObjects()
+        {
+            var data = Data;
+            if (data == null)
+            {
+                return new GameObject[0];
+            }
+            var roots = new GameObject[data.Roots.Count];
+            for (var i = 0; i < roots.Length; i++)
+            {
+                roots[i] = data.Roots[i].gameObject;
+            }
+            return roots;
+        }
+
+        public static bool operator ==(Scene lhs, Scene rhs) => lhs.m_Handle == rhs.m_Handle;
+
+        public static bool operator !=(Scene lhs, Scene rhs) => lhs.m_Handle != rhs.m_Handle;
+
+        public bool Equals(Scene other) => m_Handle == other.m_Handle;
+
+        public override bool Equals(object other) => other is Scene s && Equals(s);
+
+        public override int GetHashCode() => m_Handle;
+
+        public override string ToString() => name ?? "(invalid scene)";
+    }
+
+    public class SceneManager
+    {
+        internal sealed class SceneData
+        {
+            internal int Handle;
+            internal string Name;
+            internal string Path;
+            internal int BuildIndex;
+            internal bool Loaded;
+            internal readonly List<Transform> Roots = new List<Transform>();
+        }
+
+        private static readonly List<SceneData> s_Scenes = new List<SceneData>();
+        private static readonly Dictionary<int, SceneData> s_ByHandle = new Dictionary<int, SceneData>();
+        private static readonly List<string> s_BuildScenes = new List<string> { "Main" };
+        private static readonly List<Transform> s_NoScene = new List<Transform>();
+        private static SceneData s_DontDestroyOnLoad;
+        private static SceneData s_Active;
+        private static int s_NextHandle;
+        internal static float s_LevelLoadTime;
+
+        public static event Action<Scene, LoadSceneMode> sceneLoaded;
+
+        public static event Action<Scene> sceneUnloaded;
+
+        public static event Action<Scene, Scene> activeSceneChanged;
+
+        public static int sceneCount
+        {
+            get
+            {
+                EnsureStarted();
+                return s_Scenes.Count;
+            }
+        }
+
+        public static int sceneCountInBuildSettings => s_BuildScenes.Count;
+
+        public static Scene GetActiveScene()
+        {
+            EnsureStarted();
+            return ToScene(s_Active);
+        }
+
+        public static bool SetActiveScene(Scene scene)
+        {
+            var data = scene.Data;
+            if (data == null || !data.Loaded || data == s_DontDestroyOnLoad)
+            {
+                return false;
+            }
+            var previous = ToScene(s_Active);
+            s_Active = data;
+            if (previous != scene)
+            {
+                activeSceneChanged?.Invoke(previous, scene);
+            }
+            return true;
+        }
+
+        public static Scene GetSceneAt(int index)
+        {
+            EnsureStarted();
+            return ToScene(s_Scenes[index]);
+        }
+
+        public static Scene GetSceneByName(string name)
+        {
+            EnsureStarted();
+            return ToScene(s_Scenes.Find(s => s.Name == name || s.Path == name));
+        }
+
+        public static Scene GetSceneByBuildIndex(int buildIndex)
+        {
+            EnsureStarted();
+            return ToScene(s_Scenes.Find(s => s.BuildIndex == buildIndex));
+        }
+
+        public static Scene CreateScene(string sceneName)
+        {
+            EnsureStarted();
+            var data = NewScene(sceneName, -1);
+            s_Scenes.Add(data);
+            return ToScene(data);
+        }
+
+        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
+
+        public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(BuildIndexOf(sceneName), mode);
+
+        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
+
+        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Load(sceneBuildIndex, mode);
+
+        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
+
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(BuildIndexOf(sceneName), mode);
+
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
+
+        // Reaches progress 0.9 on the next frame, then loads once allowSceneActivation is true.
+        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
+        {
+            EnsureStarted();
+            return new AsyncOperation(op =>
+            {
+                if (op.progress < 0.9f)
+                {
+                    op.progress = 0.9f;
+                    return false;
+                }
+                if (!op.allowSceneActivation)
+                {
+                    return false;
+                }
+                Load(sceneBuildIndex, mode);
+                return true;
+            });
+        }
+
+        public static AsyncOperation UnloadSceneAsync(Scene scene)
+        {
+            var data = scene.Data;
+            return new AsyncOperation(op =>
+            {
+                Unload(data);
+                return true;
+            });
+        }
+
+        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
+
+        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
+
+        public static void MoveGameObjectToScene(GameObject go, Scene scene)
+        {
+            var data = scene.Data;
+            if (data == null || go.transform.m_Parent != null)
+            {
+                return;
+            }
+            Roots(go.m_Scene).Remove(go.transform);
+            go.m_Scene = scene;
+            data.Roots.Add(go.transform);
+        }
+
+        internal static void MoveToDontDestroyOnLoad(GameObject root)
+        {
+            EnsureStarted();
+            MoveGameObjectToScene(root, ToScene(s_DontDestroyOnLoad));
+        }
+
+        internal static SceneData Get(int handle) => handle != 0 && s_ByHandle.TryGetValue(handle, out var data) ? data : null;
+
+        internal static List<Transform> Roots(Scene scene) => Get(scene.m_Handle)?.Roots ?? s_NoScene;
+
+        // Root objects of the loaded scenes and of the DontDestroyOnLoad scene.
+        internal static List<GameObject> AllRootObjects(bool includeUnloaded = false)
+        {
+            EnsureStarted();
+            var roots = new List<GameObject>();
+            var scenes = new List<SceneData>(s_Scenes) { s_DontDestroyOnLoad };
+            foreach (var scene in scenes)
+            {
+                foreach (var t in scene.Roots)
+                {
+                    roots.Add(t.gameObject);
+                }
+            }
+            return roots;
+        }
+
+        internal static void Reset()
+        {
+            s_Scenes.Clear();
+            s_ByHandle.Clear();
+            s_Active = null;
+            s_DontDestroyOnLoad = null;
+            s_LevelLoadTime = 0f;
+            s_NoScene.Clear();
+        }
+
+        private static void EnsureStarted()
+        {
+            if (s_Active != null)
+            {
+                return;
+            }
+            s_DontDestroyOnLoad = NewScene("DontDestroyOnLoad", -1);
+            s_Active = NewScene(s_BuildScenes[0], 0);
+            s_Scenes.Add(s_Active);
+        }
+
+        private static SceneData NewScene(string name, int buildIndex)
+        {
+            var data = new SceneData
+            {
+                Handle = ++s_NextHandle,
+                Name = name,
+                Path = "Assets/Scenes/" + name + ".unity",
+                BuildIndex = buildIndex,
+                Loaded = true
+            };
+            s_ByHandle[data.Handle] = data;
+            return data;
+        }
+
+        // Scenes are known by the names they were loaded with; a new name gets the next build index.
+        private static int BuildIndexOf(string sceneName)
+        {
+            var index = s_BuildScenes.IndexOf(sceneName);
+            if (index < 0)
+            {
+                s_BuildScenes.Add(sceneName);
+                index = s_BuildScenes.Count - 1;
+            }
+            return index;
+        }
+
+        private static void Load(int buildIndex, LoadSceneMode mode)
+        {
+            EnsureStarted();
+            while (s_BuildScenes.Count <= buildIndex)
+            {
+                s_BuildScenes.Add("Scene" + s_BuildScenes.Count);
+            }
+            var data = NewScene(s_BuildScenes[buildIndex], buildIndex);
+            if (mode == LoadSceneMode.Single)
+            {
+                foreach (var old in s_Scenes.ToArray())
+                {
+                    Unload(old, true);
+                }
+            }
+            s_Scenes.Add(data);
+            s_LevelLoadTime = Time.time;
+            if (mode == LoadSceneMode.Single)
+            {
+                SetActiveScene(ToScene(data));
+            }
+            sceneLoaded?.Invoke(ToScene(data), mode);
+        }
+
+        private static void Unload(SceneData data, bool force = false)
+        {
+            if (data == null || !data.Loaded || (!force && s_Scenes.Count <= 1))
+            {
+                return;
+            }
+            foreach (var root in data.Roots.ToArray())
+            {
+                Object.DestroyImmediate(root.gameObject);
+            }
+            data.Loaded = false;
+            s_Scenes.Remove(data);
+            if (s_Active == data && s_Scenes.Count > 0)
+            {
+                s_Active = s_Scenes[0];
+            }
+            sceneUnloaded?.Invoke(ToScene(data));
+        }
+
+        private static Scene ToScene(SceneData data) => new Scene { m_Handle = data?.Handle ?? 0 };
+    }
+}
