@@ -66,6 +66,7 @@ namespace UnityEngine
             }
             FrameLoop.QuitRequested = true;
             Engine.Broadcast("OnApplicationQuit");
+            PlayerPrefs.Save();
         }
 
         public static void OpenURL(string url)
