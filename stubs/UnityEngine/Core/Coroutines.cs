@@ -94,6 +94,7 @@ namespace UnityEngine
                 if (!coroutine.m_Routine.MoveNext())
                 {
                     Finish(coroutine);
+                    ResumeWaiters(coroutine);
                     return;
                 }
             }
@@ -101,6 +102,7 @@ namespace UnityEngine
             {
                 Debug.LogException(e);
                 Finish(coroutine);
+                ResumeWaiters(coroutine);
                 return;
             }
             if (coroutine.m_Done)
@@ -120,6 +122,18 @@ namespace UnityEngine
                     break;
             }
             coroutine.m_Wait = current;
+        }
+
+        // A coroutine waiting on one that just ended goes on in the same frame.
+        private static void ResumeWaiters(Coroutine finished)
+        {
+            foreach (var waiter in s_Running.ToArray())
+            {
+                if (!waiter.m_Done && waiter.m_Wait == finished)
+                {
+                    Step(waiter);
+                }
+            }
         }
 
         private static void Finish(Coroutine coroutine)

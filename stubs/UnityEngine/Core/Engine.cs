@@ -10,9 +10,6 @@ namespace UnityEngine
 {
     internal static class Engine
     {
-        // Set while Resources builds a prefab asset: its objects are kept out of the scenes and get no messages.
-        internal static bool CreatingAsset;
-
         internal static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
         private static readonly List<KeyValuePair<Object, float>> s_DestroyQueue = new List<KeyValuePair<Object, float>>();
         private static readonly Dictionary<string, MethodInfo> s_Methods = new Dictionary<string, MethodInfo>();

@@ -44,7 +44,6 @@ namespace UnityEngine
             Engine.Broadcast("Update");
             Invokes.Run();
             Coroutines.Run(false);
-            Engine.RunStart();
             Engine.Broadcast("LateUpdate");
             Coroutines.Run(true);
             Engine.ProcessDestroyQueue();
@@ -88,6 +87,12 @@ namespace UnityEngine
         public static void Run(float seconds)
         {
             RunUntil(() => QuitRequested, seconds);
+        }
+
+        // Sends OnApplicationPause(paused) to the scripts, as when the app goes to or comes back from the background.
+        public static void ApplicationPause(bool paused)
+        {
+            Engine.Broadcast("OnApplicationPause", paused);
         }
 
         // Destroys every object and clears the scenes, coroutines, invokes, queued work and time (for tests).

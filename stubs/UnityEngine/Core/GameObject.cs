@@ -17,12 +17,12 @@ namespace UnityEngine
         {
         }
 
-        public GameObject(string name) : this(name, Engine.CreatingAsset, false)
+        public GameObject(string name) : this(name, false, false)
         {
             Engine.GameObjectCreated(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name, Engine.CreatingAsset, false)
+        public GameObject(string name, params Type[] components) : this(name, false, false)
         {
             foreach (var type in components)
             {

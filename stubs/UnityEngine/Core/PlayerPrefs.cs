@@ -76,6 +76,5 @@ namespace UnityEngine
             }
             File.WriteAllText(FilePath, json.ToString(Formatting.Indented));
         }
-
     }
 }
