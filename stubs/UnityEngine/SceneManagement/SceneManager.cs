@@ -1,5 +1,10 @@
-// Stand-in for Unity's SceneManagement: the loaded scenes and their root objects, loading (a loaded scene starts empty:
-// the stand-in has no scene files), unloading and the scene events. Scene 0 is "Main", loaded at start and active.
+// Stand-in for Unity's SceneManagement: the loaded scenes and their root objects, loading, unloading and the scene events.
+// Scene 0 is loaded at start, empty, and active (the Player builds its objects).
+// Build settings: scene names by build index come from Resources/Scenes/BuildSettings.json, a JSON array of names
+// (["Main", "Game"]); without it scene 0 is "Main", a scene loaded by a new name gets the next index and a scene
+// loaded by an unknown index is named "Scene<index>".
+// Scene content: loading a scene named N instantiates the prefab Resources/Scenes/N.json (the Resources prefab form)
+// as a root object of that scene, named as in the file; without the file the scene is empty.
 using System;
 using System.Collections.Generic;
 
@@ -73,7 +78,7 @@ namespace UnityEngine.SceneManagement
 
         private static readonly List<SceneData> s_Scenes = new List<SceneData>();
         private static readonly Dictionary<int, SceneData> s_ByHandle = new Dictionary<int, SceneData>();
-        private static readonly List<string> s_BuildScenes = new List<string> { "Main" };
+        private static List<string> s_BuildScenes;
         private static readonly List<Transform> s_NoScene = new List<Transform>();
         private static SceneData s_DontDestroyOnLoad;
         private static SceneData s_Active;
@@ -94,8 +99,6 @@ namespace UnityEngine.SceneManagement
                 return s_Scenes.Count;
             }
         }
-
-        public static int sceneCountInBuildSettings => s_BuildScenes.Count;
 
         public static Scene GetActiveScene()
         {
@@ -239,6 +242,7 @@ namespace UnityEngine.SceneManagement
             s_DontDestroyOnLoad = null;
             s_LevelLoadTime = 0f;
             s_NoScene.Clear();
+            s_BuildScenes = null;
         }
 
         private static void EnsureStarted()
@@ -246,6 +250,13 @@ namespace UnityEngine.SceneManagement
             if (s_Active != null)
             {
                 return;
+            }
+            if (s_BuildScenes == null)
+            {
+                var file = System.IO.Path.Combine(Resources.Root, "Scenes", "BuildSettings.json");
+                s_BuildScenes = System.IO.File.Exists(file)
+                    ? Newtonsoft.Json.JsonConvert.DeserializeObject<List<string>>(System.IO.File.ReadAllText(file))
+                    : new List<string> { "Main" };
             }
             s_DontDestroyOnLoad = NewScene("DontDestroyOnLoad", -1);
             s_Active = NewScene(s_BuildScenes[0], 0);
@@ -269,6 +280,7 @@ namespace UnityEngine.SceneManagement
         // Scenes are known by the names they were loaded with; a new name gets the next build index.
         private static int BuildIndexOf(string sceneName)
         {
+            EnsureStarted();
             var index = s_BuildScenes.IndexOf(sceneName);
             if (index < 0)
             {
@@ -295,6 +307,14 @@ namespace UnityEngine.SceneManagement
             }
             s_Scenes.Add(data);
             s_LevelLoadTime = Time.time;
+            var content = Resources.Load<GameObject>("Scenes/" + data.Name);
+            if (content != null)
+            {
+                var active = s_Active;
+                s_Active = data;
+                Object.Instantiate(content).name = content.name;
+                s_Active = active;
+            }
             if (mode == LoadSceneMode.Single)
             {
                 SetActiveScene(ToScene(data));
