@@ -12,12 +12,6 @@ namespace UnityEngine
             ? RuntimePlatform.WindowsPlayer
             : (Environment.OSVersion.Platform == PlatformID.MacOSX ? RuntimePlatform.OSXPlayer : RuntimePlatform.LinuxPlayer);
 
-        public static bool isEditor => false;
-
-        public static bool isMobilePlatform => false;
-
-        public static bool isPlaying => true;
-
         public static string dataPath => AppContext.BaseDirectory.TrimEnd('/', '\\');
 
         public static string streamingAssetsPath => Path.Combine(dataPath, "StreamingAssets");
@@ -45,12 +39,6 @@ namespace UnityEngine
                 return s_PersistentDataPath;
             }
         }
-
-        public static string temporaryCachePath => Path.GetTempPath();
-
-        public static string version => "1.0";
-
-        public static string identifier => "com.pellabex.outpost";
 
         public static bool runInBackground { get; set; }
 

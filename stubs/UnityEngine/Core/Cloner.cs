@@ -68,7 +68,6 @@ namespace UnityEngine
             copy.m_ActiveSelf = source.m_ActiveSelf;
             copy.layer = source.layer;
             copy.tag = source.tag;
-            copy.isStatic = source.isStatic;
             map[source] = copy;
             var st = source.transform;
             var ct = copy.transform;

@@ -32,15 +32,9 @@ namespace UnityEngine
             }
         }
 
-        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
-
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
-        public Component GetComponent(Type type) => m_GameObject.GetComponent(type);
-
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
-
-        public void GetComponents<T>(List<T> results) => m_GameObject.GetComponents(results);
 
         public T GetComponentInChildren<T>() => m_GameObject.GetComponentInChildren<T>();
 
@@ -51,12 +45,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive) => m_GameObject.GetComponentsInChildren<T>(includeInactive);
 
         public T GetComponentInParent<T>() => m_GameObject.GetComponentInParent<T>();
-
-        public T[] GetComponentsInParent<T>() => m_GameObject.GetComponentsInParent<T>();
-
-        public T[] GetComponentsInParent<T>(bool includeInactive) => m_GameObject.GetComponentsInParent<T>(includeInactive);
-
-        public void SendMessage(string methodName) => m_GameObject.SendMessage(methodName);
     }
 
     public class Behaviour : Component
@@ -76,8 +64,6 @@ namespace UnityEngine
                 Engine.EnabledChanged(this);
             }
         }
-
-        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 
     public class ScriptableObject : Object

@@ -7,25 +7,17 @@ namespace UnityEngine
     {
         public static void Log(object message) => Write("Log", message, Console.Out);
 
-        public static void Log(object message, Object context) => Log(message);
-
         public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
 
         public static void LogWarning(object message) => Write("Warning", message, Console.Error);
-
-        public static void LogWarning(object message, Object context) => LogWarning(message);
 
         public static void LogWarningFormat(string format, params object[] args) => LogWarning(string.Format(format, args));
 
         public static void LogError(object message) => Write("Error", message, Console.Error);
 
-        public static void LogError(object message, Object context) => LogError(message);
-
         public static void LogErrorFormat(string format, params object[] args) => LogError(string.Format(format, args));
 
         public static void LogException(Exception exception) => Write("Exception", exception, Console.Error);
-
-        public static void LogException(Exception exception, Object context) => LogException(exception);
 
         // Pauses the editor in Unity; the stand-in only notes it.
         public static void Break() => Write("Break", "Debug.Break", Console.Out);

@@ -22,25 +22,6 @@ namespace UnityEngine
             Engine.GameObjectCreated(this);
         }
 
-        public GameObject(string name, params Type[] components) : this(name, false, false)
-        {
-            foreach (var type in components)
-            {
-                if (type == typeof(RectTransform) && !(transform is RectTransform))
-                {
-                    ReplaceTransform(new RectTransform());
-                }
-            }
-            Engine.GameObjectCreated(this);
-            foreach (var type in components)
-            {
-                if (GetComponent(type) == null)
-                {
-                    AddComponent(type);
-                }
-            }
-        }
-
         // An object that is not placed in a scene yet: the caller finishes it (Instantiate, prefab loading).
         internal GameObject(string name, bool asset, bool rectTransform)
         {
@@ -57,15 +38,11 @@ namespace UnityEngine
 
         public int layer { get; set; }
 
-        public bool isStatic { get; set; }
-
         public string tag
         {
             get => m_Tag;
             set => m_Tag = value ?? "Untagged";
         }
-
-        public bool CompareTag(string tag) => m_Tag == tag;
 
         public Scene scene => transform.root.gameObject.m_Scene;
 
@@ -245,17 +222,6 @@ namespace UnityEngine
             return results.ToArray();
         }
 
-        public void SendMessage(string methodName)
-        {
-            foreach (var c in m_Components.ToArray())
-            {
-                if (c is MonoBehaviour mb && !c.m_Destroyed)
-                {
-                    Engine.CallMessage(mb, methodName);
-                }
-            }
-        }
-
         // Active objects in the loaded scenes, by name or by path ("Parent/Child"; "/Root/Child" from a root).
         public static GameObject Find(string name)
         {
@@ -275,25 +241,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (var root in SceneManager.AllRootObjects())
-            {
-                var found = new List<Object>();
-                Engine.CollectInTree(root, typeof(Transform), false, found);
-                foreach (Transform t in found)
-                {
-                    if (t.gameObject.CompareTag(tag))
-                    {
-                        return t.gameObject;
-                    }
-                }
-            }
-            return null;
-        }
-
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         private static GameObject FindByName(GameObject go, string name)
         {

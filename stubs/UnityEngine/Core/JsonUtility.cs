@@ -29,11 +29,6 @@ namespace UnityEngine
             return JsonConvert.DeserializeObject(json, type, UnityJson.Settings);
         }
 
-        public static void FromJsonOverwrite(string json, object objectToOverwrite)
-        {
-            JsonConvert.PopulateObject(json, objectToOverwrite, UnityJson.Settings);
-        }
-
         public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)

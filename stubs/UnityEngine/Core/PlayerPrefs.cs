@@ -49,23 +49,13 @@ namespace UnityEngine
 
         public static int GetInt(string key, int defaultValue) => Values.TryGetValue(key, out var v) && v is int i ? i : defaultValue;
 
-        public static float GetFloat(string key) => GetFloat(key, 0f);
-
-        public static float GetFloat(string key, float defaultValue) => Values.TryGetValue(key, out var v) && v is float f ? f : defaultValue;
-
-        public static string GetString(string key) => GetString(key, string.Empty);
-
         public static string GetString(string key, string defaultValue) => Values.TryGetValue(key, out var v) && v is string s ? s : defaultValue;
 
         public static void SetInt(string key, int value) => Values[key] = value;
 
-        public static void SetFloat(string key, float value) => Values[key] = value;
-
         public static void SetString(string key, string value) => Values[key] = value ?? string.Empty;
 
         public static void DeleteKey(string key) => Values.Remove(key);
-
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

@@ -7,11 +7,6 @@ namespace UnityEngine
 
         public static float value => (float)s_Random.NextDouble();
 
-        public static void InitState(int seed)
-        {
-            s_Random = new System.Random(seed);
-        }
-
         public static float Range(float min, float max) => min + (float)s_Random.NextDouble() * (max - min);
 
         public static int Range(int min, int max) => max <= min ? min : s_Random.Next(min, max);

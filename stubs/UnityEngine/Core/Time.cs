@@ -17,11 +17,7 @@ namespace UnityEngine
 
         public static float unscaledDeltaTime { get; internal set; }
 
-        public static float timeSinceLevelLoad => time - SceneManagement.SceneManager.s_LevelLoadTime;
-
         public static int frameCount { get; internal set; }
-
-        public static float fixedDeltaTime { get; set; } = 0.02f;
 
         public static float maximumDeltaTime { get; set; } = 0.33333334f;
 

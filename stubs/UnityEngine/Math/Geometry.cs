@@ -42,12 +42,6 @@ namespace UnityEngine
             m_Distance = -Vector3.Dot(m_Normal, inPoint);
         }
 
-        public Plane(Vector3 inNormal, float d)
-        {
-            m_Normal = inNormal.normalized;
-            m_Distance = d;
-        }
-
         public Vector3 normal
         {
             get => m_Normal;
@@ -59,8 +53,6 @@ namespace UnityEngine
             get => m_Distance;
             set => m_Distance = value;
         }
-
-        public float GetDistanceToPoint(Vector3 point) => Vector3.Dot(m_Normal, point) + m_Distance;
 
         // Intersection along the ray: true with the distance if the ray hits the plane in front of its origin.
         public bool Raycast(Ray ray, out float enter)
@@ -106,25 +98,6 @@ namespace UnityEngine
             set => m_Extents = value;
         }
 
-        public Vector3 min => m_Center - m_Extents;
-
-        public Vector3 max => m_Center + m_Extents;
-
-        public bool Contains(Vector3 point)
-        {
-            var lo = min;
-            var hi = max;
-            return point.x >= lo.x && point.x <= hi.x && point.y >= lo.y && point.y <= hi.y && point.z >= lo.z && point.z <= hi.z;
-        }
-
-        public void Encapsulate(Vector3 point)
-        {
-            var lo = Vector3.Min(min, point);
-            var hi = Vector3.Max(max, point);
-            m_Center = (lo + hi) * 0.5f;
-            m_Extents = (hi - lo) * 0.5f;
-        }
-
         public bool Equals(Bounds other) => m_Center.Equals(other.m_Center) && m_Extents.Equals(other.m_Extents);
         public override bool Equals(object other) => other is Bounds b && Equals(b);
         public override int GetHashCode() => m_Center.GetHashCode() ^ (m_Extents.GetHashCode() << 2);
@@ -151,9 +124,5 @@ namespace UnityEngine
             this.top = top;
             this.bottom = bottom;
         }
-
-        public int horizontal => left + right;
-
-        public int vertical => top + bottom;
     }
 }

@@ -22,17 +22,11 @@ namespace UnityEngine.SceneManagement
 
         internal SceneManager.SceneData Data => SceneManager.Get(m_Handle);
 
-        public int handle => m_Handle;
-
         public string name => Data?.Name;
-
-        public string path => Data?.Path;
 
         public int buildIndex => Data?.BuildIndex ?? -1;
 
         public bool isLoaded => Data != null && Data.Loaded;
-
-        public int rootCount => Data?.Roots.Count ?? 0;
 
         public bool IsValid() => Data != null;
 
@@ -140,27 +134,7 @@ namespace UnityEngine.SceneManagement
             return ToScene(s_Scenes.Find(s => s.BuildIndex == buildIndex));
         }
 
-        public static Scene CreateScene(string sceneName)
-        {
-            EnsureStarted();
-            var data = NewScene(sceneName, -1);
-            s_Scenes.Add(data);
-            return ToScene(data);
-        }
-
-        public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
-
-        public static void LoadScene(string sceneName, LoadSceneMode mode) => Load(BuildIndexOf(sceneName), mode);
-
-        public static void LoadScene(int sceneBuildIndex) => LoadScene(sceneBuildIndex, LoadSceneMode.Single);
-
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode) => Load(sceneBuildIndex, mode);
-
-        public static AsyncOperation LoadSceneAsync(string sceneName) => LoadSceneAsync(sceneName, LoadSceneMode.Single);
-
         public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode) => LoadSceneAsync(BuildIndexOf(sceneName), mode);
-
-        public static AsyncOperation LoadSceneAsync(int sceneBuildIndex) => LoadSceneAsync(sceneBuildIndex, LoadSceneMode.Single);
 
         // Reaches progress 0.9 on the next frame, then loads once allowSceneActivation is true.
         public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode)
@@ -191,10 +165,6 @@ namespace UnityEngine.SceneManagement
                 return true;
             });
         }
-
-        public static AsyncOperation UnloadSceneAsync(int sceneBuildIndex) => UnloadSceneAsync(GetSceneByBuildIndex(sceneBuildIndex));
-
-        public static AsyncOperation UnloadSceneAsync(string sceneName) => UnloadSceneAsync(GetSceneByName(sceneName));
 
         public static void MoveGameObjectToScene(GameObject go, Scene scene)
         {
