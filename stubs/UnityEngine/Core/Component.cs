@@ -32,6 +32,8 @@ namespace UnityEngine
             }
         }
 
+        public bool CompareTag(string tag) => m_GameObject.CompareTag(tag);
+
         public T GetComponent<T>() => m_GameObject.GetComponent<T>();
 
         public T[] GetComponents<T>() => m_GameObject.GetComponents<T>();
@@ -64,6 +66,8 @@ namespace UnityEngine
                 Engine.EnabledChanged(this);
             }
         }
+
+        public bool isActiveAndEnabled => m_Enabled && m_GameObject != null && m_GameObject.activeInHierarchy;
     }
 
     public class ScriptableObject : Object

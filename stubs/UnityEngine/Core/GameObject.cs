@@ -44,6 +44,8 @@ namespace UnityEngine
             set => m_Tag = value ?? "Untagged";
         }
 
+        public bool CompareTag(string tag) => m_Tag == tag;
+
         public Scene scene => transform.root.gameObject.m_Scene;
 
         public bool activeSelf => m_ActiveSelf;
