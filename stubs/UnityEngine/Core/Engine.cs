@@ -299,7 +299,7 @@ namespace UnityEngine
         {
             foreach (var mb in s_Behaviours.ToArray())
             {
-                if (mb.m_Destroyed)
+                if (mb.m_Destroyed || !mb.gameObject.activeInHierarchy)
                 {
                     continue;
                 }
