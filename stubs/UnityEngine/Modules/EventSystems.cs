@@ -1,0 +1,86 @@
+// Stand-in for Unity's UnityEngine.EventSystems: the event system, pointer data and UIBehaviour; UI raycasts hit nothing.
+using System.Collections.Generic;
+
+namespace UnityEngine.EventSystems
+{
+    public interface IEventSystemHandler
+    {
+    }
+
+    public interface IPointerClickHandler : IEventSystemHandler
+    {
+        void OnPointerClick(PointerEventData eventData);
+    }
+
+    public abstract class UIBehaviour : MonoBehaviour
+    {
+        protected virtual void Awake()
+        {
+        }
+
+        public virtual bool IsActive()
+        {
+            return enabled && gameObject.activeInHierarchy;
+        }
+    }
+
+    public class EventSystem : UIBehaviour
+    {
+        [SerializeField]
+        private int m_DragThreshold = 10;
+
+        /// <summary>The event system last enabled.</summary>
+        public static EventSystem current { get; set; }
+
+        public int pixelDragThreshold
+        {
+            get => m_DragThreshold;
+            set => m_DragThreshold = value;
+        }
+
+        /// <summary>Nothing is drawn, so no UI element is under any point: the list is only cleared.</summary>
+        public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+        {
+            raycastResults.Clear();
+        }
+
+        private void OnEnable()
+        {
+            current = this;
+        }
+
+        private void OnDisable()
+        {
+            if (current == this)
+            {
+                current = null;
+            }
+        }
+    }
+
+    public class BaseEventData
+    {
+        public BaseEventData(EventSystem eventSystem)
+        {
+        }
+    }
+
+    public class PointerEventData : BaseEventData
+    {
+        public PointerEventData(EventSystem eventSystem)
+                : base(eventSystem)
+        {
+        }
+
+        public Vector2 position { get; set; }
+
+        public Vector2 delta { get; set; }
+
+        public Vector2 pressPosition { get; set; }
+    }
+
+    public struct RaycastResult
+    {
+        public GameObject gameObject { get; set; }
+    }
+}
