@@ -48,7 +48,7 @@ namespace UnityEngine
                 cameras.RemoveAll(c => c == null);
                 foreach (var camera in cameras)
                 {
-                    if (camera.enabled && camera.gameObject.activeInHierarchy && camera.gameObject.tag == "MainCamera")
+                    if (camera.isActiveAndEnabled && camera.CompareTag("MainCamera"))
                     {
                         return camera;
                     }
@@ -96,9 +96,9 @@ namespace UnityEngine
 
         public DepthTextureMode depthTextureMode { get; set; }
 
-        public int pixelWidth => m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
+        private int pixelWidth => m_TargetTexture != null ? m_TargetTexture.width : Screen.width;
 
-        public int pixelHeight => m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
+        private int pixelHeight => m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
 
         /// <summary>Width over height of the target, unless set.</summary>
         public float aspect

@@ -18,7 +18,7 @@ namespace UnityEngine.EventSystems
         {
         }
 
-        public virtual bool IsActive()
+        protected virtual bool IsActive()
         {
             return enabled && gameObject.activeInHierarchy;
         }

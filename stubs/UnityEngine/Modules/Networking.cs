@@ -7,7 +7,6 @@ namespace UnityEngine
     {
         public WWW(string url)
         {
-            this.url = url;
             error = $"WWW stand-in: nothing is served for {url}";
         }
 
@@ -16,8 +15,6 @@ namespace UnityEngine
         {
             return new WWW(url);
         }
-
-        public string url { get; }
 
         public bool isDone => true;
 

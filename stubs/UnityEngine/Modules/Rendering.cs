@@ -13,6 +13,7 @@ namespace UnityEngine
         [SerializeField]
         private Material m_Material;
 
+        [NonSerialized]
         private bool materialIsInstance;
 
         public bool enabled
@@ -282,6 +283,11 @@ namespace UnityEngine
 
         private readonly HashSet<string> keywords = new HashSet<string>();
 
+        // For a material loaded as an asset.
+        private Material()
+        {
+        }
+
         public Material(Shader shader)
         {
             this.shader = shader;
@@ -408,11 +414,6 @@ namespace UnityEngine.Rendering
     public enum GraphicsTier
     {
         Tier3 = 2
-    }
-
-    public enum GraphicsDeviceType
-    {
-        Null = 4
     }
 
     public enum CompareFunction

@@ -28,6 +28,7 @@ namespace TMPro
         [SerializeField]
         private Material m_sharedMaterial;
 
+        [System.NonSerialized]
         private Material fontMaterialInstance;
 
         public virtual string text

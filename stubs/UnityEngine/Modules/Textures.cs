@@ -24,6 +24,11 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
+        // For a texture loaded as an asset.
+        private Texture2D()
+        {
+        }
+
         public Texture2D(int width, int height)
         {
             this.width = width;
@@ -117,6 +122,11 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
+        // For a render texture loaded as an asset.
+        private RenderTexture()
+        {
+        }
+
         public RenderTexture(RenderTextureDescriptor desc)
         {
             width = desc.width;
@@ -135,12 +145,7 @@ namespace UnityEngine
     public class Sprite : Object
     {
         [SerializeField]
-        private Texture2D m_Texture;
-
-        [SerializeField]
         private Rect m_Rect;
-
-        public Texture2D texture => m_Texture;
 
         public Rect rect => m_Rect;
 
@@ -148,7 +153,7 @@ namespace UnityEngine
 
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot)
         {
-            return new Sprite {m_Texture = texture, m_Rect = rect};
+            return new Sprite {m_Rect = rect};
         }
     }
 }

@@ -164,7 +164,7 @@ namespace UnityEngine.UI
             set => m_TargetGraphic = value;
         }
 
-        public virtual bool IsInteractable()
+        protected virtual bool IsInteractable()
         {
             return m_Interactable;
         }
