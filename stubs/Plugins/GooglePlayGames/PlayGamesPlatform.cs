@@ -1,7 +1,6 @@
 // Stand-in for Google Play Games' PlayGamesPlatform: set up and activated, but no player is ever signed in.
 using Google.Impl;
 using GooglePlayGames.BasicApi;
-using UnityEngine.SocialPlatforms;
 
 namespace GooglePlayGames
 {
@@ -27,9 +26,9 @@ namespace GooglePlayGames
         }
 
         /// <summary>
-        /// The local player: never signed in; signing in answers false.
+        /// The local player: never signed in.
         /// </summary>
-        public ILocalUser localUser { get; } = new PlayGamesLocalUser();
+        public PlayGamesLocalUser localUser { get; } = new PlayGamesLocalUser();
 
         public static void InitializeInstance(PlayGamesClientConfiguration configuration)
         {

@@ -6,6 +6,7 @@ namespace com.just.joystick
 {
     public class Joystick : MonoBehaviour
     {
+#pragma warning disable CS0067 // never raised: nothing drags the stick here
         /// <summary>
         /// Raised while dragged, with the stick's angle and value.
         /// </summary>
@@ -13,6 +14,7 @@ namespace com.just.joystick
 
         public event Action<Joystick> OnStartDrag;
         public event Action<Joystick> OnStopDrag;
+#pragma warning restore CS0067
 
         public bool Dragging { get; private set; }
 

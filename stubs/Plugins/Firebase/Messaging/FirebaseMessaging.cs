@@ -5,8 +5,10 @@ namespace Firebase.Messaging
 {
     public class FirebaseMessaging
     {
+#pragma warning disable CS0067 // never raised: nothing is ever pushed here
         public static event EventHandler<TokenReceivedEventArgs> TokenReceived;
         public static event EventHandler<MessageReceivedEventArgs> MessageReceived;
+#pragma warning restore CS0067
     }
 
     public class TokenReceivedEventArgs : EventArgs

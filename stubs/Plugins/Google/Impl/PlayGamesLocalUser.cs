@@ -1,32 +1,11 @@
-// Stand-in for Google Play Games' local user (namespace Google.Impl): nobody is signed in, and signing in fails but still answers.
-using System;
-using UnityEngine.SocialPlatforms;
-
+// Stand-in for Google Play Games' local user (namespace Google.Impl): nobody is ever signed in.
 namespace Google.Impl
 {
-    public class PlayGamesLocalUser : ILocalUser
+    public class PlayGamesLocalUser
     {
         public bool authenticated
         {
             get { return false; }
-        }
-
-        public string id
-        {
-            get { return string.Empty; }
-        }
-
-        public string userName
-        {
-            get { return string.Empty; }
-        }
-
-        /// <summary>
-        /// Answers at once that the player is not signed in.
-        /// </summary>
-        public void Authenticate(Action<bool> callback)
-        {
-            callback?.Invoke(false);
         }
     }
 }
