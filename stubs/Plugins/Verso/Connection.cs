@@ -53,6 +53,10 @@ namespace Verso
 
         public void SetKeepAliveStatus(bool enabled)
         {
+            // The other side may already have closed it before the caller got here.
+            if (closed != 0)
+                return;
+
             tcpClient.Client.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.KeepAlive, enabled);
         }
 
