@@ -139,7 +139,7 @@ namespace Pellabex.Senso.Model
         /// Guarda el resultado de las colisiones y aumenta el tiempo de vida
         /// </summary>
         /// <param name="collisions">resultado de las colisiones</param>
-        public virtual void Update(CollisionResult collisions)
+        public virtual void Update(CollisionResult collisions = null)
         {
             LastCollisionResult = collisions;
             LifeTime++;

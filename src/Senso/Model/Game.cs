@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model.Config;
-using Pellabex.Senso.Network;
 using Pellabex.Senso.Physics;
 using Pellabex.Senso.Utils;
 
@@ -1181,7 +1180,7 @@ namespace Pellabex.Senso.Model
         }
 
         public void Shared_SpawnEntity(Entity entity, float radius, float height, Point position, Point speed,
-            float angle, float targetLinearSpeed, bool setAlive = true)
+            float angle = 0, float targetLinearSpeed = 0, bool setAlive = true)
         {
             if (entity == null) return;
 

@@ -7,7 +7,7 @@ namespace Pellabex.Senso.Model
     /// Type is a raw byte, with no enum tying it to a shape kind.
     /// </summary>
     [Serializable]
-    public class Shape
+    public partial class Shape
     {
         public byte Type;
         public Point Position;

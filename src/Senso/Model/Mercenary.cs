@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Verso.Net;
 using Pellabex.Senso;
 using Pellabex.Senso.Math;
-using Pellabex.Senso.Logic;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Physics;

@@ -1,4 +1,3 @@
-using Pellabex.Senso.Database;
 using System.Timers;
 
 namespace Pellabex.Senso.Model

@@ -44,7 +44,7 @@ namespace Pellabex.Senso.Model
 
 		public bool FinishedFiring;
 
-		public Weapon(Game game, int id, CMWeapon cmWeapon, Mercenary mercenary, bool isSpecial)
+		public Weapon(Game game, int id, CMWeapon cmWeapon, Mercenary mercenary, bool isSpecial = false)
 			: base(game, id, EntityType.Weapon)
 		{
 			this.isSpecial = isSpecial;

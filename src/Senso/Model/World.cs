@@ -100,7 +100,7 @@ namespace Pellabex.Senso.Model
 			return this.map;
 		}
 
-		public void SetMap(Map map, bool randomizeSpawnAreas)
+		public void SetMap(Map map, bool randomizeSpawnAreas = false)
 		{
 			this.map = map;
 
@@ -307,7 +307,7 @@ namespace Pellabex.Senso.Model
 			return toRegenerate.ToArray ();
 		}
 
-		public Point GetNearestWalkable(Point p, bool waterAllowed)
+		public Point GetNearestWalkable(Point p, bool waterAllowed = false)
 		{
 			// Rounds to the nearest tile centre, including negatives.
 			int initialX = (int)System.Math.Floor (p.X + 0.5f);
