@@ -1,9 +1,9 @@
 namespace Pellabex.Senso.Model.Net
 {
     /// <summary>
-    /// Code of each server-to-client message, written as a ushort before its payload. The client
-    /// answers its TCP ping check on Pong (5). 0 is no message: a GameUpdate whose subclass sets no
-    /// code keeps it.
+    /// Code of each server-to-client message, written as a ushort before its payload. Pong (5) is
+    /// the server's answer to the client's TCP ping. 0 is no message: a GameUpdate whose subclass
+    /// sets no code keeps it.
     /// </summary>
     public enum ServerMessageCode : ushort
     {
