@@ -1,5 +1,4 @@
 using UnityEngine.UI;
-using Pellabex.Text;
 using UnityEngine;
 using System;
 

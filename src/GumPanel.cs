@@ -1,4 +1,3 @@
-using Pellabex.Text;
 using UnityEngine;
 
 /// <summary>

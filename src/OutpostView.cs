@@ -9,7 +9,6 @@ using BestHTTP;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Net;
-using Pellabex.Outpost.Model.User;
 
 /// <summary>
 /// Root screen holding the swipeable panels, wiring rewards and panel snap events.

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
-using Pellabex.Pellabex.Analytics;
+using Pellabex.Analytics;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Net;
@@ -676,7 +676,7 @@ namespace Pellabex.Outpost.Bootstrap
                             AuthUserByPlatformCredentials();
                         } else
                         {
-                            PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "local_user_conflict".ToLocale(), "option_yes".ToLocale(), "option_no".ToLocale());
+                            PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "local_user_conflict".ToLocale(), new[] { "option_yes".ToLocale(), "option_no".ToLocale() });
                             popupView.ExtraData = userAuthResponse;
                             popupView.Closed += OnClosedPopupView;
                             popupView.OptionSelected += LocalUserConflictOnOptionSelected;    
@@ -700,7 +700,7 @@ namespace Pellabex.Outpost.Bootstrap
                                 ProcessUserResponse(userAuthResponse);    
                             } else if (platformUserId != userAuthResponse.PlatformUserId)
                             {
-                                PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "social_platform_conflict".ToLocale(), "option_yes".ToLocale(), "option_no".ToLocale());
+                                PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "social_platform_conflict".ToLocale(), new[] { "option_yes".ToLocale(), "option_no".ToLocale() });
                                 popupView.ExtraData = userAuthResponse;
                                 popupView.Closed += OnClosedPopupView;
                                 popupView.OptionSelected += PlatformConflictOnOptionSelected;    
@@ -852,7 +852,7 @@ namespace Pellabex.Outpost.Bootstrap
             string platform_id = PlatformUtils.PlatformId;
             string device_uid = SystemInfo.deviceUniqueIdentifier;
             uint version = (uint) ConfigManager.AdminModel.Version;
-            int lang = LocalisationManager.CurrentLanguageId;
+            string lang = LocalisationManager.CurrentLanguageId;
             // Only whole hours are kept. A +5:30 zone sends 5, and a -3:30 zone sends -3.
             int tzOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
             var userCreateRequest = new UserCreateRequest(platform_user_id, platform_user_name, platform_id,

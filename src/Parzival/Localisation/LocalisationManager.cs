@@ -72,7 +72,7 @@ namespace Pellabex.Parzival.Localisation
 				case "Ru":
 					systemLanguage = SystemLanguage.Russian;
 					break;
-				case "Jp":
+				case "Ja":
 					systemLanguage = SystemLanguage.Japanese;
 					break;
 				case "De":

@@ -1,22 +1,21 @@
 using System.Collections.Generic;
-using Pellabex.Outpost.Banner.Model;
+using Pellabex.Outpost;
 using Pellabex.Outpost.Bootstrap;
+using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Message;
+using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Net;
 using Pellabex.Outpost.Model.Persistence;
-using Pellabex.Outpost.Model.Store;
-using Pellabex.Outpost.Panel.Store;
-using Pellabex.Outpost.Panel.View;
-using Pellabex.Outpost.ServerDriven;
-using Pellabex.Outpost.View;
+using Pellabex.Outpost.Rewards;
+using Pellabex.Outpost.UI.View;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Analytics;
-using Pellabex.Parzival.Multiplayer;
-using Pellabex.Parzival.Multiplayer.Messages;
-using Pellabex.Parzival.Scene;
+using Pellabex.Parzival.Net;
+using Pellabex.Parzival.Notifications;
 using UnityEngine.SceneManagement;
 
-namespace Pellabex.Pellabex.Analytics
+namespace Pellabex.Analytics
 {
     public class OutpostAnalyticManager
     {
@@ -77,44 +76,44 @@ namespace Pellabex.Pellabex.Analytics
             BootstrapManager.BootstrapComplete += BootstrapManagerOnBootstrapComplete;
             BootstrapManager.BootstrapError += BootstrapManagerOnBootstrapError;
 
-            EventManager.On(NotificationManager.PushNotificationToken, OnNotificationManagerPushNotificationToken);
-            EventManager.On(NotificationManager.PushNotificationMessage, OnNotificationManagerPushNotificationMessage);
-            EventManager.On(NotificationManager.RequestNotificationPermission, OnNotificationManagerRequestNotificationRequest);
+            EventManager.On(NotificationManager.EventPushNotificationToken, OnNotificationManagerPushNotificationToken);
+            EventManager.On(NotificationManager.EventPushNotificationMessage, OnNotificationManagerPushNotificationMessage);
+            EventManager.On(NotificationManager.EventRequestNotificationPermission, OnNotificationManagerRequestNotificationRequest);
             
-            EventManager.On(OutpostApp.SceneChange, OnOutpostAppSceneChange);
+            EventManager.On(OutpostApp.EventSceneChange, OnOutpostAppSceneChange);
             
-            EventManager.On(OutpostView.PanelSnapStart, OnOutpostViewPanelSnapStart);
-            EventManager.On(WebServiceManager.RequestError, OnWebServiceManagerRequestError);
+            EventManager.On(OutpostView.EventPanelSnapStart, OnOutpostViewPanelSnapStart);
+            EventManager.On(WebServiceManager.EventRequestError, OnWebServiceManagerRequestError);
             
-            EventManager.On(RewardManager.RewardUnlock, OnRewardManagerRewardUnlock);
-            EventManager.On(RewardManager.RewardUnlockError, OnRewardManagerRewardUnlockError);
-            EventManager.On(RewardManager.RewardForceCost, OnRewardManagerRewardForceCost);
-            EventManager.On(RewardManager.RewardForceCostError, OnRewardManagerRewardForceCostError);
-            EventManager.On(RewardManager.RewardForce, OnRewardManagerRewardForce);
-            EventManager.On(RewardManager.RewardForceError, OnRewardManagerRewardForceError);
-            EventManager.On(RewardManager.RewardOpen, OnRewardManagerRewardOpen);
-            EventManager.On(RewardManager.RewardOpenError, OnRewardManagerRewardOpenError);
+            EventManager.On(RewardManager.EventRewardUnlock, OnRewardManagerRewardUnlock);
+            EventManager.On(RewardManager.EventRewardUnlockError, OnRewardManagerRewardUnlockError);
+            EventManager.On(RewardManager.EventRewardForceCost, OnRewardManagerRewardForceCost);
+            EventManager.On(RewardManager.EventRewardForceCostError, OnRewardManagerRewardForceCostError);
+            EventManager.On(RewardManager.EventRewardForce, OnRewardManagerRewardForce);
+            EventManager.On(RewardManager.EventRewardForceError, OnRewardManagerRewardForceError);
+            EventManager.On(RewardManager.EventRewardOpen, OnRewardManagerRewardOpen);
+            EventManager.On(RewardManager.EventRewardOpenError, OnRewardManagerRewardOpenError);
             
-            EventManager.On(MercenaryInfoPopupView.Upgrade, OnMercenaryInfoPopupViewUpgrade);
-            EventManager.On(MercenarySelectionPanelView.Closed, OnMercenarySelectionPanelViewClosed);
-            EventManager.On(MercenarySelectionPanelView.Accepted, OnMercenarySelectionPanelViewAccepted);
+            EventManager.On(MercenaryInfoPopupView.EventUpgrade, OnMercenaryInfoPopupViewUpgrade);
+            EventManager.On(MercenarySelectionPanelView.EventClosed, OnMercenarySelectionPanelViewClosed);
+            EventManager.On(MercenarySelectionPanelView.EventAccepted, OnMercenarySelectionPanelViewAccepted);
             
-            EventManager.On(MatchmakingManager.MatchmakingComplete, OnMatchmakingManagerMatchmakingComplete);
-            EventManager.On(MatchmakingManager.MatchmakingError, OnMatchmakingManagerMatchmakingError);
+            EventManager.On(MatchmakingManager.EventMatchmakingComplete, OnMatchmakingManagerMatchmakingComplete);
+            EventManager.On(MatchmakingManager.EventMatchmakingError, OnMatchmakingManagerMatchmakingError);
             
-            EventManager.On(GameUIView.Exit, OnGameUIVIewExit);
-            EventManager.On(GameMessageProcessor.GameCancel, OnGameMessageProcessorGameCancel);
-            EventManager.On(GameMessageProcessor.MatchmakingComplete, OnGameMessageProcessorMatchmakingComplete);
-            EventManager.On(GameMessageProcessor.GameStart, OnGameMessageProcessorGameStart);
-            EventManager.On(GameMessageProcessor.GameResult, OnGameMessageProcessorGameResult);
-            EventManager.On(GameMessageProcessor.GameEnd, OnGameMessageProcessorGameEnd);
+            EventManager.On(GameUIView.EventExit, OnGameUIVIewExit);
+            EventManager.On(GameMessageProcessor.EventGameCancel, OnGameMessageProcessorGameCancel);
+            EventManager.On(GameMessageProcessor.EventMatchmakingComplete, OnGameMessageProcessorMatchmakingComplete);
+            EventManager.On(GameMessageProcessor.EventGameStart, OnGameMessageProcessorGameStart);
+            EventManager.On(GameMessageProcessor.EventGameResult, OnGameMessageProcessorGameResult);
+            EventManager.On(GameMessageProcessor.EventGameEnd, OnGameMessageProcessorGameEnd);
             
-            EventManager.On(ObserverMessageProcessor.ChatMessage, OnObserverMessageProcessorChatMessage);
-            EventManager.On(ObserverMessageProcessor.TeamBet, OnObserverMessageProcessorTeamBet);
-            EventManager.On(ObserverMessageProcessor.DeathBet, OnObserverMessageProcessorDeathBet);
-            EventManager.On(ObserverMessageProcessor.DeathBetResult, OnObserverMessageProcessorDeathBetResult);
+            EventManager.On(ObserverMessageProcessor.EventChatMessage, OnObserverMessageProcessorChatMessage);
+            EventManager.On(ObserverMessageProcessor.EventTeamBet, OnObserverMessageProcessorTeamBet);
+            EventManager.On(ObserverMessageProcessor.EventDeathBet, OnObserverMessageProcessorDeathBet);
+            EventManager.On(ObserverMessageProcessor.EventDeathBetResult, OnObserverMessageProcessorDeathBetResult);
             
-            EventManager.On(NewsPanelView.Open, OnNewsPanelViewOpen);
+            EventManager.On(NewsPanelView.EventOpen, OnNewsPanelViewOpen);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ using Pellabex.Parzival.Event;
 using Pellabex.Senso.Utils;
 using UnityEngine;
 
-namespace Pellabex.Pellabex.Analytics
+namespace Pellabex.Analytics
 {
     /// <summary>
     /// Plays one of a set of sound effects each time its event fires, with optional random

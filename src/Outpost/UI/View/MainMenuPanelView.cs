@@ -2,7 +2,6 @@ using System.Runtime.CompilerServices;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.UI.View.Rewards;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.Strings;
 using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UnityObject;

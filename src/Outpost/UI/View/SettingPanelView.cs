@@ -1,5 +1,5 @@
 using System;
-using Pellabex.Pellabex.Analytics;
+using Pellabex.Analytics;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.UI;

@@ -2,7 +2,6 @@ using System;
 using System.ComponentModel;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Net;
-using Pellabex.Outpost.Services;
 using Pellabex.Outpost.Rewards;
 using Pellabex.Parzival.Time;
 using TMP_Text = TMPro.TMP_Text;

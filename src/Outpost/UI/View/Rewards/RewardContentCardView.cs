@@ -1,9 +1,5 @@
-using Assets.Scripts.Outpost.UI.Kits;
-using Pellabex.Outpost.UI.Kits;
-using Pellabex.Parzival.Events;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
-using Pellabex.Parzival.Utils;
 using UnityEngine;
 using JetBrains.Annotations;
 using Pellabex.Parzival.Animation;

@@ -1,0 +1,4 @@
+namespace Pellabex.UI
+{
+    public delegate void RadioButtonSelectedEventHandler(IRadioButton source);
+}
