@@ -4,7 +4,7 @@ using UnityEngine.UI;
 
 namespace Pellabex.Utils
 {
-    public class ColorUtils
+    public static class ColorUtils
     {
         /// <summary>
         /// input needs at least three entries; a fourth, when present, sets alpha instead of
@@ -30,7 +30,7 @@ namespace Pellabex.Utils
             return color;
         }
 
-        public static void SetImageTransparency(Image targetImage, float transparency)
+        public static void SetImageTransparency(this Image targetImage, float transparency)
         {
             if (targetImage == null)
             {

@@ -9,7 +9,7 @@ namespace Pellabex.Parzival.Audio
         {
             // 1.05946 is roughly the twelfth root of 2, so 12 semitones gives about 2.0 and -12
             // gives about 0.5.
-            return (float)Math.Pow(1.05946, semitones);
+            return (float)System.Math.Pow(1.05946, semitones);
         }
 
         public static float LinearToDecibel (float linear)

@@ -49,7 +49,7 @@ namespace Pellabex.Parzival.Graphics
 		{
 			// Time.deltaTime inside FixedUpdate returns the fixed step, so the lifetime and delay
 			// timers advance in fixed steps.
-			time += Time.deltaTime;
+			time += UnityEngine.Time.deltaTime;
 
 			if(state == State.Animating)
 			{

@@ -248,17 +248,17 @@ namespace Pellabex.Parzival.Localisation
 			}
 		}
 
-		public static void ApplyLocaleId(TMP_Text text, string localeId)
+		public static void ApplyLocaleId(this TMP_Text text, string localeId)
 		{
 			text.text = GetLocale(localeId);
 		}
 
-		public static void ApplyFormattedLocaleId(TMP_Text text, string localeId, params object[] args)
+		public static void ApplyFormattedLocaleId(this TMP_Text text, string localeId, params object[] args)
 		{
 			text.text = GetFormattedLocale(localeId, args);
 		}
 
-		public static void ApplyLiteral(TMP_Text text, string textBody)
+		public static void ApplyLiteral(this TMP_Text text, string textBody)
 		{
 			text.text = textBody;
 		}

@@ -2,7 +2,7 @@ using UnityEngine;
 
 namespace Pellabex.Parzival.Math
 {
-	public class MathUtils
+	public static class MathUtils
 	{
 		/// <summary>
 		/// When true, the rate counts as a fraction per 1/60 s step and the result depends on
@@ -12,7 +12,7 @@ namespace Pellabex.Parzival.Math
 
 		private const int LerpBase = 2;
 		
-		public static float Lerp(float source, float target, float rate, float deltaTime = 1)
+		public static float Lerp(this float source, float target, float rate, float deltaTime = 1)
 		{
           
 			if (Mathf.Approximately(source, target))
@@ -56,7 +56,7 @@ namespace Pellabex.Parzival.Math
 			};
 		}
 		
-		public static float LerpAngle(float source, float target, float rate, float deltaTime = 1)
+		public static float LerpAngle(this float source, float target, float rate, float deltaTime = 1)
 		{
 			if (Mathf.Approximately(source, target))
 			{

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Google.Impl;
-using Pellabex.Parzival.Logger;
 using Prime31;
 using UnityEngine;
 

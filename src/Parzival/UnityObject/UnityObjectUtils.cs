@@ -193,7 +193,7 @@ namespace Pellabex.Parzival.UnityObject
             return component;
         }
 
-        public static T InstantiateGameObjectWithComponent<T>(GameObject sourceGameObject, string name, Transform parent, bool worldPositionStays) where T : UnityEngine.Component
+        public static T InstantiateGameObjectWithComponent<T>(this GameObject sourceGameObject, string name, Transform parent = null, bool worldPositionStays = false) where T : UnityEngine.Component
         {
             var go = InstantiateGameObject(sourceGameObject, name, parent, worldPositionStays);
             if (go == null)
@@ -223,7 +223,7 @@ namespace Pellabex.Parzival.UnityObject
             return go;
         }
 
-        public static GameObject InstantiateGameObject(GameObject sourceGameObject, string name, Transform parent, bool worldPositionStays)
+        public static GameObject InstantiateGameObject(this GameObject sourceGameObject, string name, Transform parent, bool worldPositionStays = false)
         {
             var go = UnityEngine.Object.Instantiate<GameObject>(sourceGameObject);
             if (go == null)

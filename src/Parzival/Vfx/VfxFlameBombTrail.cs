@@ -62,7 +62,7 @@ namespace Pellabex.Parzival.Vfx
             // left off. Only a reset restarts the fade.
             while (fadeOutTime < fadeOutDuration)
             {
-                fadeOutTime += Time.deltaTime;
+                fadeOutTime += UnityEngine.Time.deltaTime;
 
                 float lifeTimeRatio = Mathf.Clamp01(1.0f - (fadeOutTime / fadeOutDuration));
                 // AlphaDepth climbs from 0 to 2.1 over the fade; halfway through it is 1.05. A

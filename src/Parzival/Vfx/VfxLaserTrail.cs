@@ -159,15 +159,15 @@ namespace Pellabex.Parzival.Vfx
 
             // The meshes are drawn immediately each frame rather than held by a renderer, so
             // nothing shows on a frame where Update does not run.
-            Graphics.DrawMesh(headMesh, headMatrix, headMaterialInstance, 0);
-            Graphics.DrawMesh(tailMesh, tailMatrix, tailMaterialInstance, 0);
+            UnityEngine.Graphics.DrawMesh(headMesh, headMatrix, headMaterialInstance, 0);
+            UnityEngine.Graphics.DrawMesh(tailMesh, tailMatrix, tailMaterialInstance, 0);
         }
 
         private void StopFadeRoutine()
         {
             if (fadeRoutine != null)
             {
-                Coroutines.Instance?.StopExternalCoroutine(fadeRoutine);
+                Coroutines.CoroutineManager.Instance?.StopExternalCoroutine(fadeRoutine);
             }
 
             fadeRoutine = null;
@@ -179,7 +179,7 @@ namespace Pellabex.Parzival.Vfx
 
             while (fadeOutTime < fadeOutDuration)
             {
-                fadeOutTime += Time.deltaTime;
+                fadeOutTime += UnityEngine.Time.deltaTime;
 
                 yield return null;
             }
@@ -213,7 +213,7 @@ namespace Pellabex.Parzival.Vfx
         {
             StopFadeRoutine();
 
-            fadeRoutine = Coroutines.Instance.StartExternalCoroutine(FadeOut());
+            fadeRoutine = Coroutines.CoroutineManager.Instance.StartExternalCoroutine(FadeOut());
         }
 
         protected override void InternalReset()

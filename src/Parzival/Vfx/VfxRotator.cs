@@ -44,7 +44,7 @@ namespace Pellabex.Parzival.Vfx
             if (!stopOnNoMovement || delta.sqrMagnitude > stopToleranceSqr)
             {
                 // direction is in degrees per second about each local axis.
-                transform.Rotate(direction * Time.deltaTime, Space.Self);
+                transform.Rotate(direction * UnityEngine.Time.deltaTime, Space.Self);
             }
 
             lastPosition = transform.position;

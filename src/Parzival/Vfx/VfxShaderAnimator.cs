@@ -54,13 +54,13 @@ namespace Pellabex.Parzival.Vfx
                 Vector2 offset = material.GetTextureOffset(controller.PropertyId);
                 // Velocity is per 1/60 s frame scaled by real time. A velocity of 0.01 moves the
                 // offset 0.6 per second.
-                offset += controller.OffsetVelocity * 60.0f * Time.deltaTime;
+                offset += controller.OffsetVelocity * 60.0f * UnityEngine.Time.deltaTime;
                 material.SetTextureOffset(controller.PropertyId, offset);
 
                 // A Duration of 0 or less scrolls until the effect is stopped.
                 if (controller.Duration > 0)
                 {
-                    controller.Time += Time.deltaTime;
+                    controller.Time += UnityEngine.Time.deltaTime;
 
                     if (controller.Time >= controller.Duration)
                     {

@@ -111,11 +111,11 @@ namespace Pellabex.Parzival.UI.Scroll
             // horizontal-only rect, a delta of (2, 5) goes to the parents. Equal magnitudes stay
             // here.
             if ((!horizontal
-                            && (Math.Abs(eventData.delta.x)
-                                    > Math.Abs(eventData.delta.y)))
+                            && (System.Math.Abs(eventData.delta.x)
+                                    > System.Math.Abs(eventData.delta.y)))
                     || (!vertical
-                            && (Math.Abs(eventData.delta.x)
-                                    < Math.Abs(eventData.delta.y))))
+                            && (System.Math.Abs(eventData.delta.x)
+                                    < System.Math.Abs(eventData.delta.y))))
             {
                 propagate = true;
             }
