@@ -163,7 +163,7 @@ namespace Pellabex.Parzival.Assets
         private static IEnumerator LoadAssetBundleInternal(string uri, PostLoadAssetBundleActionType postLoadActionType, Action<WWW, AssetBundle> callback = null, Action<WWW, float> progressCallback = null, int version = -1)
         {
             Log($"[AssetManager.LoadAssetBundleInternal] uri {uri}");
-            var loadStartTime = UnityEngine.Time.unscaledTime;
+            var loadStartTime = Time.unscaledTime;
 
             var www = version == -1 ? new WWW(uri) : WWW.LoadFromCacheOrDownload(uri, version);
             while (!www.isDone)
@@ -257,7 +257,7 @@ namespace Pellabex.Parzival.Assets
             callback?.Invoke(www, assetBundle);
             EventManager.Dispatch(null, EventAssetBundleLoaded, assetBundle);
             // The time is in unscaled seconds and includes the download.
-            AssetBundleLoaded?.Invoke(assetBundle, UnityEngine.Time.unscaledTime - loadStartTime);
+            AssetBundleLoaded?.Invoke(assetBundle, Time.unscaledTime - loadStartTime);
         }
 
         /// <summary>
