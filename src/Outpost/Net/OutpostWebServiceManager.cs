@@ -21,8 +21,8 @@ namespace Pellabex.Outpost.Net
         /// Custom status codes the web service answers while it is under maintenance and for a
         /// banned user. Both are listed in Config.BushidoCustomErrorStatusCodes.
         /// </summary>
-        public const int MaintenanceStatusCode = 460;
-        public const int BanStatusCode = 461;
+        public const int MaintenanceStatusCode = 503;
+        public const int BanStatusCode = 403;
 
         /// <summary>
         /// Sends data to the route on WebServiceManager.Shared. The complete callback and extraData

@@ -7,8 +7,8 @@ using UnityEngine;
 namespace Pellabex.Senso.Model.Bushido
 {
     /// <summary>
-    /// A mercenary the player owns. Xp counts toward the next level and an upgrade spends it; the
-    /// Xp and soft currency each level asks for come from the rarity of the mercenary's class, whose
+    /// A mercenary the player owns. Xp counts from level 1; the rarity of the mercenary's class
+    /// gives the Xp at which each level starts and the soft currency each upgrade costs, and its
     /// tables end at the last level.
     /// </summary>
     public class UserMercenary : INotifyPropertyChanged
@@ -35,25 +35,32 @@ namespace Pellabex.Senso.Model.Bushido
             get { return CmClass.ClassRarity; }
         }
 
+        /// <summary>
+        /// True at the last level of the rarity's tables.
+        /// </summary>
         public bool IsMaxLevel
         {
-            get { return Level > CmClassRarity.LevelXp.Length; }
+            get { return Level >= CmClassRarity.LevelXps.Length; }
         }
 
         /// <summary>
-        /// Xp gathered toward the next level.
+        /// Xp gained since the current level started.
         /// </summary>
         public uint XpFromCurrentLevel
         {
-            get { return Xp; }
+            get
+            {
+                uint levelStartXp = CmClassRarity.LevelXps[Level - 1];
+                return Xp > levelStartXp ? Xp - levelStartXp : 0;
+            }
         }
 
         /// <summary>
-        /// Xp the next level asks for; 0 at the last level.
+        /// Xp the current level spans, up to the next one; 0 at the last level.
         /// </summary>
         public uint CurrentLevelXp
         {
-            get { return IsMaxLevel ? 0 : CmClassRarity.LevelXp[Level - 1]; }
+            get { return IsMaxLevel ? 0 : CmClassRarity.LevelXps[Level] - CmClassRarity.LevelXps[Level - 1]; }
         }
 
         /// <summary>
@@ -61,16 +68,19 @@ namespace Pellabex.Senso.Model.Bushido
         /// </summary>
         public uint UpgradeSoftCurrencyCost
         {
-            get { return IsMaxLevel ? 0 : CmClassRarity.LevelSoftCurrencyCost[Level - 1]; }
-        }
-
-        public bool IsUpgradable
-        {
-            get { return !IsMaxLevel && Xp >= CurrentLevelXp; }
+            get { return IsMaxLevel ? 0 : CmClassRarity.UpgradeSoftCurrencyCosts[Level - 1]; }
         }
 
         /// <summary>
-        /// Progress toward the next level from 0 to 1; 1 at the last level or once upgradable.
+        /// True once the Xp reaches the start of the next level.
+        /// </summary>
+        public bool IsUpgradable
+        {
+            get { return !IsMaxLevel && Xp >= CmClassRarity.LevelXps[Level]; }
+        }
+
+        /// <summary>
+        /// Progress through the current level from 0 to 1; 1 at the last level or once upgradable.
         /// </summary>
         public float UpgradeNormalizedProgress
         {
@@ -82,7 +92,7 @@ namespace Pellabex.Senso.Model.Bushido
                     return 1f;
                 }
 
-                return Mathf.Clamp01((float) Xp / currentLevelXp);
+                return Mathf.Clamp01((float) XpFromCurrentLevel / currentLevelXp);
             }
         }
 
@@ -96,8 +106,8 @@ namespace Pellabex.Senso.Model.Bushido
         }
 
         /// <summary>
-        /// Raises the level by one and spends the Xp it asked for. At the last level only a warning
-        /// is logged.
+        /// Raises the level by one once the upgrade is paid. Xp counts from level 1, so it stays as
+        /// it is. At the last level only a warning is logged.
         /// </summary>
         public void IncreaseLevel(bool notify)
         {
@@ -107,13 +117,10 @@ namespace Pellabex.Senso.Model.Bushido
                 return;
             }
 
-            uint currentLevelXp = CurrentLevelXp;
-            Xp = Xp > currentLevelXp ? Xp - currentLevelXp : 0;
             Level++;
 
             if (notify)
             {
-                OnPropertyChanged("Xp");
                 OnPropertyChanged("Level");
             }
         }
