@@ -676,7 +676,7 @@ namespace Pellabex.Outpost.Bootstrap
                             AuthUserByPlatformCredentials();
                         } else
                         {
-                            PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "local_user_conflict".ToLocale(), new[] { "option_yes".ToLocale(), "option_no".ToLocale() });
+                            PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "local_user_conflict".ToLocale(), "option_yes".ToLocale(), "option_no".ToLocale());
                             popupView.ExtraData = userAuthResponse;
                             popupView.Closed += OnClosedPopupView;
                             popupView.OptionSelected += LocalUserConflictOnOptionSelected;    
@@ -700,7 +700,7 @@ namespace Pellabex.Outpost.Bootstrap
                                 ProcessUserResponse(userAuthResponse);    
                             } else if (platformUserId != userAuthResponse.PlatformUserId)
                             {
-                                PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "social_platform_conflict".ToLocale(), new[] { "option_yes".ToLocale(), "option_no".ToLocale() });
+                                PopupView popupView = UIManager.ShowErrorPopup("general_error_title".ToLocale(), "social_platform_conflict".ToLocale(), "option_yes".ToLocale(), "option_no".ToLocale());
                                 popupView.ExtraData = userAuthResponse;
                                 popupView.Closed += OnClosedPopupView;
                                 popupView.OptionSelected += PlatformConflictOnOptionSelected;    
