@@ -384,7 +384,7 @@ namespace Pellabex.Parzival.UI
         (
             Locale titleLocale = new Locale(),
             Locale bodyLocale = new Locale(),
-            Locale[] optionLocales = null
+            params Locale[] optionLocales
         )
         {
             // Empty LocaleIds are replaced with the general error text, and a missing option list
@@ -399,7 +399,7 @@ namespace Pellabex.Parzival.UI
                 bodyLocale = new Locale("general_error_body");
             }
 
-            if (optionLocales == null)
+            if (optionLocales == null || optionLocales.Length == 0)
             {
                 optionLocales = new[] { "option_accept".ToLocale() };
             }
