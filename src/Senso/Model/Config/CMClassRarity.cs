@@ -12,5 +12,13 @@ namespace Pellabex.Senso.Model.Config
         public string Id;
         public string NameLocaleId;
         public string RarityColor;
+        /// <summary>
+        /// Mercenary Xp at which each level starts, level 1 first; its length is the last level.
+        /// </summary>
+        public uint[] LevelXps;
+        /// <summary>
+        /// Soft currency each upgrade costs, from level 1 to 2 first.
+        /// </summary>
+        public uint[] UpgradeSoftCurrencyCosts;
     }
 }

@@ -14,6 +14,10 @@ namespace Pellabex.Senso.Model.Config
         public string LocaleId;
         public string AssetId;
         public string PrefabId;
+        /// <summary>
+        /// Seconds the unlock of this crate takes.
+        /// </summary>
+        public int UnlockTime;
         public List<string> ClassRarityIds;
         public CMScaledValue MinSoftCurrency;
         public CMScaledValue MaxSoftCurrency;
