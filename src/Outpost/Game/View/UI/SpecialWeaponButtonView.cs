@@ -13,7 +13,11 @@ namespace Pellabex.Outpost.Game.View.UI
 		Charging,
 		Charged,
 		Active,
-		Flare
+		Flare,
+		// Requests rather than layouts: Consume (the special shot was fired) starts charging again,
+		// Inactive (special fire switched off unused) goes back to the state before Active.
+		Consume,
+		Inactive
 	}
 
 	public class SpecialWeaponButtonView : BaseUIView
@@ -95,6 +99,11 @@ namespace Pellabex.Outpost.Game.View.UI
 
 		public void SwitchState(SpecialWeaponButtonViewState newState)
 		{
+			if (newState == SpecialWeaponButtonViewState.Consume)
+				newState = SpecialWeaponButtonViewState.Charging;
+			if (newState == SpecialWeaponButtonViewState.Inactive)
+				newState = previousState;
+
 			// Repeating the same state is ignored, which also keeps previousState from being
 			// overwritten by it.
 			if (State == newState)
