@@ -19,7 +19,6 @@ using Pellabex.Parzival.Input;
 using Pellabex.Parzival.UI;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
-using Pellabex.Senso.Model.Config.Model;
 using Pellabex.Senso.Model.Net;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Utils;
@@ -161,7 +160,7 @@ namespace Pellabex.Outpost.Game {
 
 			EventManager.Once("OutpostApp.SceneChange", OnAppSceneChange);
 
-			gameUIView.Hide(immediate: false);
+			gameUIView.Hide(animated: true);
 		}
 
 		private void OnAppSceneChange(object source, object data0, object data1) {
@@ -169,7 +168,7 @@ namespace Pellabex.Outpost.Game {
 		}
 
 		private void Init() {
-			GameSceneData gameSceneData = OutpostModel.LoadSceneData;
+			GameSceneData gameSceneData = (GameSceneData)OutpostModel.LoadSceneData;
 			GameMode = gameSceneData.GameMode;
 			GameUserMode = gameSceneData.GameUserMode;
 
@@ -207,7 +206,7 @@ namespace Pellabex.Outpost.Game {
 					break;
 			}
 
-			gameUIView.Show(immediate: false);
+			gameUIView.Show(animated: true);
 			SetState(GameControllerState.Matchmaking);
 		}
 
@@ -252,7 +251,7 @@ namespace Pellabex.Outpost.Game {
 				TeamCount = matchmakingGameConfig.TeamCount,
 				MercenaryCount = matchmakingGameConfig.MercenaryCount,
 				World = new World(matchmakingGameConfig.GameMapName, matchmakingGameConfig.MatchmakingMap,
-					matchmakingGameConfig.TeamCount),
+					matchmakingGameConfig.TeamCount, false, 0),
 				ConfigModel = ConfigManager.ConfigModel,
 				GameMode = GameMode,
 				MaxItemsPerEntity = -1,
@@ -640,7 +639,7 @@ namespace Pellabex.Outpost.Game {
 				position += (mapDraggingCameraTargetPosition + delta / 50f - GameCamera.Instance.TargetPosition) / 5f;
 
 				GameCamera.Instance.UpdateTargetPosition(position);
-				GameCamera.Instance.UpdatePosition(immediate: true);
+				GameCamera.Instance.UpdatePosition(applyDamping: false);
 			}
 		}
 
@@ -822,7 +821,7 @@ namespace Pellabex.Outpost.Game {
 		}
 
 		public void CloseConnection() {
-			if (TatamiClient.State != TatamiClient.TatamiClientState.None) {
+			if (TatamiClient.State != TatamiClientState.Disconnected) {
 				TatamiClient.Close();
 			}
 		}

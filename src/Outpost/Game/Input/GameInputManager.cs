@@ -198,44 +198,44 @@ namespace Pellabex.Outpost.Game.Input
         /// </summary>
         private void ProcessFire()
         {
-            bool touchSupported = Input.touchSupported;
+            bool touchSupported = UnityEngine.Input.touchSupported;
 
             if (!touchSupported)
             {
                 // A press over UI, or one whose ray misses the XZ plane, never sets
                 // mouseButtonDown, so the later Up and Drag for that press are suppressed too.
-                if (Input.GetMouseButtonDown(0))
+                if (UnityEngine.Input.GetMouseButtonDown(0))
                 {
                     Vector3 worldPosition;
-                    if (!UIUtils.IsPointerOverUIObject(Input.mousePosition) && InputUtils.GetXZPlaneInputWorldPosition(Input.mousePosition, out worldPosition))
+                    if (!UIUtils.IsPointerOverUIObject(UnityEngine.Input.mousePosition) && InputUtils.GetXZPlaneInputWorldPosition(UnityEngine.Input.mousePosition, out worldPosition))
                     {
                         mouseButtonDown = true;
 
-                        PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Down, 0, Input.mousePosition, worldPosition);
+                        PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Down, 0, UnityEngine.Input.mousePosition, worldPosition);
                     }
                 }
-                else if (Input.GetMouseButtonUp(0) && mouseButtonDown)
+                else if (UnityEngine.Input.GetMouseButtonUp(0) && mouseButtonDown)
                 {
                     mouseButtonDown = false;
 
                     Vector3 worldPosition;
-                    if (InputUtils.GetXZPlaneInputWorldPosition(Input.mousePosition, out worldPosition))
+                    if (InputUtils.GetXZPlaneInputWorldPosition(UnityEngine.Input.mousePosition, out worldPosition))
                     {
-                        PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Up, 0, Input.mousePosition, worldPosition);
+                        PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Up, 0, UnityEngine.Input.mousePosition, worldPosition);
                     }
                 }
 
                 Vector3 worldPosition2;
                 // Checked after the Down/Up branch, so the frame of a successful press also emits
                 // a Drag right after Down.
-                if (Input.GetMouseButton(0) && mouseButtonDown && InputUtils.GetXZPlaneInputWorldPosition(Input.mousePosition, out worldPosition2))
+                if (UnityEngine.Input.GetMouseButton(0) && mouseButtonDown && InputUtils.GetXZPlaneInputWorldPosition(UnityEngine.Input.mousePosition, out worldPosition2))
                 {
-                    PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Drag, 0, Input.mousePosition, worldPosition2);
+                    PointerUpdate?.Invoke(this, UserControl.Pointer, UserControlState.Drag, 0, UnityEngine.Input.mousePosition, worldPosition2);
                 }
             }
             else
             {
-                foreach (Touch touch in Input.touches)
+                foreach (Touch touch in UnityEngine.Input.touches)
                 {
                     // While an aiming finger is held, every other finger is skipped, including new
                     // Began touches.

@@ -8,7 +8,6 @@ using Pellabex.Senso.Utils;
 using Pellabex.Parzival.UI;
 using System.IO;
 using UnityEngine;
-using Pellabex.Outpost.Game.View.FX;
 
 namespace Pellabex.Outpost.Game.Message {
     /// <summary>

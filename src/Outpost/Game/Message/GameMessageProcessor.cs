@@ -383,7 +383,7 @@ namespace Pellabex.Outpost.Game.Message
 				PopupView popupView = UIManager.ShowErrorPopup(
 					"general_error_title".ToLocale(),
 					"game_result_error_body".ToLocale(),
-					"option_accept".ToLocale()
+					new[] { "option_accept".ToLocale() }
 				);
 
 				// Only a user who is leaving the match exits on popup close or choice; an observer
@@ -567,7 +567,7 @@ namespace Pellabex.Outpost.Game.Message
 				yield return new WaitForSeconds(delay);
 			}
 
-			GameResultPanelView gameResultPanelView = gameUIView.ShowGameResultPanel(gameResultPanelData);
+			GameResultPanelView gameResultPanelView = gameUIView.ShowGameResultPanel(gameResultPanelData, false);
 			gameResultPanelView.Closed += (GameResultPanelView a, bool b) =>
 			{
 				gameController.Exit();
@@ -760,7 +760,7 @@ namespace Pellabex.Outpost.Game.Message
 						UIManager.ShowPopup(
 							"bet_result_title".ToLocale(),
 							userBetResultResponseData.TeamBet ? "bet_result_success_body".ToLocale() : "bet_result_failure_body".ToLocale(),
-							"option_accept".ToLocale()
+							new[] { "option_accept".ToLocale() }
 						);
 					}
 					else

@@ -48,7 +48,7 @@ namespace Pellabex.Outpost.Game.Message
 
 			if (newItem != null)
 			{
-				gameController.ProcessEntityInfo(binaryReader, newItem);
+				gameController.ProcessEntityInfo(binaryReader, newItem, false);
 				game.Shared_SpawnEntity(newItem, 0.2f, 0.2f);
 			}
 		}

@@ -1,6 +1,5 @@
 using Pellabex.Parzival.Event;
 using Pellabex.Senso.Math;
-using Pellabex.Senso.Message;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Physics;

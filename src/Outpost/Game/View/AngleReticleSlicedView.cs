@@ -93,7 +93,7 @@ namespace Pellabex.Outpost.Game.View
             mesh.vertices = vertices;
 
             // Only yaw is applied, so the arc stays flat whatever the object's pitch or roll.
-            Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
+            UnityEngine.Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
         }
 
         public void Disable()
@@ -152,7 +152,7 @@ namespace Pellabex.Outpost.Game.View
 
             if (!initialised)
             {
-                Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
+                UnityEngine.Graphics.DrawMesh(mesh, transform.position, Quaternion.Euler(0, transform.eulerAngles.y, 0), arcMaterial, 0);
                 initialised = true;
             }
         }

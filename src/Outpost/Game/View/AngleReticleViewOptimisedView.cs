@@ -320,7 +320,7 @@ namespace Pellabex.Outpost.Game.View
             mesh.uv = uvs;
             mesh.triangles = triangles;
 
-            Graphics.DrawMesh(mesh, transform.position, transform.rotation, arcMaterial, 0);
+            UnityEngine.Graphics.DrawMesh(mesh, transform.position, transform.rotation, arcMaterial, 0);
         }
 
         /// <summary>

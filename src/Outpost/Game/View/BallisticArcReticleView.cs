@@ -3,7 +3,7 @@ namespace Pellabex.Outpost.Game.View {
 
     /// <summary>
     /// Draws a ribbon mesh along a projectile's parabola plus a flat quad marking the blast area at
-    /// its far end, both re-submitted every frame via Graphics.DrawMesh.
+    /// its far end, both re-submitted every frame via UnityEngine.Graphics.DrawMesh.
     /// </summary>
     public class BallisticArcReticleView : MonoBehaviour, IReticleView {
         [SerializeField]
@@ -72,7 +72,7 @@ namespace Pellabex.Outpost.Game.View {
                 vertices[i * 2 + 1] = new Vector3(width, slice.y, slice.z);
             }
             arcMesh.vertices = vertices;
-            Graphics.DrawMesh(arcMesh, transform.position, transform.rotation, arcMaterial, 0);
+            UnityEngine.Graphics.DrawMesh(arcMesh, transform.position, transform.rotation, arcMaterial, 0);
             // The last vertex holds the arc's end z, so the target quad sits at the landing range
             // along transform.forward.
             DrawTarget(vertices[vertices.Length - 1].z);
@@ -91,7 +91,7 @@ namespace Pellabex.Outpost.Game.View {
 
 
             targetMesh.vertices = targetVerts;
-            Graphics.DrawMesh(targetMesh, transform.position + transform.forward*range, transform.rotation, targetMaterial, 0);
+            UnityEngine.Graphics.DrawMesh(targetMesh, transform.position + transform.forward*range, transform.rotation, targetMaterial, 0);
         }
 
 
@@ -189,8 +189,8 @@ namespace Pellabex.Outpost.Game.View {
             InitTargetMesh();
 
             if (!initialised) {
-                Graphics.DrawMesh(arcMesh, transform.position, transform.rotation, arcMaterial, 0);
-                Graphics.DrawMesh(targetMesh, transform.position + transform.forward * 1f, transform.rotation, targetMaterial, 0);
+                UnityEngine.Graphics.DrawMesh(arcMesh, transform.position, transform.rotation, arcMaterial, 0);
+                UnityEngine.Graphics.DrawMesh(targetMesh, transform.position + transform.forward * 1f, transform.rotation, targetMaterial, 0);
                 initialised = true;
             }
         }

@@ -45,7 +45,7 @@ namespace Pellabex.Outpost.Game.View {
 
         public bool Hidden { get; private set; }
 
-        public virtual void Init(Entity entity, PoolManager poolManager) {
+        public virtual void Init(Entity entity, PoolManager poolManager = null) {
             this.poolManager = poolManager;
 
             // A pooled view that is reused must first unsubscribe from its previous entity, so the

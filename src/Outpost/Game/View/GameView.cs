@@ -9,7 +9,6 @@ using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Parzival.Arrays;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.Scenes;
 using Pellabex.Parzival.UnityObject;
@@ -474,7 +473,7 @@ namespace Pellabex.Outpost.Game.View
             }
         }
 
-        public void ShowUserMercenaryFireHelper(Mercenary mercenary, Vector3 firePosition, FireHelperType fireHelperType)
+        public void ShowUserMercenaryFireHelper(Mercenary mercenary, Vector3 firePosition, FireHelperType fireHelperType = FireHelperType.Primary)
         {
             MercenaryView view = GetEntityView(mercenary) as MercenaryView;
             if (view == null)

@@ -1,8 +1,6 @@
 using UnityEngine;
 
-using Pellabex.Senso.Attributes;
 using Pellabex.Senso.Model;
-using Pellabex.Senso.Cm;
 using Pellabex.Outpost.Graphics;
 
 namespace Pellabex.Outpost.Game.View

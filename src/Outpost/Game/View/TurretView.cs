@@ -7,7 +7,6 @@ using Pellabex.Parzival.UnityObject;
 using Pellabex.Senso;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Senso.Model;
-using Pellabex.Senso.Attributes;
 
 namespace Pellabex.Outpost.Game.View
 {

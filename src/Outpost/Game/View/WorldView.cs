@@ -1,12 +1,7 @@
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Levels;
-using Pellabex.Senso.Event.Reaction;
-using Pellabex.Senso.Event.Response;
 using Pellabex.Senso.Model;
-using Pellabex.Senso.Model.Event;
-using Pellabex.Senso.Model.Utils;
-using Pellabex.Senso.Utilities;
 using UnityEngine;
 
 namespace Pellabex.Outpost.Game.View

@@ -1,9 +1,5 @@
 using com.just.joystick;
 using UnityEngine.UI;
-using Pellabex.Outpost.Model.Parser;
-using Pellabex.Outpost.Sound;
-using Pellabex.Parzival.DesignPattern.GoF;
-using Pellabex.Parzival.Log;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;

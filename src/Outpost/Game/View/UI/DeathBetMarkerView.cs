@@ -1,11 +1,5 @@
 using Pellabex.Outpost.Model;
-using Pellabex.Outpost.Model.Probability;
-using Pellabex.Outpost.Sound;
-using Pellabex.Outpost.Tween;
-using Pellabex.Parzival.AssetBundle;
 using Pellabex.Parzival.Date;
-using Pellabex.Parzival.DesignPattern.GoF;
-using Pellabex.Parzival.Log;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Time;
 using Pellabex.Utils;

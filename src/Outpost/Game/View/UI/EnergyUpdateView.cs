@@ -1,6 +1,5 @@
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Parzival.DesignPattern.GoF;
 using Pellabex.Parzival.UI.View;
 using UnityEngine;
 using UnityEngine.Assertions;

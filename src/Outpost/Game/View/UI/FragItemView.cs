@@ -1,7 +1,5 @@
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Parzival.AssetBundle;
-using Pellabex.Parzival.Resources;
 using Pellabex.Utils;
 using TMPro;
 using UnityEngine;

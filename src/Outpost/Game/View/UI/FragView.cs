@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using Pellabex.Outpost.Pooling;
-using Pellabex.Parzival.Log;
-using Pellabex.Parzival.Resources;
 using Pellabex.Parzival.UnityObject;
 using UnityEngine;
 using UnityEngine.Assertions;

@@ -1,16 +1,12 @@
 using Pellabex.Outpost.Model.Game;
 using Pellabex.Outpost.UI.View;
-using Pellabex.Outpost.UI.View.Inputs;
-using Pellabex.Outpost.View.Game.Effects;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
-using Pellabex.Senso.Events.Game;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
-using Pellabex.Senso.Strategy;
 using JetBrains.Annotations;
 using UnityEngine;
 using UnityEngine.UI;

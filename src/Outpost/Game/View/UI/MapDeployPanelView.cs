@@ -3,7 +3,6 @@ using System.IO;
 using Pellabex.Outpost.Model.Net;
 using Pellabex.Outpost.Net;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.UI.Behaviour.Click;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
 using Pellabex.Senso.Math;

@@ -1,4 +1,3 @@
-using Pellabex.Outpost.Game.Entities;
 using Pellabex.Parzival.UI.View;
 using JetBrains.Annotations;
 using UnityEngine;

@@ -6,7 +6,6 @@ using Pellabex.Parzival.Time;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.View;
 using Pellabex.Parzival.UnityObject;
-using Pellabex.Senso.Model.Event;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

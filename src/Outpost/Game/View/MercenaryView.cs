@@ -1,0 +1,309 @@
+using System.Collections.Generic;
+using Pellabex.Outpost.Game.View.UI;
+using Pellabex.Outpost.Graphics;
+using Pellabex.Outpost.Pooling;
+using Pellabex.Outpost.Utils;
+using Pellabex.Parzival.Assets;
+using Pellabex.Parzival.Pooling;
+using Pellabex.Parzival.UnityObject;
+using Pellabex.Senso.Model;
+using Pellabex.Senso.Model.Config;
+using UnityEngine;
+
+namespace Pellabex.Outpost.Game.View
+{
+    /// <summary>
+    /// View of a mercenary, made from the Prefabs/Battle/MercenaryContainer prefab rather than a
+    /// pool. The class model (CMClass.PrefabId) and its weapons go under the asset container, whose
+    /// object follows the view's Show/Hide. Fire helpers are kept per FireHelperType under the
+    /// reticle container; damage, heal and shield impacts trigger the container's effects.
+    /// </summary>
+    public class MercenaryView : EntityView
+    {
+        [SerializeField] private Transform assetContainer;
+        [SerializeField] private ReticleContainerView reticleContainerView;
+
+        /// <summary>
+        /// Indexed by FireHelperType: primary, special, flare.
+        /// </summary>
+        [SerializeField] private GameObject[] fireHelperGameObjects;
+
+        [SerializeField] private VfxTrigger damageVfxTrigger;
+        [SerializeField] private VfxTrigger healVfxTrigger;
+        [SerializeField] private VfxTrigger shieldImpactVfxTrigger;
+
+        private global::Pellabex.Senso.Model.Game game;
+        private GameObject assetGameObject;
+        private Animator animator;
+        private List<GameObject> weaponGameObjects = new List<GameObject>();
+
+        /// <summary>
+        /// Shields of the weapons this mercenary is firing, e.g. a deployed shield.
+        /// </summary>
+        private readonly Dictionary<Weapon, ShieldView> shieldViews = new Dictionary<Weapon, ShieldView>();
+
+        public Mercenary Mercenary { get; private set; }
+
+        public bool IsUserMercenaryView => GameController.Instance.IsUserMercenary(Mercenary);
+
+        public bool HasDeathBet { get; private set; }
+        public string DeathBetUserName { get; private set; }
+        public byte DeathBetTeamIndex { get; private set; }
+
+        public FireHelperType FireHelperType { get; private set; }
+        public bool FireHelperVisible { get; private set; }
+        public float FireAngle { get; private set; }
+        public GameResult GameResult { get; private set; }
+
+        public void InitMercenary(Mercenary mercenary, global::Pellabex.Senso.Model.Game game)
+        {
+            this.game = game;
+            Mercenary = mercenary;
+
+            assetGameObject = CreateAssetRaw(mercenary.CmClass.PrefabId, assetContainer, false);
+            animator = assetGameObject.GetComponent<Animator>();
+            weaponGameObjects = CreateWeapons(mercenary.CmClass.Weapon, assetGameObject, mercenary.CmClass.Handedness);
+
+            Mercenary.Respawned += MercenaryOnRespawned;
+
+            HideFireHelper();
+            Init(mercenary, null);
+        }
+
+        private void MercenaryOnRespawned(Mercenary mercenary)
+        {
+            Show();
+        }
+
+        public override void Show()
+        {
+            base.Show();
+            assetContainer.gameObject.SetActive(true);
+        }
+
+        public override void Hide()
+        {
+            base.Hide();
+            assetContainer.gameObject.SetActive(false);
+            HideFireHelper();
+        }
+
+        /// <summary>
+        /// Turns the helper of the given type towards the world position and shows only that one.
+        /// </summary>
+        public void ShowFireHelper(Vector3 position, FireHelperType fireHelperType)
+        {
+            FireHelperType = fireHelperType;
+            FireHelperVisible = true;
+
+            Vector3 offset = position - transform.position;
+            // Unity's yaw: 0 faces +z, 90 faces +x.
+            reticleContainerView.SetAngle(Mathf.Atan2(offset.x, offset.z) * Mathf.Rad2Deg);
+            reticleContainerView.Enable();
+
+            for (int i = 0; i < fireHelperGameObjects.Length; i++)
+            {
+                fireHelperGameObjects[i].SetActive(i == (int) fireHelperType);
+            }
+        }
+
+        public void HideFireHelper()
+        {
+            FireHelperVisible = false;
+            reticleContainerView.Disable();
+        }
+
+        /// <summary>
+        /// angle is the server's fire angle; the primary weapon plays shoot_1, the special shoot_2.
+        /// </summary>
+        public void PlayFireAnimation(float angle, bool isPrimaryFire)
+        {
+            FireAngle = angle;
+            animator.SetTrigger(isPrimaryFire ? AnimatorParameters.Shoot1 : AnimatorParameters.Shoot2);
+        }
+
+        public void ProcessGameEnd(GameResult gameResult)
+        {
+            GameResult = gameResult;
+
+            switch (gameResult)
+            {
+                case GameResult.Win:
+                    animator.SetTrigger(AnimatorParameters.Victory);
+                    break;
+                case GameResult.Lose:
+                    animator.SetTrigger(AnimatorParameters.Defeat);
+                    break;
+            }
+        }
+
+        /// <summary>
+        /// A floating number above the mercenary, e.g. -25 for a hit of 25.
+        /// </summary>
+        public void ShowEnergyUpdateView(int value)
+        {
+            var energyUpdateView = OutpostGameObjectPoolManager.Instance.Get<EnergyUpdateView>() as EnergyUpdateView;
+            energyUpdateView.transform.SetParent(GameUIView.Instance.EntityStatusContainerRectTransform, false);
+            energyUpdateView.GetComponent<RectTransform>().anchoredPosition = AnchoredPosition;
+            energyUpdateView.Init(energyUpdateView.gameObject.name, null, value, false);
+        }
+
+        public void ShowDamage()
+        {
+            damageVfxTrigger.Trigger();
+        }
+
+        public void ShowHeal()
+        {
+            healVfxTrigger.Trigger();
+        }
+
+        public void ImpactShield()
+        {
+            shieldImpactVfxTrigger.Trigger();
+
+            foreach (ShieldView shieldView in shieldViews.Values)
+            {
+                shieldView.ImpactShield();
+            }
+        }
+
+        /// <summary>
+        /// Leaves a pooled death effect where the mercenary fell and hides the view until the
+        /// mercenary respawns.
+        /// </summary>
+        public void ProcessDead()
+        {
+            var mercenaryDeathView = OutpostGameObjectPoolManager.Instance.Get<MercenaryDeathView>() as MercenaryDeathView;
+            mercenaryDeathView.Init(transform.position);
+
+            Hide();
+        }
+
+        /// <summary>
+        /// Shield weapons get their shield from the pool named by the weapon's prefab id; other
+        /// weapons have no lasting effect on the mercenary.
+        /// </summary>
+        public void CreateVisualEffect(Weapon weapon)
+        {
+            if (!weapon.CmWeapon.Shield || shieldViews.ContainsKey(weapon))
+            {
+                return;
+            }
+
+            PoolManager poolManager = PoolingManager.GetPoolManager(weapon.CmWeapon.PrefabId);
+            if (poolManager == null)
+            {
+                Debug.LogWarning($"[MercenaryView.CreateVisualEffect] missing prefab {weapon.CmWeapon.PrefabId}");
+                return;
+            }
+
+            var shieldView = poolManager.Get() as ShieldView;
+            shieldView.transform.SetParent(transform, false);
+            shieldView.Init(weapon, poolManager, transform.rotation);
+            shieldView.Show();
+            shieldViews.Add(weapon, shieldView);
+        }
+
+        public void RemoveVisualEffect(Weapon weapon)
+        {
+            if (!shieldViews.TryGetValue(weapon, out ShieldView shieldView))
+            {
+                return;
+            }
+
+            shieldViews.Remove(weapon);
+            shieldView.DestroyShield();
+        }
+
+        public void ShowDeathBetMarker(string userName, byte teamIndex)
+        {
+            HasDeathBet = true;
+            DeathBetUserName = userName;
+            DeathBetTeamIndex = teamIndex;
+        }
+
+        public void HideDeathBetMarker()
+        {
+            HasDeathBet = false;
+            DeathBetUserName = null;
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+
+            if (Mercenary != null)
+            {
+                Mercenary.Respawned -= MercenaryOnRespawned;
+            }
+
+            foreach (ShieldView shieldView in shieldViews.Values)
+            {
+                shieldView.ReturnToPool();
+            }
+
+            shieldViews.Clear();
+        }
+
+        /// <summary>
+        /// The class model as an object of its own, under parent. The model is looked up in the
+        /// loaded assets, then in Resources; with neither, a bare object with an Animator stands in
+        /// for it.
+        /// </summary>
+        public static GameObject CreateAssetRaw(string prefabId, Transform parent, bool worldPositionStays)
+        {
+            GameObject prefab = UnityObjectUtils.LoadPrefab<GameObject>(prefabId);
+            if (prefab != null)
+            {
+                return UnityObjectUtils.InstantiateGameObject(prefab, prefabId, parent, worldPositionStays);
+            }
+
+            var go = new GameObject(prefabId);
+            go.AddComponent<Animator>();
+            go.transform.SetParent(parent, worldPositionStays);
+            return go;
+        }
+
+        /// <summary>
+        /// The animator of the class's secondary model ("{prefabId}_secondary"), which plays the
+        /// special animations; null for classes without one.
+        /// </summary>
+        public static Animator CreateSecondaryAnimator(string prefabId, Transform parent)
+        {
+            string secondaryPrefabId = $"{prefabId}_secondary";
+            if (!AssetManager.HasObject<GameObject>(secondaryPrefabId))
+            {
+                return null;
+            }
+
+            GameObject go = UnityObjectUtils.InstantiateGameObject(AssetManager.GetObject<GameObject>(secondaryPrefabId),
+                secondaryPrefabId, parent, false);
+            return go.GetComponent<Animator>();
+        }
+
+        /// <summary>
+        /// The weapon models held by the mercenary model: one, or one per hand when handedness is 2.
+        /// Loaded from the weapons bundle like WeaponPoolFactory; none when the weapon has no model.
+        /// </summary>
+        public static List<GameObject> CreateWeapons(CMWeapon cmWeapon, GameObject mercenary, int handedness)
+        {
+            var weapons = new List<GameObject>();
+
+            GameObject prefab = AssetManager.LoadFromBundleAndPath("weapons", WeaponsPathUtils.WeaponFBXPath(cmWeapon.PrefabId))
+                                ?? AssetManager.LoadFromBundleAndPath("weapons", WeaponsPathUtils.WeaponPrefabPath(cmWeapon.PrefabId));
+            if (prefab == null)
+            {
+                return weapons;
+            }
+
+            int count = handedness == 2 ? 2 : 1;
+            for (int i = 0; i < count; i++)
+            {
+                weapons.Add(UnityObjectUtils.InstantiateGameObject(prefab, cmWeapon.PrefabId, mercenary.transform, false));
+            }
+
+            return weapons;
+        }
+    }
+}
