@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using BestHTTP;
-using Pellabex.Pellabex.Analytics;
+using Pellabex.Analytics;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Net;
@@ -852,7 +852,7 @@ namespace Pellabex.Outpost.Bootstrap
             string platform_id = PlatformUtils.PlatformId;
             string device_uid = SystemInfo.deviceUniqueIdentifier;
             uint version = (uint) ConfigManager.AdminModel.Version;
-            int lang = LocalisationManager.CurrentLanguageId;
+            string lang = LocalisationManager.CurrentLanguageId;
             // Only whole hours are kept. A +5:30 zone sends 5, and a -3:30 zone sends -3.
             int tzOffset = TimeZone.CurrentTimeZone.GetUtcOffset(DateTime.Now).Hours;
             var userCreateRequest = new UserCreateRequest(platform_user_id, platform_user_name, platform_id,
