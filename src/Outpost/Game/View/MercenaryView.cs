@@ -6,6 +6,7 @@ using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.UnityObject;
+using Pellabex.Parzival.Vfx;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 using UnityEngine;
