@@ -1,13 +1,10 @@
 namespace Pellabex.Outpost.Game.View
 {
     /// <summary>
-    /// An aim helper drawn on the ground around a mercenary; MercenaryView turns the one of the
-    /// current fire helper type on and the others off.
+    /// Marks an aim helper drawn on the ground around a mercenary (straight, angle or ballistic
+    /// arc). No caller reaches a reticle through this interface yet, so it names no members.
     /// </summary>
     public interface IReticleView
     {
-        void Enable();
-
-        void Disable();
     }
 }
