@@ -16,6 +16,7 @@ using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Model.Net;
 using UnityEngine;
+using SerializationUtils = Pellabex.Senso.Model.SerializationUtils;
 
 namespace Pellabex.Outpost.Game
 {
@@ -132,7 +133,7 @@ namespace Pellabex.Outpost.Game
                 tatamiClient.MessageReceived += TatamiClientOnMessageReceived;
                 tatamiClient.AuthenticationResult += TatamiClientOnAuthenticationResult;
 
-                tatamiClient.Connect(gameServerResponse.HostIPV4, gameServerResponse.TcpPort, gameServerResponse.UdpPort);
+                tatamiClient.Connect(gameServerResponse.HostIPV4, (int) gameServerResponse.TcpPort, (int) gameServerResponse.UdpPort);
             }
             else
             {
