@@ -1,4 +1,4 @@
-// Stand-in for the game's web service: the model (data/model.json) as served by model/{Version}.
+// Stand-in for the game's web service: the model (data/model.json) served by model/{Version}, and its look-ups.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,71 +8,20 @@ using System.Text.Json.Nodes;
 namespace Pellabex.Server
 {
     /// <summary>
-    /// The data file names its references by id (WeaponId, ProjectileId, ...). The served body keeps
-    /// those ids and also carries each referenced object in the field without the "Id" suffix
-    /// (Weapon, Projectile, ...), so the game's model reads either form.
+    /// Served as it is written: references are ids (WeaponId, ProjectileId, ...) that the game's
+    /// ConfigModel.PostProcess resolves. Arenas also name their maps (MatchmakingMap, SupplyMap,
+    /// SurvivalMap) for the game server's LevelInfo.
     /// </summary>
     public class ModelData
     {
-        private static readonly Dictionary<string, string> ReferenceCollections = new Dictionary<string, string>
-        {
-            { "Weapon", "Weapons" },
-            { "SpecialWeapon", "Weapons" },
-            { "DeployWeapon", "Weapons" },
-            { "Projectile", "Projectiles" },
-            { "Explosion", "Explosions" },
-            { "OwnerEffect", "Effects" },
-            { "TeamEffect", "Effects" },
-            { "EnemyEffect", "Effects" },
-            { "ExpireEffect", "Effects" },
-            { "TriggerEffect", "Effects" },
-            { "DamageEffect", "Effects" },
-            { "SpecialDamageEffect", "Effects" },
-            { "ClassRarity", "ClassRarities" },
-        };
-
         private readonly JsonObject raw;
 
         public string Json { get; }
 
         public ModelData(string path)
         {
-            raw = JsonNode.Parse(File.ReadAllText(path)).AsObject();
-            JsonObject served = raw.DeepClone().AsObject();
-            foreach (var collection in served.ToList())
-            {
-                if (collection.Value is JsonArray array)
-                {
-                    foreach (JsonNode item in array)
-                    {
-                        Expand(item, 0);
-                    }
-                }
-            }
-            Json = served.ToJsonString();
-        }
-
-        private void Expand(JsonNode node, int depth)
-        {
-            if (!(node is JsonObject obj) || depth > 8)
-            {
-                return;
-            }
-
-            foreach (var field in obj.ToList())
-            {
-                if (field.Key.EndsWith("Id") && field.Value is JsonValue value && value.TryGetValue(out string id) && id.Length > 0
-                    && ReferenceCollections.TryGetValue(field.Key.Substring(0, field.Key.Length - 2), out string collection))
-                {
-                    JsonObject target = Find(collection, id);
-                    if (target != null)
-                    {
-                        JsonObject copy = target.DeepClone().AsObject();
-                        Expand(copy, depth + 1);
-                        obj[field.Key.Substring(0, field.Key.Length - 2)] = copy;
-                    }
-                }
-            }
+            Json = File.ReadAllText(path);
+            raw = JsonNode.Parse(Json).AsObject();
         }
 
         public JsonObject Find(string collection, string id)
@@ -106,7 +55,7 @@ namespace Pellabex.Server
         }
 
         /// <summary>
-        /// A value scaled by arena: Base + Increment * arenaIndex.
+        /// A value scaled by arena (CMScaledValue): Base + PerArena * arenaIndex.
         /// </summary>
         public static uint Scaled(JsonNode value, uint arenaIndex)
         {
@@ -114,7 +63,7 @@ namespace Pellabex.Server
             {
                 return 0;
             }
-            return (uint)Math.Max(0, (double)value["Base"] + (double)value["Increment"] * arenaIndex);
+            return (uint)Math.Max(0, (double)value["Base"] + (double)value["PerArena"] * arenaIndex);
         }
 
         /// <summary>

@@ -158,11 +158,11 @@ namespace Pellabex.Server
         }
 
         /// <summary>
-        /// One hard currency a started minute, at least one.
+        /// One hard currency for each started 600 seconds left, as the game's Reward counts it.
         /// </summary>
         public uint ForceCost(UserAuthResponse player, uint id)
         {
-            return (uint)Math.Max(1, Math.Ceiling(RemainingSeconds(FindReward(player, id)) / 60));
+            return (uint)Math.Ceiling(RemainingSeconds(FindReward(player, id)) / 600);
         }
 
         public RewardForceResponse Force(UserAuthResponse player, uint id)
