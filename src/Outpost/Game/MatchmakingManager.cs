@@ -16,7 +16,6 @@ using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
 using Pellabex.Senso.Model.Net;
 using UnityEngine;
-using SerializationUtils = Pellabex.Senso.Model.SerializationUtils;
 
 namespace Pellabex.Outpost.Game
 {

@@ -6,6 +6,6 @@ namespace Pellabex.Outpost.Model.Persistence
     /// </summary>
     public static class OutpostModel
     {
-        public static dynamic LoadSceneData { get; set; }
+        public static ISceneData LoadSceneData { get; set; }
     }
 }
