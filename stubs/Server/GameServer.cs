@@ -6,30 +6,10 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using Pellabex.Outpost.Model.Net;
 
 namespace Pellabex.Server
 {
-    /// <summary>
-    /// Codes of the client's messages, as the game's TatamiMessage writes them
-    /// (Pellabex.Outpost.Model.Net.ClientMessageCode).
-    /// </summary>
-    public enum ClientMessageCode : ushort
-    {
-        AuthRequest = 1,
-        MatchmakingRequest = 2,
-        Ready = 3,
-        Ping = 4,
-        Pong = 5,
-        UserControlUpdate = 6,
-        UserJoystickControlUpdate = 7,
-        UserInputFireUpdate = 8,
-        UserInputFire = 9,
-        CameraTargetPosition = 10,
-        DeploymentPosition = 11,
-        DeathBet = 12,
-        TeamBet = 13
-    }
-
     /// <summary>
     /// TCP messages travel in Verso's framing: a 4-byte little-endian payload length, then the
     /// payload. Each connection gets a handshake token over TCP; the token coming back as a UDP

@@ -6,28 +6,6 @@ using Pellabex.Senso.Model.Net;
 namespace Pellabex.Outpost.Model.Net
 {
     /// <summary>
-    /// Codes of the messages the client sends to the game server. The server answers a Ping with a
-    /// reliable message of type 5 (TatamiClient), so Ping and Pong sit at 4 and 5 as in the server's
-    /// own codes.
-    /// </summary>
-    public enum ClientMessageCode : ushort
-    {
-        AuthRequest = 1,
-        MatchmakingRequest = 2,
-        Ready = 3,
-        Ping = 4,
-        Pong = 5,
-        UserControlUpdate = 6,
-        UserJoystickControlUpdate = 7,
-        UserInputFireUpdate = 8,
-        UserInputFire = 9,
-        CameraTargetPosition = 10,
-        DeploymentPosition = 11,
-        DeathBet = 12,
-        TeamBet = 13
-    }
-
-    /// <summary>
     /// Builds the client-to-server messages. Each one is a reliable batch of a single message, in
     /// the layout the client itself reads: byte 0x01, byte count (1), ushort code, then the payload
     /// written with BinaryWriter (little-endian; strings length-prefixed UTF-8; bools one byte;
