@@ -1,31 +1,41 @@
 using Pellabex.Outpost;
 using Pellabex.Outpost.Model;
+using Pellabex.Parzival.UI.Components;
 using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.App
 {
-    public class BootstrapTests : EngineTest
+    public class BootstrapTests : AppTest
     {
         [Fact]
         public void StartCreatesTheUserThenSignsInByIdOnTheNextStart()
         {
             using var server = new ServerStandIn();
-            PlayerPrefs.DeleteKey("user_id");
-            PlayerPrefs.DeleteKey("user_uid");
-            server.UseForGame();
-            var app = Player.Program.BuildMainScene();
-
-            Assert.True(FrameLoop.RunUntil(() => app.Bootstrapped, 30));
+            StartApp(server);
             var userId = PlayerPrefs.GetInt("user_id");
             Assert.True(userId > 0);
             Assert.Equal((uint)userId, AppUser.Instance.Id);
 
-            FrameLoop.Reset();
-            server.UseForGame();
-            app = Player.Program.BuildMainScene();
-            Assert.True(FrameLoop.RunUntil(() => app.Bootstrapped, 30));
+            RestartApp(server);
             Assert.Equal((uint)userId, AppUser.Instance.Id);
+            AssertNoException();
+        }
+
+        [Fact]
+        public void AConfigErrorOpensTheErrorPopupWhoseOptionRunsTheStepAgain()
+        {
+            using var server = new ServerStandIn("config/*=500x1");
+            server.UseForGame();
+            var app = Player.Program.BuildMainScene();
+            PopupView popup = null;
+            RunUntil(() => (popup = Find<PopupView>()) != null, "no error popup");
+            Assert.False(app.Bootstrapped);
+
+            Click(popup.transform.Find("Options/Option0").GetComponent<UnityEngine.UI.Button>());
+            RunUntil(() => app.Bootstrapped, "the retried bootstrap did not complete");
+            Assert.NotNull(AppUser.Instance);
+            AssertNoException();
         }
     }
 }

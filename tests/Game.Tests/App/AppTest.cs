@@ -1,0 +1,129 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Pellabex.Outpost;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.App
+{
+    /// <summary>Each app test is a new launch of the program on a device with no saved user: the static state of the
+    /// game and library code is as the program starts with it, and the app's PlayerPrefs keys are gone. Exceptions
+    /// logged by the frame loop are collected.</summary>
+    public abstract class AppTest : EngineTest
+    {
+        private static readonly string[] SavedKeys =
+        {
+            "platform_user_id", "platform_user_name", "user_id", "user_uid", "notifications_enabled",
+            "last_notification_request", "selected_user_mercenary_class_id", "use_secondary_joystick",
+        };
+
+        private static List<(FieldInfo Field, object Value)> launchValues;
+        private static List<IEnumerable> launchEmptyCollections;
+        private readonly StringWriter errorLog = new StringWriter();
+        private readonly TextWriter consoleError = Console.Error;
+
+        protected AppTest()
+        {
+            Console.SetError(errorLog);
+            NewLaunch();
+            foreach (var key in SavedKeys)
+            {
+                PlayerPrefs.DeleteKey(key);
+            }
+        }
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            Console.SetError(consoleError);
+        }
+
+        /// <summary>Warnings, errors and exceptions logged so far.</summary>
+        protected string ErrorLog => errorLog.ToString();
+
+        protected void AssertNoException() => Assert.DoesNotContain("[Exception]", ErrorLog);
+
+        [ModuleInitializer]
+        internal static void RecordLaunchState()
+        {
+            launchValues = new List<(FieldInfo, object)>();
+            launchEmptyCollections = new List<IEnumerable>();
+            var assemblies = new[] { typeof(OutpostApp).Assembly, typeof(BestHTTP.HTTPRequest).Assembly };
+            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsLiteral)
+                    {
+                        continue;
+                    }
+                    var value = field.GetValue(null);
+                    if (!field.IsInitOnly)
+                    {
+                        launchValues.Add((field, value));
+                    }
+                    else if (value is IEnumerable collection && !(value is Array) && !collection.GetEnumerator().MoveNext())
+                    {
+                        launchEmptyCollections.Add(collection);
+                    }
+                }
+            }
+        }
+
+        /// <summary>What a new start of the program gives: static fields and events back to their values at launch,
+        /// collections that started empty emptied.</summary>
+        protected static void NewLaunch()
+        {
+            foreach (var (field, value) in launchValues)
+            {
+                field.SetValue(null, value);
+            }
+            foreach (var collection in launchEmptyCollections)
+            {
+                collection.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(collection, null);
+            }
+        }
+
+        /// <summary>The Player's Main scene against the server, run until the bootstrap completes.</summary>
+        protected static OutpostApp StartApp(ServerStandIn server)
+        {
+            server.UseForGame();
+            var app = Player.Program.BuildMainScene();
+            Assert.True(FrameLoop.RunUntil(() => app.Bootstrapped, 30), "bootstrap did not complete");
+            return app;
+        }
+
+        /// <summary>Quits the program and starts it again on the same device (PlayerPrefs kept).</summary>
+        protected static OutpostApp RestartApp(ServerStandIn server)
+        {
+            Application.Quit();
+            FrameLoop.Reset();
+            NewLaunch();
+            return StartApp(server);
+        }
+
+        /// <summary>A player's tap on the button.</summary>
+        protected static void Click(Button button)
+        {
+            button.OnPointerClick(new PointerEventData(EventSystem.current));
+        }
+
+        protected static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+
+        protected static Transform Child(Component root, string path) => root.transform.Find(path);
+
+        /// <summary>Runs frames until the condition holds, a few seconds at most.</summary>
+        protected static void RunUntil(Func<bool> condition, string what)
+        {
+            Assert.True(FrameLoop.RunUntil(condition, 10), what);
+        }
+    }
+}
