@@ -49,7 +49,7 @@ namespace Game.Tests.App
         /// <summary>Warnings, errors and exceptions logged so far.</summary>
         protected string ErrorLog => errorLog.ToString();
 
-        protected void AssertNoException() => Assert.DoesNotContain("[Exception]", ErrorLog);
+        protected void AssertNoException() => Assert.False(ErrorLog.Contains("[Exception]"), ErrorLog);
 
         [ModuleInitializer]
         internal static void RecordLaunchState()
@@ -92,17 +92,22 @@ namespace Game.Tests.App
             }
         }
 
-        /// <summary>The Player's Main scene against the server, run until the bootstrap completes.</summary>
-        protected static OutpostApp StartApp(ServerStandIn server)
+        /// <summary>The Player's Main scene against the server, run until the bootstrap completes; with the menu, the
+        /// scene also holds OutpostView and its panels.</summary>
+        protected OutpostApp StartApp(ServerStandIn server, bool withMenu = false)
         {
             server.UseForGame();
             var app = Player.Program.BuildMainScene();
-            Assert.True(FrameLoop.RunUntil(() => app.Bootstrapped, 30), "bootstrap did not complete");
+            if (withMenu)
+            {
+                SceneViews.BuildOutpostView();
+            }
+            RunUntil(() => app.Bootstrapped, "bootstrap did not complete");
             return app;
         }
 
         /// <summary>Quits the program and starts it again on the same device (PlayerPrefs kept).</summary>
-        protected static OutpostApp RestartApp(ServerStandIn server)
+        protected OutpostApp RestartApp(ServerStandIn server)
         {
             Application.Quit();
             FrameLoop.Reset();
@@ -121,9 +126,9 @@ namespace Game.Tests.App
         protected static Transform Child(Component root, string path) => root.transform.Find(path);
 
         /// <summary>Runs frames until the condition holds, a few seconds at most.</summary>
-        protected static void RunUntil(Func<bool> condition, string what)
+        protected void RunUntil(Func<bool> condition, string what)
         {
-            Assert.True(FrameLoop.RunUntil(condition, 10), what);
+            Assert.True(FrameLoop.RunUntil(condition, 10), what + "\n" + ErrorLog);
         }
     }
 }
