@@ -6,6 +6,10 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Pellabex.Outpost;
+using Pellabex.Parzival.Assets;
+using Pellabex.Parzival.Localisation;
+using Pellabex.Parzival.UI.Components;
+using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -101,9 +105,24 @@ namespace Game.Tests.App
             if (withMenu)
             {
                 SceneViews.BuildOutpostView();
+                CacheBundleModels();
             }
             RunUntil(() => app.Bootstrapped, "bootstrap did not complete");
             return app;
+        }
+
+        /// <summary>The server serves no asset bundle, so the reward models its bundle holds (looked up in AssetManager by
+        /// the rewards' PrefabId) are put in AssetManager's cache as blank objects, as the bundle step would.</summary>
+        private static void CacheBundleModels()
+        {
+            var holder = new GameObject("Bundle");
+            holder.SetActive(false);
+            foreach (var prefabId in new[] { "reward_default", "reward_free", "reward_key" })
+            {
+                var model = new GameObject(prefabId);
+                model.transform.SetParent(holder.transform, false);
+                AssetManager.CacheObject(prefabId, model);
+            }
         }
 
         /// <summary>Quits the program and starts it again on the same device (PlayerPrefs kept).</summary>
@@ -122,6 +141,22 @@ namespace Game.Tests.App
         }
 
         protected static T Find<T>() where T : Object => Object.FindObjectOfType<T>();
+
+        /// <summary>The open popup whose title shows the given locale, once one opens.</summary>
+        protected PopupView Popup(string titleLocaleId)
+        {
+            PopupView popup = null;
+            RunUntil(() => (popup = Object.FindObjectsOfType<PopupView>().FirstOrDefault(p =>
+                p.transform.Find("Title").GetComponent<TMP_Text>().text == LocalisationManager.GetLocale(titleLocaleId))) != null,
+                "no popup " + titleLocaleId);
+            return popup;
+        }
+
+        /// <summary>A player's tap on the popup's option button (0-based, as the prefab numbers them).</summary>
+        protected static void ChooseOption(PopupView popup, int index)
+        {
+            Click(popup.transform.Find("Options/Option" + index).GetComponent<Button>());
+        }
 
         protected static Transform Child(Component root, string path) => root.transform.Find(path);
 

@@ -28,11 +28,10 @@ namespace Game.Tests.App
             using var server = new ServerStandIn("config/*=500x1");
             server.UseForGame();
             var app = Player.Program.BuildMainScene();
-            PopupView popup = null;
-            RunUntil(() => (popup = Find<PopupView>()) != null, "no error popup");
+            var popup = Popup("general_error_title");
             Assert.False(app.Bootstrapped);
 
-            Click(popup.transform.Find("Options/Option0").GetComponent<UnityEngine.UI.Button>());
+            ChooseOption(popup, 0);
             RunUntil(() => app.Bootstrapped, "the retried bootstrap did not complete");
             Assert.NotNull(AppUser.Instance);
             AssertNoException();
