@@ -112,7 +112,8 @@ namespace Game.Tests.App
         }
 
         /// <summary>The server serves no asset bundle, so the reward models its bundle holds (looked up in AssetManager by
-        /// the rewards' PrefabId) are put in AssetManager's cache as blank objects, as the bundle step would.</summary>
+        /// the rewards' PrefabId, an Animator at the root) are put in AssetManager's cache as blank objects, as the bundle
+        /// step would.</summary>
         private static void CacheBundleModels()
         {
             var holder = new GameObject("Bundle");
@@ -121,6 +122,7 @@ namespace Game.Tests.App
             {
                 var model = new GameObject(prefabId);
                 model.transform.SetParent(holder.transform, false);
+                model.AddComponent<Animator>();
                 AssetManager.CacheObject(prefabId, model);
             }
         }

@@ -1,7 +1,11 @@
 using System.Linq;
 using Pellabex.Outpost.Model;
+using Pellabex.Outpost.Rewards;
+using Pellabex.Parzival.Localisation;
+using Pellabex.Senso.Model.Net;
 using Pellabex.Outpost.UI.View.Rewards;
 using Pellabex.Parzival.UI.Components;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -40,6 +44,76 @@ namespace Game.Tests.App
             RunUntil(() => !AppUser.Instance.RewardMap.ContainsKey(reward.Id), "the reward was not forced");
             Assert.NotNull(Find<RewardOpenPanelView>());
             Assert.DoesNotContain(DefaultRewardViews(), v => v.Reward == reward);
+            AssertNoException();
+        }
+    
+
+        [Fact]
+        public void AnUnlockedDefaultRewardOpensAndTheRevealShowsItsContentCardByCard()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var view = DefaultRewardViews()[1];
+            Assert.Equal(RewardState.Unlocked, view.Reward.State);
+            RewardContentData content = null;
+            RewardManager.RewardOpen += (response, reward) => content = response.RewardContent;
+
+            view.ButtonClick();
+            RewardOpenPanelView reveal = null;
+            RunUntil(() => (reveal = Find<RewardOpenPanelView>()) != null, "no reveal");
+            var name = reveal.transform.Find("Card/Name").GetComponent<TMP_Text>();
+            var close = reveal.transform.Find("CloseButton").gameObject;
+            FrameLoop.Tick(16);
+            Assert.Equal(content.SoftCurrency.ToString(), name.text);
+            Assert.False(close.activeSelf);
+
+            var background = reveal.transform.Find("Background").GetComponent<Button>();
+            Click(background);
+            Assert.Equal(content.HardCurrency.ToString(), name.text);
+            foreach (var mercenary in content.Mercenaries)
+            {
+                Assert.False(close.activeSelf);
+                Click(background);
+                Assert.Equal(LocalisationManager.GetLocale(AppUser.Instance.GetMercenaryByClassId(mercenary.ClassId).CmClass.NameLocaleId), name.text);
+            }
+            Assert.True(close.activeSelf);
+            Assert.Equal(2 + content.Mercenaries.Length, reveal.GetComponentsInChildren<RewardContentCardView>().Length);
+            Click(close.GetComponent<Button>());
+            FrameLoop.Tick();
+            Assert.Null(Find<RewardOpenPanelView>());
+            AssertNoException();
+        }
+
+        [Fact]
+        public void TheFreeRewardOpensAndTheNextOneCountsDown()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var panel = Find<FreeRewardPanelView>();
+            var opened = AppUser.Instance.FreeReward;
+            Assert.True(panel.transform.Find("freeRewardContainer").gameObject.activeSelf);
+
+            panel.ButtonClick();
+            RunUntil(() => AppUser.Instance.FreeReward != opened, "the free reward did not open");
+            Assert.Equal(RewardState.Unlocking, AppUser.Instance.FreeReward.State);
+            Assert.False(panel.transform.Find("freeRewardContainer").gameObject.activeSelf);
+            Assert.Matches(@"^ (1m 5\ds|2m )$", panel.transform.Find("remainingTimeText").GetComponent<TMP_Text>().text);
+            AssertNoException();
+        }
+
+        [Fact]
+        public void TheVictoryRewardOpensAndItsCooldownStarts()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var panel = Find<VictoryRewardPanelView>();
+            Assert.True(panel.transform.Find("victoryRewardContainer").gameObject.activeSelf);
+
+            panel.ButtonClick();
+            RunUntil(() => AppUser.Instance.VictoryReward == null, "the victory reward did not open");
+            Assert.False(panel.transform.Find("victoryRewardContainer").gameObject.activeSelf);
+            Assert.True(panel.transform.Find("rewardCooldownContainer").gameObject.activeSelf);
+            Assert.Equal("0/10", panel.transform.Find("victoryPointText").GetComponent<TMP_Text>().text);
             AssertNoException();
         }
     }
