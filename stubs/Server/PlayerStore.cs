@@ -52,7 +52,7 @@ namespace Pellabex.Server
 
         public static string Date(DateTime utc)
         {
-            return utc.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
+            return utc.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fffZ", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         private static DateTime ParseDate(string date)

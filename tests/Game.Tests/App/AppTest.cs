@@ -19,24 +19,27 @@ using Object = UnityEngine.Object;
 namespace Game.Tests.App
 {
     /// <summary>Each app test is a new launch of the program on a device with no saved user: the static state of the
-    /// game and library code is as the program starts with it, and the app's PlayerPrefs keys are gone. Exceptions
-    /// logged by the frame loop are collected.</summary>
+    /// game and library code is as the program starts with it, and the app's PlayerPrefs keys are gone. The log (with
+    /// the exceptions that the frame loop logs) is collected.</summary>
     public abstract class AppTest : EngineTest
     {
         private static readonly string[] SavedKeys =
         {
             "platform_user_id", "platform_user_name", "user_id", "user_uid", "notifications_enabled",
-            "last_notification_request", "selected_user_mercenary_class_id", "use_secondary_joystick",
+            "last_notification_request", "selected_user_mercenary_class_id", "use_secondary_joystick", "news:1", "news:2",
+            "RoosterManager.RoosterUpdated:news", "RoosterManager.RoosterUpdated:news:1", "RoosterManager.RoosterUpdated:news:2",
         };
 
         private static List<(FieldInfo Field, object Value)> launchValues;
         private static List<IEnumerable> launchEmptyCollections;
-        private readonly StringWriter errorLog = new StringWriter();
+        private readonly StringWriter log = new StringWriter();
+        private readonly TextWriter consoleOut = Console.Out;
         private readonly TextWriter consoleError = Console.Error;
 
         protected AppTest()
         {
-            Console.SetError(errorLog);
+            Console.SetOut(log);
+            Console.SetError(log);
             NewLaunch();
             foreach (var key in SavedKeys)
             {
@@ -47,13 +50,14 @@ namespace Game.Tests.App
         public override void Dispose()
         {
             base.Dispose();
+            Console.SetOut(consoleOut);
             Console.SetError(consoleError);
         }
 
-        /// <summary>Warnings, errors and exceptions logged so far.</summary>
-        protected string ErrorLog => errorLog.ToString();
+        /// <summary>What the program has logged so far.</summary>
+        protected string Log => log.ToString();
 
-        protected void AssertNoException() => Assert.False(ErrorLog.Contains("[Exception]"), ErrorLog);
+        protected void AssertNoException() => Assert.False(Log.Contains("[Exception]"), Log);
 
         [ModuleInitializer]
         internal static void RecordLaunchState()
@@ -165,7 +169,7 @@ namespace Game.Tests.App
         /// <summary>Runs frames until the condition holds, a few seconds at most.</summary>
         protected void RunUntil(Func<bool> condition, string what)
         {
-            Assert.True(FrameLoop.RunUntil(condition, 10), what + "\n" + ErrorLog);
+            Assert.True(FrameLoop.RunUntil(condition, 10), what + "\n" + Log);
         }
     }
 }

@@ -2,7 +2,11 @@ using System.Linq;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.UI.View;
+using Pellabex.Parzival.Localisation;
+using Pellabex.Parzival.Rooster;
 using Pellabex.Senso.Model;
+using Pellabex.Senso.Model.Net;
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
@@ -29,6 +33,80 @@ namespace Game.Tests.App
             var sceneData = Assert.IsType<GameSceneData>(OutpostModel.LoadSceneData);
             Assert.Equal(GameMode.Survival, sceneData.GameMode);
             Assert.Equal(GameUserMode.Player, sceneData.GameUserMode);
+            AssertNoException();
+        }
+    
+
+        private MercenaryInfoPopupView OpenSoldierFromTheSquad()
+        {
+            var tile = Find<SquadPanelView>().GetComponentsInChildren<MercenaryItemView>().Single(t => t.UserMercenary.ClassId == "soldier");
+            Click(tile.GetComponent<Button>());
+            var popup = Find<MercenaryInfoPopupView>();
+            Assert.Same(tile.UserMercenary, popup.UserMercenary);
+            return popup;
+        }
+
+        [Fact]
+        public void TheSquadOpensAMercenaryWhoseUpgradeIsPaidWithSoftCurrency()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            Assert.Equal(2, Find<SquadPanelView>().GetComponentsInChildren<MercenaryItemView>().Length);
+            var popup = OpenSoldierFromTheSquad();
+            var soldier = popup.UserMercenary;
+            var cost = soldier.UpgradeSoftCurrencyCost;
+            var softCurrency = AppUser.Instance.SoftCurrency;
+
+            Click(popup.transform.Find("UpgradeButton").GetComponent<Button>());
+            RunUntil(() => soldier.Level == 2, "the mercenary was not upgraded");
+            Assert.Equal(softCurrency - cost, AppUser.Instance.SoftCurrency);
+            Assert.Equal(LocalisationManager.GetFormattedLocale("mercenary_result_level_text", 2), popup.transform.Find("Level").GetComponent<TMP_Text>().text);
+            AssertNoException();
+        }
+
+        [Fact]
+        public void AnUpgradeTheUserCannotPayOpensTheNotEnoughGoldPopupAndSendsNothing()
+        {
+            using var server = new ServerStandIn("mercenary/upgrade=500");
+            StartApp(server, withMenu: true);
+            AppUser.Instance.ProcessUserUpdateData(new UserUpdateData { UpdateSoftCurrency = true, SoftCurrency = 10 });
+            var popup = OpenSoldierFromTheSquad();
+
+            Click(popup.transform.Find("UpgradeButton").GetComponent<Button>());
+            var notEnough = Popup("upgrade_mercenary_popup_title");
+            Assert.Equal(LocalisationManager.GetFormattedLocale("unaffordable_mercenary_upgrade_ns_popup_body", popup.UserMercenary.UpgradeSoftCurrencyCost),
+                notEnough.transform.Find("Body").GetComponent<TMP_Text>().text);
+            Assert.False(notEnough.transform.Find("Options/Option1").gameObject.activeSelf);
+            ChooseOption(notEnough, 0);
+            FrameLoop.Tick(5);
+            Assert.Equal(1u, popup.UserMercenary.Level);
+            Assert.True(popup != null);
+            Assert.DoesNotContain("mercenary/upgrade", Log);
+            AssertNoException();
+        }
+    
+
+        [Fact]
+        public void TheNewsTabLoadsTheNewsWithUnreadBadgesAndOpeningOneReadsItAndFollowsItsLink()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var panel = Find<NewsPanelView>();
+
+            Find<NavigationBarPanelView>().ButtonClick((int)RootPanel.News);
+            NewsItemView[] items = null;
+            RunUntil(() => (items = panel.GetComponentsInChildren<NewsItemView>()).Length == 2, "no news");
+            Assert.Equal(2, RoosterManager.GetRoosterCount("news"));
+            Assert.All(items, item => Assert.Equal("1", item.transform.Find("roosterView/valueText").GetComponent<TMP_Text>().text));
+
+            items[0].ButtonClick();
+            Assert.Equal(1, PlayerPrefs.GetInt("news:1"));
+            Assert.Equal(1, RoosterManager.GetRoosterCount("news"));
+            Assert.Equal("", items[0].transform.Find("roosterView/valueText").GetComponent<TMP_Text>().text);
+            Assert.Equal("Welcome to Outpost", panel.transform.Find("newsInfoTitleText").GetComponent<TMP_Text>().text);
+            Assert.True(panel.transform.Find("newsInfoGameObject").gameObject.activeSelf);
+            panel.NewsInfoActionButtonClick();
+            Assert.Contains("Application.OpenURL: http://127.0.0.1/news/1", Log);
             AssertNoException();
         }
     }

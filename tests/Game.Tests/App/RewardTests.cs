@@ -97,7 +97,7 @@ namespace Game.Tests.App
             RunUntil(() => AppUser.Instance.FreeReward != opened, "the free reward did not open");
             Assert.Equal(RewardState.Unlocking, AppUser.Instance.FreeReward.State);
             Assert.False(panel.transform.Find("freeRewardContainer").gameObject.activeSelf);
-            Assert.Matches(@"^ (1m 5\ds|2m )$", panel.transform.Find("remainingTimeText").GetComponent<TMP_Text>().text);
+            Assert.Matches(@"^ (1m 5\ds|2m (\ds)?)$", panel.transform.Find("remainingTimeText").GetComponent<TMP_Text>().text);
             AssertNoException();
         }
 

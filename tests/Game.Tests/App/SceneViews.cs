@@ -14,7 +14,8 @@ namespace Game.Tests.App
     /// a child object named after the field carrying it. Hints by field name: a prefab for a game object field (a view
     /// type built the same way, or a path in Resources; prefabs sit under an inactive holder, out of the running scene),
     /// an array's length (3 by default), a component the object also carries ("+" and the field or view type name), or
-    /// a part that starts inactive ("!" and the field name).
+    /// a part that starts inactive ("!" and the field name), or the value of a plain field ("=", the view type name, "."
+    /// and the field name).
     /// Fields are set before the objects wake, as a scene load does.</summary>
     public sealed class SceneViews
     {
@@ -43,6 +44,11 @@ namespace Game.Tests.App
                 ["+NavigationButtonView"] = typeof(LayoutElement),
                 ["+bgImage"] = typeof(LayoutElement),
                 ["!unlockingRewardView"] = false,
+                ["=SquadPanelView.panelIndex"] = (int)RootPanel.Squad,
+                ["=MainMenuPanelView.panelIndex"] = (int)RootPanel.Battle,
+                ["=NewsPanelView.panelIndex"] = (int)RootPanel.News,
+                ["=ShopPanelView.panelIndex"] = (int)RootPanel.Shop,
+                ["=GuildPanelView.panelIndex"] = -1,
             });
             return views.Build<OutpostView>(GameObject.Find("[UI]").transform.Find("Middlegroud"));
         }
@@ -68,6 +74,11 @@ namespace Game.Tests.App
                     .Where(f => f.IsPublic || f.IsDefined(typeof(SerializeField)));
                 foreach (var field in fields)
                 {
+                    if (hints.TryGetValue("=" + view.GetType().Name + "." + field.Name, out var value))
+                    {
+                        field.SetValue(view, value);
+                        continue;
+                    }
                     var elementType = field.FieldType.IsArray ? field.FieldType.GetElementType() : field.FieldType;
                     if (!IsPart(elementType) || field.GetValue(view) != null)
                     {
