@@ -1,5 +1,7 @@
 using System.Linq;
+using Pellabex.Analytics;
 using Pellabex.Outpost.Model;
+using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.UI.View;
 using Pellabex.Parzival.Localisation;
@@ -107,6 +109,35 @@ namespace Game.Tests.App
             Assert.True(panel.transform.Find("newsInfoGameObject").gameObject.activeSelf);
             panel.NewsInfoActionButtonClick();
             Assert.Contains("Application.OpenURL: http://127.0.0.1/news/1", Log);
+            AssertNoException();
+        }
+    
+
+        [Fact]
+        public void SettingsSetTheVolumesAndTheJoystickOpenTheForumAndSwitchTheLanguageThenQuit()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            Find<MainMenuPanelView>().SettingButtonClick();
+            var settings = Find<SettingPanelView>();
+            Assert.Equal(LocalisationManager.GetLocale("settings_panel_title"), settings.transform.Find("titleText").GetComponent<TMP_Text>().text);
+
+            settings.transform.Find("effectVolumeSlider").GetComponent<Slider>().value = 0.25f;
+            settings.EffectVolumeSliderValueChanged(0.25f);
+            settings.transform.Find("musicVolumeSlider").GetComponent<Slider>().value = 0.5f;
+            settings.MusicVolumeSliderValueChanged(0.5f);
+            settings.transform.Find("useSecondaryJoystickToggle").GetComponent<Toggle>().isOn = false;
+            settings.UseSecondaryJoystickToggleValueChanged();
+            settings.ForumButtonClick();
+            Assert.Equal(0.25f, OutpostAudioMananger.SfxVolume);
+            Assert.Equal(0.5f, OutpostAudioMananger.MusicVolume);
+            Assert.Equal(0, PlayerPrefs.GetInt("use_secondary_joystick", 1));
+            Assert.Contains("Application.OpenURL: " + ConfigManager.Config.ForumUri, Log);
+
+            settings.SwitchLanguageButtonClick();
+            Assert.Equal("Es", LocalisationManager.CurrentLanguageId);
+            Assert.Equal("Es", settings.transform.Find("languageIdText").GetComponent<TMP_Text>().text);
+            Assert.True(FrameLoop.QuitRequested);
             AssertNoException();
         }
     }

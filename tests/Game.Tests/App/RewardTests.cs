@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Rewards;
@@ -114,6 +115,26 @@ namespace Game.Tests.App
             Assert.False(panel.transform.Find("victoryRewardContainer").gameObject.activeSelf);
             Assert.True(panel.transform.Find("rewardCooldownContainer").gameObject.activeSelf);
             Assert.Equal("0/10", panel.transform.Find("victoryPointText").GetComponent<TMP_Text>().text);
+            AssertNoException();
+        }
+    
+
+        [Fact]
+        public void TheFirstUnlockAsksForNotificationsAndAcceptingSchedulesTheChestsNotification()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var reward = DefaultRewardViews()[0].Reward;
+
+            TapForOverview(DefaultRewardViews()[0]).OpenButtonClick();
+            var prompt = Popup("settings_popup_notification_title");
+            Assert.Equal(LocalisationManager.GetLocale("option_not_now"), prompt.transform.Find("Options/Option0/Text").GetComponent<TMP_Text>().text);
+            ChooseOption(prompt, 1);
+
+            Assert.Equal(1, PlayerPrefs.GetInt("notifications_enabled"));
+            Assert.InRange(long.Parse(PlayerPrefs.GetString("last_notification_request", "0")), DateTime.UtcNow.AddMinutes(-1).Ticks, DateTime.UtcNow.Ticks);
+            RunUntil(() => reward.State == RewardState.Unlocking, "the unlock did not start");
+            Assert.True(PlayerPrefs.HasKey("reward_notification_" + reward.Id));
             AssertNoException();
         }
     }
