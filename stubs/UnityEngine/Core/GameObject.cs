@@ -124,6 +124,10 @@ namespace UnityEngine
             {
                 old.m_Parent.m_Children[old.m_Parent.m_Children.IndexOf(old)] = replacement;
             }
+            else if (Engine.RootList(this).IndexOf(old) is var root && root >= 0)
+            {
+                Engine.RootList(this)[root] = replacement;
+            }
             m_Components[0] = replacement;
             old.m_Destroyed = true;
         }

@@ -1,4 +1,11 @@
+using System.Collections.Generic;
 using Pellabex.Outpost;
+using Pellabex.Outpost.Model.Persistence;
+using Pellabex.Parzival.Event;
+using Pellabex.Parzival.Localisation;
+using Pellabex.Senso.Model;
+using TMPro;
+using UnityEngine.SceneManagement;
 using Pellabex.Outpost.Model;
 using Pellabex.Parzival.UI.Components;
 using UnityEngine;
@@ -35,6 +42,46 @@ namespace Game.Tests.App
             RunUntil(() => app.Bootstrapped, "the retried bootstrap did not complete");
             Assert.NotNull(AppUser.Instance);
             AssertNoException();
+        }
+    
+
+        [Fact]
+        public void ACancelledGameGoesBackToTheMainSceneWithTheGameCancelledNotice()
+        {
+            using var server = new ServerStandIn();
+            var app = StartApp(server);
+            var sceneChanges = new List<object>();
+            EventManager.On(OutpostApp.EventSceneChange, (source, from, to) => sceneChanges.Add(((Scene)to).buildIndex));
+
+            app.SwitchScene(OutpostScene.Game, new GameSceneData(GameMode.Supply, GameUserMode.Player));
+            RunUntil(() => SceneManager.GetActiveScene().buildIndex == 1, "the game scene did not load");
+            Assert.Null(GameObject.Find("[UI]"));
+            app.SwitchScene(OutpostScene.Main, new MainSceneData(GameControllerExitMode.Cancel));
+
+            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal(new object[] { 1, 0 }, sceneChanges);
+            Assert.NotNull(GameObject.Find("[UI]"));
+            var notice = Popup("game_cancel_title");
+            Assert.Equal(LocalisationManager.GetLocale("game_cancel_body"), notice.transform.Find("Body").GetComponent<TMP_Text>().text);
+            AssertNoException();
+        }
+
+        [Fact]
+        public void PauseAndQuitAreAnnouncedOnTheEventBusAndAsEvents()
+        {
+            using var server = new ServerStandIn();
+            var app = StartApp(server);
+            var heard = new List<string>();
+            EventManager.On(OutpostApp.EventApplicationPause, (source, paused, _) => heard.Add("bus pause " + paused));
+            EventManager.On(OutpostApp.EventApplicationQuit, (source, _, __) => heard.Add("bus quit"));
+            app.Pause += (source, paused) => heard.Add("pause " + paused);
+            app.Quit += source => heard.Add("quit");
+
+            FrameLoop.ApplicationPause(true);
+            FrameLoop.ApplicationPause(false);
+            Application.Quit();
+
+            Assert.Equal(new[] { "bus pause True", "pause True", "bus pause False", "pause False", "bus quit", "quit" }, heard);
         }
     }
 }
