@@ -105,6 +105,14 @@ namespace Game.Tests.App
         /// scene also holds OutpostView and its panels.</summary>
         protected OutpostApp StartApp(ServerStandIn server, bool withMenu = false)
         {
+            var app = Launch(server, withMenu);
+            RunUntil(() => app.Bootstrapped, "bootstrap did not complete");
+            return app;
+        }
+
+        /// <summary>The Player's Main scene against the server; the bootstrap starts on the next frame.</summary>
+        protected static OutpostApp Launch(ServerStandIn server, bool withMenu = false)
+        {
             server.UseForGame();
             var app = Player.Program.BuildMainScene();
             if (withMenu)
@@ -112,7 +120,6 @@ namespace Game.Tests.App
                 SceneViews.BuildOutpostView();
                 CacheBundleModels();
             }
-            RunUntil(() => app.Bootstrapped, "bootstrap did not complete");
             return app;
         }
 
@@ -132,13 +139,20 @@ namespace Game.Tests.App
             }
         }
 
-        /// <summary>Quits the program and starts it again on the same device (PlayerPrefs kept).</summary>
-        protected OutpostApp RestartApp(ServerStandIn server)
+        /// <summary>Quits the program and launches it again on the same device (PlayerPrefs kept).</summary>
+        protected static OutpostApp Relaunch(ServerStandIn server)
         {
             Application.Quit();
             FrameLoop.Reset();
             NewLaunch();
-            return StartApp(server);
+            return Launch(server);
+        }
+
+        protected OutpostApp RestartApp(ServerStandIn server)
+        {
+            var app = Relaunch(server);
+            RunUntil(() => app.Bootstrapped, "bootstrap did not complete");
+            return app;
         }
 
         /// <summary>A player's tap on the button.</summary>
