@@ -137,5 +137,52 @@ namespace Game.Tests.App
             Assert.True(PlayerPrefs.HasKey("reward_notification_" + reward.Id));
             AssertNoException();
         }
+    
+
+        [Theory]
+        [InlineData("reward/open=503", "maintenance_title")]
+        [InlineData("reward/open=409", null)]
+        public void AnOpenTheServerRefusesKeepsTheChestAndACustomStatusShowsItsPopupThatQuits(string failure, string popupTitle)
+        {
+            using var server = new ServerStandIn(failure);
+            StartApp(server, withMenu: true);
+            var panel = Find<FreeRewardPanelView>();
+            var reward = AppUser.Instance.FreeReward;
+
+            panel.ButtonClick();
+            if (popupTitle == null)
+            {
+                RunUntil(() => !panel.Busy, "the open did not end");
+                Assert.True(panel.Active);
+                Assert.Null(Find<PopupView>());
+            }
+            else
+            {
+                ChooseOption(Popup(popupTitle), 0);
+                Assert.True(FrameLoop.QuitRequested);
+            }
+            Assert.Same(reward, AppUser.Instance.FreeReward);
+        }
+
+        [Fact]
+        public void ALostConnectionOffersToSendTheRequestAgainUntilThePlayerGivesUp()
+        {
+            var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            server.Dispose();
+            var panel = Find<FreeRewardPanelView>();
+
+            panel.ButtonClick();
+            var retry = Popup("general_error_title");
+            Assert.True(panel.Busy);
+            ChooseOption(retry, 1);
+            FrameLoop.Tick();
+            retry = Popup("general_error_title");
+            ChooseOption(retry, 0);
+
+            Assert.False(panel.Busy);
+            Assert.True(panel.Active);
+            Assert.NotNull(AppUser.Instance.FreeReward);
+        }
     }
 }
