@@ -18,6 +18,37 @@ namespace Game.Tests.App
 {
     public class MenuTests : AppTest
     {
+        private static string Text(Component view, string path) => view.transform.Find(path).GetComponent<TMP_Text>().text;
+
+        [Fact]
+        public void TheMenuShowsThePlayerFollowsItsChangesAndItsTabsSnapToTheirPanels()
+        {
+            using var server = new ServerStandIn();
+            StartApp(server, withMenu: true);
+            var user = AppUser.Instance;
+            var info = Find<UserInfoPanelView>();
+            var currencies = Find<UserCurrencyPanelView>();
+            Assert.Equal(user.Name, Text(info, "userNameText"));
+            Assert.Equal("500", Text(currencies, "softCurrencyText"));
+            Assert.Equal("40", Text(currencies, "hardCurrencyText"));
+            Assert.Equal("1", Text(currencies, "levelText"));
+            Assert.Equal($"{user.XpFromCurrentLevel}/{user.CurrentLevelXp}", Text(currencies, "xPText"));
+            Assert.False(currencies.transform.Find("softCurrencButton").gameObject.activeSelf);
+
+            user.ProcessUserUpdateData(new UserUpdateData { UpdateSoftCurrency = true, SoftCurrency = 123, UpdateMedals = true, Medals = 7 });
+            Assert.Equal("123", Text(currencies, "softCurrencyText"));
+            Assert.Equal("7", Text(info, "medalText"));
+
+            var tabs = Find<NavigationBarPanelView>();
+            tabs.ButtonClick((int)RootPanel.News);
+            RunUntil(() => OutpostView.RootPanelIndex == (int)RootPanel.News && Find<NewsPanelView>().Focused, "the news panel did not come");
+            tabs.ButtonClick((int)RootPanel.Battle);
+            RunUntil(() => Find<MainMenuPanelView>().Focused, "the battle panel did not come back");
+            Assert.False(Find<NewsPanelView>().Focused);
+            Assert.Equal((int)RootPanel.Battle, OutpostView.RootPanelIndex);
+            AssertNoException();
+        }
+
         [Fact]
         public void PlayOpensTheMercenarySelectionWhoseTileSelectsTheMercenaryAndStartsTheMatch()
         {
