@@ -9,7 +9,10 @@ using Pellabex.Parzival.Rooster;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Net;
 using TMPro;
+using Pellabex.Outpost;
+using Pellabex.UI;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -170,6 +173,40 @@ namespace Game.Tests.App
             Assert.Equal("Es", settings.transform.Find("languageIdText").GetComponent<TMP_Text>().text);
             Assert.True(FrameLoop.QuitRequested);
             AssertNoException();
+        }
+    
+
+        [Fact]
+        public void ATapOnTheOverlayClosesTheMercenarySelectionWithoutStartingAMatch()
+        {
+            using var server = new ServerStandIn();
+            var app = StartApp(server, withMenu: true);
+            Find<MainMenuPanelView>().SupplyGameModePlayButtonClick();
+            var overlay = Find<DisableOverlayView>();
+            Assert.True(overlay.gameObject.activeInHierarchy);
+
+            overlay.OnPointerDown(new PointerEventData(EventSystem.current));
+            FrameLoop.Tick();
+            Assert.Null(Find<MercenarySelectionPanelView>());
+            Assert.False(overlay.gameObject.activeSelf);
+            Assert.Equal(OutpostScene.Main, app.CurrentScene);
+            Assert.Null(OutpostModel.LoadSceneData);
+        }
+
+        [Theory]
+        [InlineData("sniper", "sniper")]
+        [InlineData("engineer", "soldier")]
+        [InlineData(null, "soldier")]
+        public void TheSavedMercenaryIsSelectedAtStartIfOwnedElseTheFirstOneIsSavedInstead(string saved, string selected)
+        {
+            using var server = new ServerStandIn();
+            if (saved != null)
+            {
+                PlayerPrefs.SetString("selected_user_mercenary_class_id", saved);
+            }
+            StartApp(server);
+            Assert.Equal(selected, AppUser.Instance.SelectedMercenary.ClassId);
+            Assert.Equal(selected, PlayerPrefs.GetString("selected_user_mercenary_class_id", null));
         }
     }
 }

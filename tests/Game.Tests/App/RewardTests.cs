@@ -184,5 +184,46 @@ namespace Game.Tests.App
             Assert.True(panel.Active);
             Assert.NotNull(AppUser.Instance.FreeReward);
         }
+    
+
+        [Theory]
+        [InlineData(null, RewardState.Default, 1u)]
+        [InlineData(5.0, RewardState.Unlocking, 1u)]
+        [InlineData(601.0, RewardState.Unlocking, 2u)]
+        [InlineData(-5.0, RewardState.Unlocked, 0u)]
+        public void TheRewardStateAndItsForceCostFollowTheUnlockEndDate(double? secondsLeft, RewardState state, uint cost)
+        {
+            using var server = new ServerStandIn();
+            StartApp(server);
+            var unlockEndDate = secondsLeft == null ? "" : DateTime.UtcNow.AddSeconds(secondsLeft.Value).ToString("o");
+            var reward = Reward.FromRewardData(new RewardData { Id = 99, RewardId = "reward_default", Type = "default", UnlockEndDate = unlockEndDate });
+
+            Assert.Equal(state, reward.State);
+            Assert.Equal(cost, reward.ForceHardCurrencyCost);
+        }
+
+        [Fact]
+        public void AForceTheUserCannotPayShowsTheNotEnoughGemsPopupAndSendsNothing()
+        {
+            using var server = new ServerStandIn("reward/force=500");
+            StartApp(server, withMenu: true);
+            var reward = DefaultRewardViews()[0].Reward;
+            TapForOverview(DefaultRewardViews()[0]).OpenButtonClick();
+            RunUntil(() => reward.State == RewardState.Unlocking, "the unlock did not start");
+            AppUser.Instance.ProcessUserUpdateData(new UserUpdateData { UpdateHardCurrency = true, HardCurrency = 0 });
+
+            TapForOverview(DefaultRewardViews()[0]).BuyButtonClick();
+            var popup = Popup("force_reward_popup_title");
+            Assert.Equal(LocalisationManager.GetFormattedLocale("unaffordable_force_reward_ns_popup_body", reward.ForceHardCurrencyCost),
+                popup.transform.Find("Body").GetComponent<TMP_Text>().text);
+            Assert.False(popup.transform.Find("Options/Option1").gameObject.activeSelf);
+            ChooseOption(popup, 0);
+            FrameLoop.Tick(5);
+
+            Assert.Equal(RewardState.Unlocking, reward.State);
+            Assert.Contains(reward, AppUser.Instance.DefaultRewards);
+            Assert.DoesNotContain("reward/force failed", Log);
+            AssertNoException();
+        }
     }
 }
