@@ -225,5 +225,27 @@ namespace Game.Tests.App
             Assert.DoesNotContain("reward/force failed", Log);
             AssertNoException();
         }
+    
+
+        [Theory]
+        [InlineData(1, false)]
+        [InlineData(25, true)]
+        public void AnUnlockAsksForNotificationsAgainOnlyADayAfterTheLastAnswer(int hoursAgo, bool asked)
+        {
+            using var server = new ServerStandIn();
+            PlayerPrefs.SetString("last_notification_request", DateTime.UtcNow.AddHours(-hoursAgo).Ticks.ToString());
+            StartApp(server, withMenu: true);
+            var reward = DefaultRewardViews()[0].Reward;
+
+            TapForOverview(DefaultRewardViews()[0]).OpenButtonClick();
+            RunUntil(() => reward.State == RewardState.Unlocking, "the unlock did not start");
+            Assert.Equal(asked, Find<PopupView>() != null);
+            if (asked)
+            {
+                ChooseOption(Popup("settings_popup_notification_title"), 0);
+                Assert.Equal(0, PlayerPrefs.GetInt("notifications_enabled", 1));
+            }
+            Assert.False(PlayerPrefs.HasKey("reward_notification_" + reward.Id));
+        }
     }
 }
