@@ -116,7 +116,6 @@ namespace Game.Tests.App
             ChooseOption(notEnough, 0);
             FrameLoop.Tick(5);
             Assert.Equal(1u, popup.UserMercenary.Level);
-            Assert.True(popup != null);
             Assert.DoesNotContain("mercenary/upgrade", Log);
             AssertNoException();
         }

@@ -13,10 +13,9 @@ namespace Game.Tests.App
     /// view, and for each serialized field of a game class that names a part (a component, a game object, a transform),
     /// a child object named after the field carrying it. Hints by field name: a prefab for a game object field (a view
     /// type built the same way, or a path in Resources; prefabs sit under an inactive holder, out of the running scene),
-    /// an array's length (3 by default), a component the object also carries ("+" and the field or view type name), or
-    /// a part that starts inactive ("!" and the field name), or the value of a plain field ("=", the view type name, "."
-    /// and the field name).
-    /// Fields are set before the objects wake, as a scene load does.</summary>
+    /// an array's length (3 by default), a component the object also carries ("+" and the field or view type name), a
+    /// part that starts inactive ("!" and the field name), or the value of a plain field ("=", the view type name, "."
+    /// and the field name). Fields are set before the objects wake, as a scene load does.</summary>
     public sealed class SceneViews
     {
         private readonly Dictionary<string, object> hints;
