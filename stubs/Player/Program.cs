@@ -51,7 +51,10 @@ namespace Player
             var mixer = new AudioMixer();
             SetField(audioManager, "audioMixer", mixer);
             SetField(audioManager, "masterAudioMixerGroup", new AudioMixerGroup());
-            SetField(audioManager, "referenceSource", audio.AddComponent<AudioSource>());
+            // The reference source sits on its own child: the pool clones its object, which must not carry the manager.
+            var referenceSource = new GameObject("ReferenceSource");
+            referenceSource.transform.SetParent(audio.transform, false);
+            SetField(audioManager, "referenceSource", referenceSource.AddComponent<AudioSource>());
             audio.SetActive(true);
 
             var app = new GameObject("OutpostApp");
