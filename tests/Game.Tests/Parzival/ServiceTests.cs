@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Pellabex.Parzival.Analytics;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Audio;
 using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Event;
+using Pellabex.Parzival.Input;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Platform;
 using Pellabex.Parzival.Pooling;
@@ -122,7 +124,8 @@ namespace Game.Tests.Parzival
         [Fact]
         public void AudioManagerPlaysOnPooledCopiesOfItsReferenceSource()
         {
-            Player.Program.BuildMainScene();
+            // The Main scene's objects, without the app: its bootstrap is not part of this job.
+            UnityEngine.Object.DestroyImmediate(Player.Program.BuildMainScene().gameObject);
             var manager = AudioManager.Instance;
             manager.Init(1, 2);
             Assert.Same(manager, AudioManager.Instance);
@@ -292,6 +295,65 @@ namespace Game.Tests.Parzival
             {
                 EventManager.Unregister(AssetManager.EventAssetBundleLoadError, listener);
             }
+        }
+
+        [Fact]
+        public void AnalyticEventsPairTheirDataAndGetTheCustomProperties()
+        {
+            var seen = new List<Dictionary<string, object>>();
+            AnalyticManager.SetCustomPropertyProcessor(data =>
+            {
+                seen.Add(new Dictionary<string, object>(data));
+                data.Add("u:level", "3");
+            });
+            try
+            {
+                AnalyticManager.LogEvent("bootstrap_step", "step", 4, "time", 1.5f, "dangling");
+                AnalyticManager.LogEvent("news_open");
+                UnityEngine.Analytics.Analytics.enabled = false;
+                AnalyticManager.LogEvent("ignored", "a", 1);
+            }
+            finally
+            {
+                UnityEngine.Analytics.Analytics.enabled = true;
+                AnalyticManager.SetCustomPropertyProcessor(null);
+            }
+
+            Assert.Equal(2, seen.Count);
+            Assert.Equal(new Dictionary<string, object> { { "step", 4 }, { "time", 1.5f } }, seen[0]);
+            Assert.Empty(seen[1]);
+        }
+
+        [Fact]
+        public void SignInAnswersNotSignedInAndPermissionAnswersReachTheirCallers()
+        {
+            bool? signedIn = null;
+            PlatformUtils.Authenticate(result => signedIn = result);
+            Assert.False(signedIn);
+
+            var answers = new List<string>();
+            PlatformUtils.RequestPermissions(new[] { "CAMERA" }, (names, granted) => answers.Add(names[0] + granted[0]));
+            PlatformUtils.RequestPermissions(new[] { "STORAGE" }, (names, granted) => answers.Add(names[0] + granted[0]));
+            Assert.Equal(new[] { "CAMERAFalse", "STORAGEFalse" }, answers);
+        }
+
+        [Fact]
+        public void ScreenPointsMeetTheGroundThroughTheMainCamera()
+        {
+            var camera = new GameObject("Main Camera") { tag = "MainCamera" }.AddComponent<Camera>();
+            camera.transform.position = new Vector3(3f, 10f, -2f);
+            camera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            InputUtils.Init();
+
+            Assert.True(InputUtils.GetXZPlaneInputWorldPosition(new Vector3(Screen.width / 2f, Screen.height / 2f),
+                out var ground));
+            Assert.Equal(3f, ground.x, 3);
+            Assert.Equal(0f, ground.y);
+            Assert.Equal(-2f, ground.z, 3);
+
+            camera.transform.rotation = Quaternion.Euler(-90f, 0f, 0f);
+            Assert.False(InputUtils.GetXZPlaneInputWorldPosition(new Vector3(Screen.width / 2f, Screen.height / 2f),
+                out ground));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.Notifications;
@@ -105,6 +106,43 @@ namespace Game.Tests.Parzival
             Assert.True(overlay.gameObject.activeSelf);
             UIManager.HideDisableOverlay();
             Assert.False(overlay.gameObject.activeSelf);
+        }
+
+        [Fact]
+        public void LoadingPanelIsSharedUntilHiddenAndBlocksInputMeanwhile()
+        {
+            var foreground = BuildCanvases();
+            new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
+
+            var panel = UIManager.ShowLoadingPanel("looking for games");
+            Assert.Same(panel, UIManager.ShowLoadingPanel("looking for games to observe"));
+            Assert.Equal("looking for games to observe", panel.GetComponentInChildren<TMP_Text>().text);
+            Assert.True(Overlay(foreground).gameObject.activeSelf);
+
+            CoroutineManager.Instance.StartExternalCoroutine(UIManager.DelayedHideLoadingPanel(1f));
+            FrameLoop.Tick(12);
+            Assert.True(panel == null);
+            Assert.False(Overlay(foreground).gameObject.activeSelf);
+            Assert.NotSame(panel, UIManager.ShowLoadingPanel());
+        }
+
+        [Fact]
+        public void DamageVignetteFadesAndHidesAfterItsDuration()
+        {
+            BuildCanvases();
+            new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
+            UIManager.InitVignette(UILayer.Backgroud);
+
+            var vignette = UIManager.ShowVignette(UILayer.Backgroud, UIManager.VignetteDamageColor, 1f, true);
+            Assert.Same(UIManager.GetCanvas(UILayer.Backgroud), vignette.transform.parent);
+            Assert.True(vignette.gameObject.activeSelf);
+            FrameLoop.Tick(5);
+            Assert.InRange(vignette.Color.a, 0.01f, 0.24f);
+            UIManager.ShowVignette(UILayer.Backgroud, UIManager.VignetteDamageColor, 1f, true);
+            FrameLoop.Tick(8);
+            Assert.True(vignette.gameObject.activeSelf);
+            FrameLoop.Tick(4);
+            Assert.False(vignette.gameObject.activeSelf);
         }
 
         [Fact]

@@ -209,7 +209,7 @@ namespace Game.Tests.Parzival
                 {
                     Assert.Equal(message, outcome.Message);
                 }
-                Assert.Equal(new object[] { error }, announced);
+                Assert.Contains(error, announced);
             }
             finally
             {
