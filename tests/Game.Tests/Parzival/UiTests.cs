@@ -231,6 +231,27 @@ namespace Game.Tests.Parzival
             Assert.Equal(page * 0.5f, scroll.horizontalNormalizedPosition, 3);
         }
 
+        [Theory]
+        [InlineData(10f, 2f, 2)]
+        [InlineData(2f, 10f, 1)]
+        public void AVerticalListHandsSidewaysDragsToThePagesAroundIt(float deltaX, float deltaY, int page)
+        {
+            var pages = CreateSnapScrollRect(0f);
+            var listObject = new GameObject("List");
+            listObject.SetActive(false);
+            listObject.AddComponent<RectTransform>().SetParent(pages.content, false);
+            var list = listObject.AddComponent<NestedScrollRect>();
+            list.horizontal = false;
+            listObject.SetActive(true);
+
+            list.OnBeginDrag(new PointerEventData(null) { delta = new Vector2(deltaX, deltaY) });
+            pages.horizontalNormalizedPosition = 0.8f;
+            list.OnEndDrag(Pointer);
+            FrameLoop.Tick(6);
+
+            Assert.Equal(page, pages.ItemIndex);
+        }
+
         private sealed class Marker : MonoBehaviour
         {
         }
