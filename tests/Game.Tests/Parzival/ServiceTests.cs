@@ -36,7 +36,7 @@ namespace Game.Tests.Parzival
         }
 
         // The framework's static registries outlive the engine reset; each test here starts without languages or an
-        // audio pool, as a fresh start of the program would.
+        // audio pool or scene listeners, as a fresh start of the program would.
         private static void ClearFrameworkState()
         {
             PoolingManager.DisposePool(AudioPool);
@@ -45,6 +45,7 @@ namespace Game.Tests.Parzival
             ((Dictionary<string, SystemLanguage>)type.GetField("languages", flags).GetValue(null)).Clear();
             ((Dictionary<string, Dictionary<string, string>>)type.GetField("locales", flags).GetValue(null)).Clear();
             type.GetProperty(nameof(LocalisationManager.CurrentLanguageId)).SetValue(null, null);
+            typeof(Pellabex.Parzival.Scenes.SceneManager).GetField("ActiveSceneChanged", flags).SetValue(null, null);
         }
 
         [Fact]
