@@ -57,11 +57,11 @@ namespace Pellabex.Senso.Model
 			this.EnergyRecovery = (this.CmWeapon.EnergyRecovery) / (isSpecial ? 1 : this.game.ServerUpdateFrequency);
 
 			// Spread is split evenly per projectile; with Angle 30 and 3 projectiles the shots go
-			// at -15, -5 and +5 around FireAngle.
+			// at -10, 0 and +10 around FireAngle.
 			this.angleStep = this.CmWeapon.Angle / this.CmWeapon.Projectiles;
 			this.durationCounter = (int)(this.CmWeapon.Duration * this.game.ServerUpdateFrequency);
 
-			this.firstAngle = -this.CmWeapon.Angle / 2;
+			this.firstAngle = -this.CmWeapon.Angle / 2 + this.angleStep / 2;
 
 			this.meleeInterval = (int)(this.CmWeapon.MeleeInterval * this.game.ServerUpdateFrequency);
 			this.meleeIntervalCounter = 0;

@@ -63,7 +63,7 @@ namespace Game.Tests.Senso
         }
 
         /// <summary>
-        /// The grenade (gravity -20, launched 1 unit up) is given the speed for the range and lands that far from where it
+        /// The grenade (gravity -20, launched half a unit up) is given the speed for the range and lands that far from where it
         /// left. At 10 Hz a tick moves it before gravity acts, which carries it up to two ticks of travel further.
         /// </summary>
         [Theory]
