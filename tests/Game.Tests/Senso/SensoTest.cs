@@ -2,12 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Parzival.Reflection;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
+using Xunit;
 using SensoGame = Pellabex.Senso.Model.Game;
 
 namespace Game.Tests.Senso
@@ -200,9 +200,16 @@ namespace Game.Tests.Senso
             return updates;
         }
 
-        protected static T Field<T>(object target, string name)
+        /// <summary>Ticks until an update of type T is sent, at most maxTicks; returns every update sent meanwhile.</summary>
+        protected static List<GameUpdate> TickUntilUpdate<T>(SensoGame game, int maxTicks = 200) where T : GameUpdate
         {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+            var updates = new List<GameUpdate>();
+            for (var i = 0; i < maxTicks && !updates.OfType<T>().Any(); i++)
+            {
+                updates.AddRange(game.ServerUpdate());
+            }
+            Assert.Contains(updates, u => u is T);
+            return updates;
         }
     }
 }
