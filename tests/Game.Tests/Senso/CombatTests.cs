@@ -65,13 +65,15 @@ namespace Game.Tests.Senso
             var game = Supply(Open(16));
             var soldier = Join(game, "soldier", 0);
             Start(game);
-            Place(soldier, 2, 8);
+            Place(soldier, 8, 2);
 
             soldier.RequestFire(false, 8, 8);
             var updates = TickUntil(game, () => game.GetProjectiles().Length == 1);
             var bullet = game.GetProjectiles()[0];
 
-            Assert.Equal((0f, 2f, 2.5f), (bullet.Angle, bullet.Speed.X, bullet.Collider.Position.X));
+            Assert.Equal(90f, bullet.Angle);
+            Assert.Equal(new Point(8, 0.501f, 2.5f).ToString(), bullet.Collider.Position.ToString());
+            Assert.Equal((0f, 0f, 2f), ((float)System.Math.Round(bullet.Speed.X, 4), bullet.Speed.Y, bullet.Speed.Z));
             Assert.Equal(5f / 6f, soldier.Weapon.Energy, 4);
             Assert.Equal(new[] { typeof(GameUpdate_WeaponStartFiring), typeof(GameUpdate_WeaponFire), typeof(GameUpdate_ProjectileIn), typeof(GameUpdate_WeaponStopFiring) },
                 updates.Where(u => u is GameUpdate_WeaponStartFiring || u is GameUpdate_WeaponFire || u is GameUpdate_ProjectileIn || u is GameUpdate_WeaponStopFiring).Select(u => u.GetType()));
@@ -79,7 +81,7 @@ namespace Game.Tests.Senso
 
             var flight = TickUntil(game, () => !bullet.Alive);
 
-            Assert.Equal(10.5f, bullet.Collider.Position.X, 3);
+            Assert.Equal(10.5f, bullet.Collider.Position.Z, 3);
             Assert.Empty(game.GetProjectiles());
             Assert.Contains(flight, u => u is GameUpdate_ProjectileOut);
         }
@@ -202,6 +204,27 @@ namespace Game.Tests.Senso
             Assert.Equal(stunnedAt, enemy.Collider.Position);
             Tick(game, 10);
             Assert.NotEqual(stunnedAt, enemy.Collider.Position);
+        }
+
+        [Fact]
+        public void AGuidedShotTurnsAfterItsShootersJoystick()
+        {
+            var game = Supply(Open(30));
+            var sniper = Join(game, "sniper", 0);
+            Start(game);
+            Place(sniper, 3, 3);
+            sniper.SpecialWeapon.Energy = 1;
+
+            sniper.RequestFire(true, 20, 3);
+            TickUntil(game, () => sniper.GuidedProjectile != null);
+            var stun = sniper.GuidedProjectile;
+            sniper.JoystickAngle = 50;
+            sniper.JoystickIntensity = 1;
+            var angles = Enumerable.Range(0, 3).Select(_ => { Tick(game); return stun.Angle; }).ToArray();
+
+            Assert.Equal(new[] { 20f, 40f, 50f }, angles.Select(a => (float)System.Math.Round(a, 3)));
+            Assert.Equal(50f, stun.Speed.Angle(), 3);
+            Assert.Equal(2.5f, stun.Speed.ModuleXZ(), 3);
         }
 
         [Fact]

@@ -101,7 +101,7 @@ namespace Game.Tests.Senso
         public void SuppliesDropOnTheTargetsEveryIntervalUntilFourteenLie()
         {
             var map = Open(16);
-            map.DropTargets = new[] { Area<Shape>(8, 8, 4) };
+            map.DropTargets = new[] { new Shape { Type = Shape.ShapeType.Cylinder, Position = new Point(8, 0, 8), Size = new Point(2, 1, 0) } };
             var game = Supply(map, dropInterval: 2);
             Join(game, "soldier", 0);
             Start(game);
@@ -111,7 +111,8 @@ namespace Game.Tests.Senso
             Assert.Equal(14, drops.Length);
             Assert.Equal(14, game.GetItems().Length);
             Assert.All(drops, i => Assert.Equal(ItemType.Supply, i.ItemType));
-            Assert.All(drops, i => Assert.True(System.Math.Abs(i.Collider.Position.X - 8) <= 2 && System.Math.Abs(i.Collider.Position.Z - 8) <= 2));
+            Assert.All(drops, i => Assert.InRange(Point.DistanceXZ(i.Collider.Position, new Point(8, 0, 8)), 0f, 2f));
+            Assert.True(drops.Select(i => i.Collider.Position.ToString()).Distinct().Count() > 1);
         }
     }
 }
