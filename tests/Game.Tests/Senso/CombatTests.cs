@@ -212,19 +212,49 @@ namespace Game.Tests.Senso
             var game = Supply(Open(30));
             var sniper = Join(game, "sniper", 0);
             Start(game);
-            Place(sniper, 3, 3);
+            Place(sniper, 3, 15);
             sniper.SpecialWeapon.Energy = 1;
 
-            sniper.RequestFire(true, 20, 3);
+            sniper.RequestFire(true, 20, 15);
             TickUntil(game, () => sniper.GuidedProjectile != null);
             var stun = sniper.GuidedProjectile;
-            sniper.JoystickAngle = 50;
+            sniper.JoystickAngle = 320;
             sniper.JoystickIntensity = 1;
             var angles = Enumerable.Range(0, 3).Select(_ => { Tick(game); return stun.Angle; }).ToArray();
 
-            Assert.Equal(new[] { 20f, 40f, 50f }, angles.Select(a => (float)System.Math.Round(a, 3)));
-            Assert.Equal(50f, stun.Speed.Angle(), 3);
+            Assert.Equal(new[] { 340f, 320f, 320f }, angles.Select(a => (float)System.Math.Round(a, 3)));
+            Assert.Equal(-40f, stun.Speed.Angle(), 3);
             Assert.Equal(2.5f, stun.Speed.ModuleXZ(), 3);
+        }
+
+        [Fact]
+        public void AnEngineersShellDeploysATurretThatShootsTheNearestEnemyUntilItsTimeRunsOut()
+        {
+            var game = Supply(Open(20), perTeam: 2);
+            var engineer = Join(game, "engineer", 0);
+            var near = Join(game, "soldier", 1);
+            var far = Join(game, "soldier", 1);
+            Start(game);
+            Place(engineer, 3, 10);
+            Place(near, 12, 13);
+            Place(far, 17, 17);
+            engineer.SpecialWeapon.Energy = 1;
+
+            engineer.RequestFire(true, 8, 10);
+            var deploy = TickUntilUpdate<GameUpdate_WeaponIn>(game, 30);
+            var turret = deploy.OfType<GameUpdate_WeaponIn>().Single().Weapon;
+            var deployedAt = game.Tick;
+            var fight = TickUntilUpdate<GameUpdate_WeaponOut>(game, 120);
+
+            Assert.Equal(("turret_gun", engineer), (turret.CmWeapon.Id, turret.Mercenary));
+            Assert.Contains(fight.Concat(deploy), u => u is GameUpdate_WeaponSetTarget t && t.Mercenary == near);
+            Assert.DoesNotContain(fight, u => u is GameUpdate_WeaponSetTarget t && t.Mercenary == far);
+            // One shot a second (FireDelay 1 s) from its first second on, until its 10 s Duration ends it.
+            Assert.Equal(100, game.Tick - deployedAt);
+            Assert.Equal(9, fight.OfType<GameUpdate_ProjectileIn>().Count(p => p.Projectile.Weapon == turret));
+            Assert.Contains(fight, u => u is GameUpdate_ProjectileImpact i && i.Entity == near && i.EffectId == "turret_hit");
+            Assert.Equal(1000f, far.Energy);
+            Assert.False(turret.Alive);
         }
 
         [Fact]

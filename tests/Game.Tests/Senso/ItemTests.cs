@@ -112,7 +112,7 @@ namespace Game.Tests.Senso
             Assert.Equal(14, game.GetItems().Length);
             Assert.All(drops, i => Assert.Equal(ItemType.Supply, i.ItemType));
             Assert.All(drops, i => Assert.InRange(Point.DistanceXZ(i.Collider.Position, new Point(8, 0, 8)), 0f, 2f));
-            Assert.True(drops.Select(i => i.Collider.Position.ToString()).Distinct().Count() > 1);
+            Assert.True(drops.Select(i => (i.Collider.Position.X, i.Collider.Position.Z)).Distinct().Count() > 1);
         }
     }
 }

@@ -52,7 +52,7 @@ namespace Game.Tests.Senso
         public void TheModelFromJsonLinksWhatItsIdsName()
         {
             var soldier = Model.GetClassById("soldier", 3);
-            var turret = Model.GetWeaponById("turret_launcher").TriggerEffect.DeployWeapon;
+            var turret = Model.GetWeaponById("turret_launcher").Projectile.ExpireEffect.DeployWeapon;
             var grenade = Model.GetProjectileById("grenade");
 
             Assert.Equal(("rifle", "grenade_launcher", "class_rarity_0"), (soldier.Weapon.Id, soldier.SpecialWeapon.Id, soldier.ClassRarity.Id));
