@@ -282,6 +282,29 @@ namespace Game.Tests.Senso
         }
 
         [Fact]
+        public void AGrenadeRisesThroughATallWallAndBouncesBackOffOneItFallsAgainst()
+        {
+            var map = Open(20);
+            map.Tiles[5, 8] = new Tile { Height = 64 };
+            map.Tiles[10, 8] = new Tile { Height = 32 };
+            var game = Supply(map);
+            var soldier = Join(game, "soldier", 0);
+            Start(game);
+            Place(soldier, 3, 8);
+            soldier.SpecialWeapon.Energy = 1;
+
+            soldier.RequestFire(true, 9, 8);
+            TickUntil(game, () => game.GetProjectiles().Length == 1);
+            var grenade = game.GetProjectiles()[0];
+            TickUntil(game, () => grenade.Speed.X < 0, 15);
+
+            Assert.True(grenade.LastCollisionResult.Left);
+            Assert.Equal((0, 10f - 0.5f - 0.001f - 0.1f), (grenade.Bounces, grenade.Collider.Position.X));
+            TickUntil(game, () => !grenade.Alive, 15);
+            Assert.InRange(grenade.Collider.Position.X, 6f, 9.4f);
+        }
+
+        [Fact]
         public void AGrenadeBlastHurtsEnemiesAndBreaksWallsThatGrowBack()
         {
             var map = Open(16);
