@@ -1,0 +1,300 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Pellabex.Outpost;
+using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Camera;
+using Pellabex.Outpost.Game.Input;
+using Pellabex.Outpost.Game.View;
+using Pellabex.Outpost.Game.View.UI;
+using Pellabex.Outpost.Levels;
+using Pellabex.Outpost.Model.Persistence;
+using Pellabex.Outpost.Pooling;
+using Pellabex.Outpost.Cutscene;
+using Pellabex.Parzival.Coroutines;
+using Pellabex.Senso.Math;
+using Pellabex.Senso.Model;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.Timeline;
+using Xunit;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
+using Scene = UnityEngine.SceneManagement.Scene;
+
+namespace Game.Tests.Match
+{
+    /// <summary>
+    /// A match against the server stand-in: the app bootstrapped from the Player's Main scene, then
+    /// OutpostApp.SwitchScene(Game). The scenes are not written, so the objects they would hold are
+    /// built here when the engine loads them: the pools in Main, GameController with its views and
+    /// input in the battle scene, a RuntimeTileManager (and lightmap manager) in each arena scene.
+    /// </summary>
+    internal sealed class Battle : IDisposable
+    {
+        public const int UserId = 1, BotId = 2;
+
+        public readonly ServerStandIn Server;
+        public readonly OutpostApp App;
+        public GameController Controller;
+        public GameView View;
+        public GameUIView UI;
+        public GameInputManager Input;
+        public com.just.joystick.Joystick Joystick, SecondaryJoystick;
+
+        public Battle(GameMode mode = GameMode.Supply, GameUserMode userMode = GameUserMode.Player, bool switchScene = true, params string[] failures)
+        {
+            Server = new ServerStandIn(failures);
+            Server.UseForGame();
+            App = Player.Program.BuildMainScene();
+            Assert.True(FrameLoop.RunUntil(() => App.Bootstrapped, 30));
+            // Objects that outlive the Main scene while it is disabled for the battle.
+            foreach (var keep in new Component[] { CoroutineManager.Instance, Build<OutpostGameObjectPoolManager>("Pools"), Build<VfxPoolContainer>("Vfx") })
+            {
+                UnityEngine.Object.DontDestroyOnLoad(keep.gameObject);
+                keep.gameObject.SetActive(true);
+            }
+            SceneManager.sceneLoaded += OnSceneLoaded;
+            if (switchScene)
+            {
+                App.SwitchScene(OutpostScene.Game, new GameSceneData(mode, userMode));
+            }
+        }
+
+        public Pellabex.Senso.Model.Game Game => Controller.Game;
+
+        public Mercenary Mercenary(int id) => Game.Mercenaries[id];
+
+        /// <summary>Runs frames until the match is matched and both MercenaryIn have been applied.</summary>
+        public Battle Matched()
+        {
+            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Matched && Game?.Mercenaries.Count == 2, 10));
+            return this;
+        }
+
+        /// <summary>Runs frames until the stand-in's GameStart and GameResume have started the match.</summary>
+        public Battle Started()
+        {
+            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Started, 15));
+            return this;
+        }
+
+        public void Dispose()
+        {
+            SceneManager.sceneLoaded -= OnSceneLoaded;
+            FrameLoop.Reset();
+            Server.Dispose();
+        }
+
+        /// <summary>Feeds one server message, in the layout of game.md §2.5, to its processor.</summary>
+        public void Feed(GameController.MessageProcessor processor, Action<BinaryWriter> payload = null)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream, Encoding.UTF8);
+            payload?.Invoke(writer);
+            stream.Position = 0;
+            processor(new BinaryReader(stream), Controller, Game, View, UI);
+            Assert.Equal(stream.Length, stream.Position);
+        }
+
+        public static void Write(BinaryWriter w, Point p)
+        {
+            w.Write(p.X);
+            w.Write(p.Y);
+            w.Write(p.Z);
+        }
+
+        /// <summary>Entity info: float angle, Point position, Point speed, float target linear speed.</summary>
+        public static void WriteInfo(BinaryWriter w, Point position, float angle = 0)
+        {
+            w.Write(angle);
+            Write(w, position);
+            Write(w, new Point(0, 0, 0));
+            w.Write(0f);
+        }
+
+        private void OnSceneLoaded(Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
+        {
+            if (scene.buildIndex == 1)
+            {
+                BuildBattleScene(scene);
+            }
+            else if (scene.name.StartsWith("Arena0"))
+            {
+                var tiles = Build<RuntimeTileManager>(scene.name, ("width", 24), ("height", 24));
+                tiles.gameObject.AddComponent<RuntimeLightmapManager>();
+                SceneManager.MoveGameObjectToScene(tiles.gameObject, scene);
+                tiles.gameObject.SetActive(true);
+            }
+        }
+
+        private void BuildBattleScene(Scene scene)
+        {
+            var uiRoot = new GameObject("[UI]");
+            uiRoot.AddComponent<RectTransform>();
+            foreach (var layer in new[] { "Backgroud", "Middlegroud", "Foreground", "Uberground" })
+            {
+                var canvas = new GameObject(layer);
+                canvas.AddComponent<Canvas>();
+                canvas.transform.SetParent(uiRoot.transform, false);
+            }
+            SceneManager.MoveGameObjectToScene(uiRoot, scene);
+
+            var camera = Build<GameCamera>("GameCamera");
+            camera.gameObject.AddComponent<ShakeModifier>();
+            var unityCamera = new GameObject("Camera") { tag = "MainCamera" };
+            unityCamera.AddComponent<UnityEngine.Camera>();
+            unityCamera.transform.SetParent(camera.transform, false);
+
+            UI = Build<GameUIView>("GameUIView");
+            var survival = Field<SurvivalScoreView>(UI, "survivalScoreView");
+            FieldOf(typeof(SurvivalScoreView), "compassPrefabGameObject").SetValue(survival, Prefab<CompassView>(typeof(Canvas)).gameObject);
+            FieldOf(typeof(SurvivalScoreView), "shrinkCompassPrefabGameObject").SetValue(survival, Prefab<ShrinkCompassView>(typeof(Canvas)).gameObject);
+            UI.gameObject.AddComponent<Canvas>();
+            Joystick = Field<ControlView>(UI, "controlView").GetType().GetField("joystick", Flags).GetValue(Field<ControlView>(UI, "controlView")) as com.just.joystick.Joystick;
+            SecondaryJoystick = Field<ControlView>(UI, "controlView").GetType().GetField("secondaryJoystick", Flags).GetValue(Field<ControlView>(UI, "controlView")) as com.just.joystick.Joystick;
+
+            View = Build<GameView>("GameView",
+                ("matchmakingCutscenePrefabGameObject", MatchmakingCutscene()),
+                ("landingCutscenePrefabGameObject", Prefab<CutsceneController>(typeof(PlayableDirector)).gameObject));
+            foreach (var area in new Component[] { Field<ShrinkAreaView>(View, "shrinkAreaView"), Field<ShrinkTargetAreaView>(View, "shrinkTargetAreaView") })
+            {
+                area.gameObject.AddComponent<MeshFilter>();
+                area.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+                area.gameObject.SetActive(false);
+            }
+            Field<GameObject>(Field<ShrinkAreaView>(View, "shrinkAreaView"), "stormOverlay").AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+            Input = Build<GameInputManager>("GameInputManager", ("joystick", Joystick), ("secondaryJoystick", SecondaryJoystick));
+            Controller = Build<GameController>("GameController", ("gameView", View), ("gameUIView", UI), ("gameInputManager", Input));
+
+            foreach (Component root in new Component[] { camera, UI, View, Input, Controller })
+            {
+                SceneManager.MoveGameObjectToScene(root.gameObject, scene);
+                root.gameObject.SetActive(true);
+            }
+        }
+
+        private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private static T Field<T>(object target, string name) => (T)FieldOf(target.GetType(), name).GetValue(target);
+
+        /// <summary>The waiting cutscene: a director whose loop timeline binds its "Mercenary" output to a stand-in
+        /// model with hips, which PlayLoop replaces with the user's mercenary.</summary>
+        private static GameObject MatchmakingCutscene()
+        {
+            var cutscene = Prefab<MatchmakingCutsceneController>(typeof(PlayableDirector));
+            var stand = new GameObject("Mercenary");
+            new GameObject("hips").transform.SetParent(stand.transform, false);
+            stand.transform.SetParent(cutscene.transform, false);
+            var track = ScriptableObject.CreateInstance<TimelineAsset>();
+            var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+            object output = new PlayableBinding();
+            FieldOf(typeof(PlayableBinding), "m_StreamName").SetValue(output, "Mercenary");
+            FieldOf(typeof(PlayableBinding), "m_SourceObject").SetValue(output, track);
+            Field<System.Collections.Generic.List<PlayableBinding>>(timeline, "m_Outputs").Add((PlayableBinding)output);
+            FieldOf(typeof(TimelineAsset), "m_Duration").SetValue(timeline, 10.0);
+            cutscene.GetComponent<PlayableDirector>().SetGenericBinding(track, stand);
+            FieldOf(typeof(MatchmakingCutsceneController), "loopTimeline").SetValue(cutscene, timeline);
+            return cutscene.gameObject;
+        }
+
+        /// <summary>An object holding T as a prefab field names it: its own object is active, but it sits under an
+        /// inactive holder, so only its instances wake.</summary>
+        private static T Prefab<T>(params Type[] with) where T : Component
+        {
+            var holder = new GameObject("Prefab");
+            holder.SetActive(false);
+            var go = new GameObject(typeof(T).Name);
+            go.transform.SetParent(holder.transform, false);
+            foreach (var type in with)
+            {
+                go.AddComponent(type);
+            }
+            return go.AddComponent<T>();
+        }
+
+        /// <summary>
+        /// An inactive object with T, its given fields set, and every other serialized field that
+        /// holds a game object or a component filled with a child object built the same way.
+        /// </summary>
+        public static T Build<T>(string name, params (string, object)[] fields) where T : Component
+        {
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var component = go.AddComponent<T>();
+            foreach (var (field, value) in fields)
+            {
+                FieldOf(typeof(T), field).SetValue(component, value);
+            }
+            Wire(component, 0);
+            return component;
+        }
+
+        private static FieldInfo FieldOf(Type type, string name)
+        {
+            for (; type != null; type = type.BaseType)
+            {
+                var field = type.GetField(name, Flags | BindingFlags.DeclaredOnly);
+                if (field != null)
+                {
+                    return field;
+                }
+            }
+            throw new MissingFieldException(name);
+        }
+
+        private static void Wire(Component component, int depth)
+        {
+            if (depth > 4)
+            {
+                return;
+            }
+            for (var type = component.GetType(); type != null && type.Assembly != typeof(Component).Assembly; type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(Flags | BindingFlags.DeclaredOnly))
+                {
+                    if ((!field.IsPublic && field.GetCustomAttribute<SerializeField>() == null) || field.GetValue(component) as UnityEngine.Object != null)
+                    {
+                        continue;
+                    }
+                    if (field.FieldType == typeof(Sprite))
+                    {
+                        field.SetValue(component, Sprite.Create(new Texture2D(8, 8), new Rect(0, 0, 8, 8), Vector2.zero));
+                        continue;
+                    }
+                    var fieldType = field.FieldType == typeof(TMP_Text) ? typeof(TextMeshProUGUI) : field.FieldType;
+                    if (fieldType == typeof(GameObject) || fieldType == typeof(Transform) || fieldType == typeof(RectTransform))
+                    {
+                        var child = Child(component, field.Name);
+                        field.SetValue(component, fieldType == typeof(GameObject) ? child : child.transform);
+                    }
+                    else if (typeof(Component).IsAssignableFrom(fieldType) && !fieldType.IsAbstract)
+                    {
+                        var child = Child(component, field.Name);
+                        var value = child.GetComponent(fieldType) ?? child.AddComponent(fieldType);
+                        if (value is Pellabex.Parzival.UI.View.BaseUIView)
+                        {
+                            child.AddComponent<Canvas>();
+                        }
+                        else if (value is UnityEngine.UI.Button)
+                        {
+                            child.AddComponent<UnityEngine.UI.Image>();
+                        }
+                        field.SetValue(component, value);
+                        Wire(value, depth + 1);
+                    }
+                }
+            }
+        }
+
+        private static GameObject Child(Component parent, string name)
+        {
+            var child = new GameObject(name);
+            child.AddComponent<RectTransform>();
+            child.transform.SetParent(parent.transform, false);
+            return child;
+        }
+    }
+}
