@@ -230,10 +230,15 @@ namespace Pellabex.Server
         }
 
         /// <summary>
-        /// maps/{name} is written by Maps; every other file comes from data/static.
+        /// maps/{name} is written by Maps; asset_bundles/{platform}/{name} answers for any bundle (the
+        /// engine stand-in takes a bundle's assets from its Resources); every other file comes from data/static.
         /// </summary>
         private byte[] Static(string path)
         {
+            if (path.StartsWith("asset_bundles/"))
+            {
+                return Encoding.UTF8.GetBytes(path);
+            }
             if (path.StartsWith("maps/"))
             {
                 return Maps.Get(path.Substring("maps/".Length)) ?? throw new RouteException(404, $"no map {path}");

@@ -1,26 +1,53 @@
-// Stand-in for Unity's WWW and AssetBundle: nothing is served, so every download ends at once with an error and no asset bundle.
+// Stand-in for Unity's WWW and AssetBundle: a plain download ends at once with an error; an asset bundle download
+// (LoadFromCacheOrDownload) is a real GET, and the bundle it gives, named after the URL's last segment, holds the
+// assets of Resources/AssetBundles/<name>/ (an asset path without its extension: "Assets/Outpost/X.shadervariants" is
+// Resources/AssetBundles/<name>/Assets/Outpost/X.json).
 using System;
+using System.Net.Http;
+using System.Threading.Tasks;
 
 namespace UnityEngine
 {
     public class WWW : CustomYieldInstruction, IDisposable
     {
+        private static readonly HttpClient s_Http = new HttpClient();
+        private readonly string url;
+        private readonly Task<string> download;
+
         public WWW(string url)
         {
-            error = $"WWW stand-in: nothing is served for {url}";
+            this.url = url;
+            download = Task.FromResult($"WWW stand-in: nothing is served for {url}");
         }
 
-        /// <summary>A cached or downloaded asset bundle: none is served, so it fails as a failed download does.</summary>
+        private WWW(string url, Task<string> download)
+        {
+            this.url = url;
+            this.download = download;
+        }
+
+        /// <summary>An asset bundle, downloaded: the error is null when the server answers 200.</summary>
         public static WWW LoadFromCacheOrDownload(string url, int version)
         {
-            return new WWW(url);
+            return new WWW(url, Task.Run(async () =>
+            {
+                try
+                {
+                    var response = await s_Http.GetAsync(url);
+                    return response.IsSuccessStatusCode ? null : $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                }
+                catch (HttpRequestException e)
+                {
+                    return e.Message;
+                }
+            }));
         }
 
-        public bool isDone => true;
+        public bool isDone => download.IsCompleted;
 
-        public float progress => 1f;
+        public float progress => isDone ? 1f : 0f;
 
-        public string error { get; }
+        public string error => isDone ? download.Result : null;
 
         public byte[] bytes => new byte[0];
 
@@ -28,7 +55,9 @@ namespace UnityEngine
 
         public Texture2D texture => null;
 
-        public AssetBundle assetBundle => null;
+        private AssetBundle bundle;
+
+        public AssetBundle assetBundle => isDone && error == null ? bundle ?? (bundle = new AssetBundle { name = url.Substring(url.LastIndexOf('/') + 1) }) : null;
 
         public override bool keepWaiting => false;
 
@@ -42,7 +71,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An asset bundle; none is ever served, so one holds no assets and no scenes.</summary>
+    /// <summary>An asset bundle: its assets, loaded by path, come from Resources/AssetBundles/&lt;name&gt;/; it lists none and
+    /// holds no scenes.</summary>
     public class AssetBundle : Object
     {
         public bool isStreamedSceneAssetBundle => false;
@@ -70,7 +100,8 @@ namespace UnityEngine
         public T LoadAsset<T>(string name)
                 where T : Object
         {
-            return null;
+            var path = System.IO.Path.ChangeExtension(name, null);
+            return Resources.Load<T>($"AssetBundles/{this.name}/{path}");
         }
 
         public void Unload(bool unloadAllLoadedObjects)

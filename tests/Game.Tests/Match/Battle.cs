@@ -1,4 +1,7 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -44,8 +47,15 @@ namespace Game.Tests.Match
         public GameInputManager Input;
         public com.just.joystick.Joystick Joystick, SecondaryJoystick;
 
+        private readonly StringWriter log = new StringWriter();
+        private readonly TextWriter consoleError = Console.Error;
+
         public Battle(GameMode mode = GameMode.Supply, GameUserMode userMode = GameUserMode.Player, bool switchScene = true, params string[] failures)
         {
+            NewLaunch();
+            Console.SetError(log);
+            PlayerPrefs.DeleteKey("user_id");
+            PlayerPrefs.DeleteKey("user_uid");
             Server = new ServerStandIn(failures);
             Server.UseForGame();
             App = Player.Program.BuildMainScene();
@@ -81,11 +91,54 @@ namespace Game.Tests.Match
             return this;
         }
 
+        /// <summary>Warnings, errors and exceptions logged so far.</summary>
+        public string Log => log.ToString();
+
         public void Dispose()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             FrameLoop.Reset();
             Server.Dispose();
+            NewLaunch();
+            Console.SetError(consoleError);
+        }
+
+        private static List<(FieldInfo Field, object Value)> launchValues;
+        private static List<IEnumerable> launchEmptyCollections;
+
+        /// <summary>Static state at the program's launch, recorded once: each battle is a new launch.</summary>
+        [ModuleInitializer]
+        internal static void RecordLaunchState()
+        {
+            launchValues = new List<(FieldInfo, object)>();
+            launchEmptyCollections = new List<IEnumerable>();
+            foreach (var type in new[] { typeof(OutpostApp).Assembly, typeof(BestHTTP.HTTPRequest).Assembly }.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
+            {
+                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral))
+                {
+                    var value = field.GetValue(null);
+                    if (!field.IsInitOnly)
+                    {
+                        launchValues.Add((field, value));
+                    }
+                    else if (value is IEnumerable collection && !(value is Array) && !collection.GetEnumerator().MoveNext())
+                    {
+                        launchEmptyCollections.Add(collection);
+                    }
+                }
+            }
+        }
+
+        private static void NewLaunch()
+        {
+            foreach (var (field, value) in launchValues)
+            {
+                field.SetValue(null, value);
+            }
+            foreach (var collection in launchEmptyCollections)
+            {
+                collection.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(collection, null);
+            }
         }
 
         /// <summary>Feeds one server message, in the layout of game.md §2.5, to its processor.</summary>
@@ -123,7 +176,7 @@ namespace Game.Tests.Match
             }
             else if (scene.name.StartsWith("Arena0"))
             {
-                var tiles = Build<RuntimeTileManager>(scene.name, ("width", 24), ("height", 24));
+                var tiles = Build<RuntimeTileManager>(scene.name, ("width", 24), ("height", 24), ("mapTexture", new Texture2D(24, 24)));
                 tiles.gameObject.AddComponent<RuntimeLightmapManager>();
                 SceneManager.MoveGameObjectToScene(tiles.gameObject, scene);
                 tiles.gameObject.SetActive(true);
@@ -161,6 +214,7 @@ namespace Game.Tests.Match
                 ("landingCutscenePrefabGameObject", Prefab<CutsceneController>(typeof(PlayableDirector)).gameObject));
             foreach (var area in new Component[] { Field<ShrinkAreaView>(View, "shrinkAreaView"), Field<ShrinkTargetAreaView>(View, "shrinkTargetAreaView") })
             {
+                FieldOf(area.GetType(), "arcLength").SetValue(area, 0.5f);
                 area.gameObject.AddComponent<MeshFilter>();
                 area.gameObject.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
                 area.gameObject.SetActive(false);

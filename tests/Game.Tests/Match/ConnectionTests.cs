@@ -11,13 +11,12 @@ namespace Game.Tests.Match
         [Fact]
         public void MatchmakingBuildsTheGameFromGameInfo()
         {
-            var log = new System.IO.StreamWriter("/tmp/tg/log.txt") { AutoFlush = true };
-            System.Console.SetError(log);
-            System.Console.SetOut(log);
             using var battle = new Battle();
             battle.Matched();
+            System.IO.File.WriteAllText("/tmp/tg/log.txt", battle.Log);
             Assert.Equal(TatamiClientState.Authenticated, battle.Controller.TatamiClient.State);
             Assert.Equal(2, battle.Game.Mercenaries.Count);
+            Assert.DoesNotContain("[Exception]", battle.Log);
         }
     }
 }
