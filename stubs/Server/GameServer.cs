@@ -248,22 +248,23 @@ namespace Pellabex.Server
                         match?.Ready();
                         return true;
                     case ClientMessageCode.Ping:
+                        Log("ping");
                         SendReliable(Packets.Pong());
                         return true;
                     case ClientMessageCode.Pong:
                         return true;
                     case ClientMessageCode.UserControlUpdate:
-                        reader.ReadBytes(2);
+                        Log($"control {reader.ReadByte()} state {reader.ReadByte()}");
                         return true;
                     case ClientMessageCode.UserJoystickControlUpdate:
-                        reader.ReadBytes(4);
+                        Log($"joystick control {reader.ReadByte()} state {reader.ReadByte()} angle {reader.ReadByte()} forward {reader.ReadByte()}");
                         return true;
                     case ClientMessageCode.UserInputFireUpdate:
                     case ClientMessageCode.UserInputFire:
-                        reader.ReadBytes(13);
+                        Log($"{(code == ClientMessageCode.UserInputFire ? "fire" : "fire update")} special {reader.ReadBoolean()} at {reader.ReadSingle():0.##} {reader.ReadSingle():0.##} {reader.ReadSingle():0.##}");
                         return true;
                     case ClientMessageCode.CameraTargetPosition:
-                        reader.ReadBytes(8);
+                        Log($"camera at {reader.ReadSingle():0.##} {reader.ReadSingle():0.##}");
                         return true;
                     case ClientMessageCode.DeploymentPosition:
                     {
@@ -272,10 +273,10 @@ namespace Pellabex.Server
                         return true;
                     }
                     case ClientMessageCode.DeathBet:
-                        reader.ReadInt32();
+                        Log($"death bet on {reader.ReadInt32()}");
                         return true;
                     case ClientMessageCode.TeamBet:
-                        reader.ReadByte();
+                        Log($"team bet on {reader.ReadByte()}");
                         return true;
                     default:
                         return false;

@@ -14,11 +14,15 @@ namespace Game.Tests
     public sealed class ServerStandIn : IDisposable
     {
         private readonly Process process;
+        private readonly System.Collections.Concurrent.ConcurrentQueue<string> output = new System.Collections.Concurrent.ConcurrentQueue<string>();
 
         public int HttpPort { get; }
         public int TcpPort { get; }
         public int UdpPort { get; }
         public string BaseUri => "http://127.0.0.1:" + HttpPort;
+
+        /// <summary>What the server has printed so far, a line each.</summary>
+        public string Output => string.Join("\n", output);
 
         /// <param name="failures">--fail options, ROUTE=STATUS[xCOUNT].</param>
         public ServerStandIn(params string[] failures)
@@ -45,6 +49,10 @@ namespace Game.Tests
                 if (e.Data != null && e.Data.Contains("listening"))
                 {
                     listening.Set();
+                }
+                if (e.Data != null)
+                {
+                    output.Enqueue(e.Data);
                 }
             };
             process.BeginOutputReadLine();

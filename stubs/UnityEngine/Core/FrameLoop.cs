@@ -109,6 +109,7 @@ namespace UnityEngine
             {
             }
             Time.Reset();
+            Input.Reset();
             s_LastTickClock = -1;
             QuitRequested = false;
         }

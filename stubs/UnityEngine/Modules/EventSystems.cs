@@ -22,6 +22,11 @@ namespace UnityEngine.EventSystems
         void OnPointerUp(PointerEventData eventData);
     }
 
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake()
@@ -81,6 +86,8 @@ namespace UnityEngine.EventSystems
                 : base(eventSystem)
         {
         }
+
+        public int pointerId { get; set; }
 
         public Vector2 position { get; set; }
 

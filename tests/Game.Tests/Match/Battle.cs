@@ -176,8 +176,19 @@ namespace Game.Tests.Match
             }
             else if (scene.name.StartsWith("Arena0"))
             {
-                var tiles = Build<RuntimeTileManager>(scene.name, ("width", 24), ("height", 24), ("mapTexture", new Texture2D(24, 24)));
-                tiles.gameObject.AddComponent<RuntimeLightmapManager>();
+                // The lobby map is 12 tiles wide, the arena 24 with a breakable wall on its diagonal x + z = 23.
+                int size = scene.name.EndsWith("Matchmaking") ? 12 : 24;
+                var tiles = Build<RuntimeTileManager>(scene.name, ("width", size), ("height", size), ("mapTexture", new Texture2D(size, size)));
+                for (int x = 8; x <= 15 && size == 24; x++)
+                {
+                    var tile = new GameObject($"Wall_{x}");
+                    tile.transform.SetParent(tiles.transform, false);
+                    tile.transform.position = new Vector3(x, 0, 23 - x);
+                }
+                if (size == 24)
+                {
+                    tiles.gameObject.AddComponent<RuntimeLightmapManager>();
+                }
                 SceneManager.MoveGameObjectToScene(tiles.gameObject, scene);
                 tiles.gameObject.SetActive(true);
             }

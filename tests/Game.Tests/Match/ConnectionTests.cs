@@ -1,22 +1,123 @@
+using System.Linq;
+using System.Text.RegularExpressions;
+using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.View.UI;
+using Pellabex.Outpost.Levels;
+using Pellabex.Outpost.Model;
+using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Net;
+using Pellabex.Parzival.UI.Components;
+using Object = UnityEngine.Object;
 using Pellabex.Senso.Model;
 using UnityEngine;
 using Xunit;
+using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
 namespace Game.Tests.Match
 {
+    /// <summary>The battle button's chain against the server stand-in: address, connection, authentication,
+    /// latency check, matchmaking, the match's start, and the ways back to the main scene.</summary>
     public class ConnectionTests : EngineTest
     {
         [Fact]
-        public void MatchmakingBuildsTheGameFromGameInfo()
+        public void ConnectsToTheGameServerTheWebServiceNamesAndHandsItsTokenBackOverUdp()
         {
             using var battle = new Battle();
-            battle.Matched();
-            System.IO.File.WriteAllText("/tmp/tg/log.txt", battle.Log);
-            Assert.Equal(TatamiClientState.Authenticated, battle.Controller.TatamiClient.State);
-            Assert.Equal(2, battle.Game.Mercenaries.Count);
+
+            Assert.True(FrameLoop.RunUntil(() => battle.Controller?.TatamiClient.IsUdpSupported == true, 5));
+            Assert.Matches(@"handshake, udp 127\.0\.0\.1:\d+", battle.Server.Output);
+        }
+
+        [Fact]
+        public void AuthenticatesAsTheSignedInUser()
+        {
+            using var battle = new Battle();
+
+            Assert.True(FrameLoop.RunUntil(() => battle.Controller?.TatamiClient.State == TatamiClientState.Authenticated, 5));
+            Assert.Contains($"auth user {AppUser.Instance.Id}: True", battle.Server.Output);
+        }
+
+        [Fact]
+        public void PingsAgainASecondAfterEachPong()
+        {
+            using var battle = new Battle();
+
+            Assert.True(FrameLoop.RunUntil(() => Regex.Matches(battle.Server.Output, "] ping").Count >= 2, 5));
+        }
+
+        [Fact]
+        public void MatchmakingAsksForTheSelectedClassThenLoadsTheArenaAndIsReady()
+        {
+            using var battle = new Battle();
+
+            Assert.True(FrameLoop.RunUntil(() => battle.Server.Output.Contains("] ready"), 5));
+            Assert.Contains($"matchmaking mode 1 user mode 0 class '{AppUser.Instance.SelectedMercenary.ClassId}'", battle.Server.Output);
+            Assert.Equal("arena_0", battle.View.CMArena.Id);
+            Assert.True(SceneManager.GetSceneByName("Arena0Matchmaking").isLoaded);
+            Assert.False(SceneManager.GetSceneByName("Arena0Supply").GetRootGameObjects().Single().activeSelf);
+        }
+
+        [Fact]
+        public void GameInfoBuildsTheGameWithTheUsersMercenary()
+        {
+            using var battle = new Battle().Matched();
+
+            Assert.Equal(24, battle.Controller.GameMap.Width);
+            Assert.Equal(Battle.UserId, battle.Controller.UserMercenaryId);
+            Assert.Same(battle.Mercenary(Battle.UserId), battle.Controller.UserMercenary);
+            Assert.Equal(AppUser.Instance.SelectedMercenary.ClassId, battle.Controller.UserMercenary.CmClass.Id);
+            Assert.NotNull(battle.View.GetMercenaryView(Battle.BotId));
+            Assert.True(battle.Input.MovementEnabled && !battle.Input.FireEnabled);
             Assert.DoesNotContain("[Exception]", battle.Log);
+        }
+
+        [Fact]
+        public void TheStandInsMatchStartsAfterItsCountdownAndMovesTheBot()
+        {
+            using var battle = new Battle().Matched();
+            var bot = battle.Mercenary(Battle.BotId);
+
+            battle.Started();
+            var start = bot.Collider.Position;
+            Assert.True(FrameLoop.RunUntil(() => bot.Collider.Position.X != start.X, 3));
+
+            Assert.Equal(GameState.Playing, battle.Game.State);
+            Assert.True(battle.Input.InputEnabled && battle.Input.FireEnabled);
+            Assert.True(Object.FindObjectOfType<RuntimeLightmapManager>().Applied);
+            Assert.True(SceneManager.GetSceneByName("Arena0Supply").GetRootGameObjects().Single().activeSelf);
+            Assert.DoesNotContain("[Exception]", battle.Log);
+        }
+
+        [Fact]
+        public void LosingTheServerMidMatchGoesBackToTheMainSceneWithTheCancelPopup()
+        {
+            using var battle = new Battle().Matched();
+
+            battle.Server.Dispose();
+
+            AssertBackInMainScene(battle, GameControllerExitMode.Cancel);
+            Assert.NotNull(Object.FindObjectOfType<PopupView>());
+        }
+
+        [Fact]
+        public void ExitConfirmedInThePopupGoesBackToTheMainScene()
+        {
+            using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
+
+            battle.UI.ExitButtonClick();
+            var popup = Object.FindObjectOfType<PopupView>();
+            popup.OptionButtonClick(1);
+
+            AssertBackInMainScene(battle, GameControllerExitMode.Default);
+        }
+
+        internal static void AssertBackInMainScene(Battle battle, GameControllerExitMode exitMode)
+        {
+            Assert.True(FrameLoop.RunUntil(() => battle.Controller == null, 5));
+            Assert.Equal(OutpostScene.Main, battle.App.CurrentScene);
+            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+            Assert.Equal(exitMode, ((MainSceneData)OutpostModel.LoadSceneData).GameControllerExitMode);
         }
     }
 }
