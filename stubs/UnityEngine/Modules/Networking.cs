@@ -71,8 +71,8 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>An asset bundle: its assets, loaded by path, come from Resources/AssetBundles/&lt;name&gt;/; it lists none and
-    /// holds no scenes.</summary>
+    /// <summary>An asset bundle: its assets come from Resources/AssetBundles/&lt;name&gt;/; it lists no names and holds no
+    /// scenes.</summary>
     public class AssetBundle : Object
     {
         public bool isStreamedSceneAssetBundle => false;
@@ -89,7 +89,16 @@ namespace UnityEngine
 
         public Object[] LoadAllAssets()
         {
-            return new Object[0];
+            var folder = System.IO.Path.Combine(Resources.Root, "AssetBundles", name);
+            var assets = new System.Collections.Generic.List<Object>();
+            if (System.IO.Directory.Exists(folder))
+            {
+                foreach (var file in System.IO.Directory.GetFiles(folder, "*.json", System.IO.SearchOption.AllDirectories))
+                {
+                    assets.Add(LoadAsset<Object>(System.IO.Path.GetRelativePath(folder, file).Replace('\\', '/')));
+                }
+            }
+            return assets.ToArray();
         }
 
         public AssetBundleRequest LoadAllAssetsAsync()

@@ -10,6 +10,7 @@ using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.Input;
+using Pellabex.Outpost.Game.Message;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Levels;
@@ -77,10 +78,11 @@ namespace Game.Tests.Match
 
         public Mercenary Mercenary(int id) => Game.Mercenaries[id];
 
-        /// <summary>Runs frames until the match is matched and both MercenaryIn have been applied.</summary>
+        /// <summary>Runs frames until the match is matched, both MercenaryIn are applied and MatchmakingComplete has
+        /// started the countdown.</summary>
         public Battle Matched()
         {
-            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Matched && Game?.Mercenaries.Count == 2, 10));
+            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Matched && Game?.Mercenaries.Count == 2 && Game.State == GameState.Countdown, 10));
             return this;
         }
 
@@ -88,6 +90,26 @@ namespace Game.Tests.Match
         public Battle Started()
         {
             Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Started, 15));
+            return this;
+        }
+
+        /// <summary>Matched, then the match started at once by GameStart (both mercenaries at their spawns) and
+        /// GameResume, as the stand-in sends them after its countdown, and a frame run.</summary>
+        public Battle Begun()
+        {
+            Matched();
+            Feed(GameMessageProcessor.ProcessGameStartMessage, w =>
+            {
+                w.Write((byte)0);
+                foreach (var (id, spawn) in new[] { (UserId, new Point(4, 0, 4)), (BotId, new Point(19, 0, 19)) })
+                {
+                    w.Write(id);
+                    Write(w, spawn);
+                    w.Write(45f);
+                }
+            });
+            Feed(GameMessageProcessor.ProcessGameResumeMessage);
+            FrameLoop.Tick();
             return this;
         }
 
@@ -243,7 +265,7 @@ namespace Game.Tests.Match
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static T Field<T>(object target, string name) => (T)FieldOf(target.GetType(), name).GetValue(target);
+        public static T Field<T>(object target, string name) => (T)FieldOf(target.GetType(), name).GetValue(target);
 
         /// <summary>The waiting cutscene: a director whose loop timeline binds its "Mercenary" output to a stand-in
         /// model with hips, which PlayLoop replaces with the user's mercenary.</summary>

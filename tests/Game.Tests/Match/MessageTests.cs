@@ -1,0 +1,322 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Pellabex.Outpost.Game;
+using Pellabex.Outpost.Game.Camera;
+using Pellabex.Outpost.Game.Message;
+using Pellabex.Outpost.Game.View;
+using Pellabex.Outpost.Game.View.UI;
+using Pellabex.Outpost.Levels;
+using Pellabex.Senso.Math;
+using Pellabex.Senso.Model;
+using TMPro;
+using UnityEngine;
+using Xunit;
+using static Game.Tests.Match.Battle;
+using Object = UnityEngine.Object;
+
+namespace Game.Tests.Match
+{
+    /// <summary>Each server message, fed to its processor in the layout of game.md §2.5 once the stand-in has
+    /// matched the user (team 0, so the Supply view is mirrored: x becomes 23 - x) with a bot (team 1).</summary>
+    public class MessageTests : EngineTest
+    {
+        private static string Text(Component view, string field) => Battle.Field<TMP_Text>(view, field).text;
+
+        private static IEnumerable<string> EnergyNumbers() => Object.FindObjectsOfType<EnergyUpdateView>().Select(v => Text(v, "valueText"));
+
+        [Fact]
+        public void SupplyCountsGoLeftForTheUsersTeamAndRightForTheOther()
+        {
+            using var battle = new Battle().Matched();
+            var score = battle.UI.SupplyScoreView;
+
+            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, w => { w.Write((byte)0); w.Write((byte)3); w.Write((byte)8); });
+            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, w => { w.Write((byte)1); w.Write((byte)5); w.Write((byte)8); });
+            battle.Feed(GameMessageProcessor.ProcessSupplyVictoryTimerStartMessage, w => { w.Write((byte)1); w.Write(10f); });
+            battle.Feed(GameMessageProcessor.ProcessSupplyVictoryTimerStopMessage);
+
+            Assert.Equal("3", Text(score, "scoreLeftText"));
+            Assert.Equal("5", Text(score, "scoreRightText"));
+        }
+
+        [Fact]
+        public void TilesDestroyedInABatchAndRegrownChangeTheWorldAndTheMirroredSceneTile()
+        {
+            using var battle = new Battle().Begun();
+            var sceneTile = GameObject.Find("Wall_13");
+
+            MapMessageProcessor.StartBatch();
+            battle.Feed(MapMessageProcessor.ProcessTileDestroyedMessage, w => { w.Write(10); w.Write(13); });
+            Assert.True(sceneTile.activeSelf);
+            MapMessageProcessor.EndBatch(battle.View);
+
+            Assert.True(battle.Game.World.GetMap().Tiles[10, 13].Walkable);
+            Assert.False(sceneTile.activeSelf);
+
+            battle.Feed(MapMessageProcessor.ProcessTileRegeneratedMessage, w => { w.Write(10); w.Write(13); });
+            Assert.False(battle.Game.World.GetMap().Tiles[10, 13].Walkable);
+            Assert.True(sceneTile.activeSelf);
+        }
+
+        [Fact]
+        public void MercenaryUpdatesMoveTheMercenaryAndSetItsEnergyTeamAndItems()
+        {
+            using var battle = new Battle().Matched();
+            var bot = battle.Mercenary(BotId);
+            var user = battle.Controller.UserMercenary;
+
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, w =>
+            {
+                w.Write(BotId);
+                WriteInfo(w, new Point(10, 0, 11), 90);
+                w.Write(400f); w.Write(1000f); w.Write(1f); w.Write(0f); w.Write(0f);
+            });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenarySetTeamMessage, w => { w.Write(BotId); w.Write((byte)0); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, w => { w.Write(UserId); w.Write((byte)ItemType.Supply); w.Write(2); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, w => { w.Write(UserId); w.Write((byte)ItemType.Battery); w.Write(7); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryFlareStatusChangeMessage, w => { w.Write(UserId); w.Write(true); });
+
+            Assert.Equal(10f, bot.Collider.Position.X);
+            Assert.Equal(11f, bot.Collider.Position.Z);
+            Assert.Equal(400f, bot.Energy);
+            Assert.Equal(0, bot.TeamIndex);
+            Assert.Equal(2, user.Supplies);
+            Assert.Equal(7, user.BatteryNumericalValue);
+            Assert.True(user.HasFlare);
+            Assert.Equal(SpecialWeaponButtonViewState.Flare, Battle.Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView").State);
+            Assert.True(battle.Input.SpecialFireEnabled);
+        }
+
+        [Fact]
+        public void DeathCountsTheKillerAndShowsTheRespawnCountdownThenRespawnRevives()
+        {
+            using var battle = new Battle().Begun();
+            var user = battle.Controller.UserMercenary;
+            var bot = battle.Mercenary(BotId);
+
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryDeadMessage, w => { w.Write(UserId); w.Write(BotId); w.Write(3f); });
+
+            Assert.False(user.Alive);
+            Assert.Equal(1, bot.Frags);
+            Assert.NotNull(Object.FindObjectOfType<GameRespawnCountdownView>());
+            Assert.Single(Battle.Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
+
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryRespawnMessage, w => { w.Write(UserId); WriteInfo(w, new Point(4, 0, 4)); w.Write(1000f); w.Write(1000f); });
+
+            Assert.True(user.Alive);
+            Assert.Equal(1000f, user.Energy);
+        }
+
+        [Fact]
+        public void EffectsReachTheMercenaryAndDamageNearTheCameraShowsItsNumber()
+        {
+            using var battle = new Battle().Begun();
+            var user = battle.Controller.UserMercenary;
+            var effects = new List<string>();
+            user.EffectStateChanged += (mercenary, effect, state) => effects.Add(effect);
+
+            foreach (var effect in new[] { "stun", "confusion", "anchor", "invulnerability", "damage", "heal" })
+            {
+                battle.Feed(MercenaryMessageProcessor.ProcessMercenaryEffectTriggeredMessage, w => { w.Write(UserId); w.Write(effect); w.Write(25); });
+            }
+
+            Assert.Equal(new[] { "stun", "confusion", "anchor", "invulnerability" }, effects);
+            Assert.True(user.Confused());
+            Assert.Contains("-25", EnergyNumbers());
+        }
+
+        [Fact]
+        public void ProjectilesComeMoveAreGuidedTargetedAndGo()
+        {
+            using var battle = new Battle().Begun();
+            var user = battle.Controller.UserMercenary;
+
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileInMessage, w =>
+            {
+                w.Write(100); w.Write(UserId); w.Write("grenade"); w.Write(true); w.Write(1f);
+                WriteInfo(w, new Point(5, 1, 5));
+            });
+            var projectile = battle.Game.GetProjectile(100);
+            Assert.Same(user.SpecialWeapon, projectile.Weapon);
+            Assert.NotNull(battle.View.GetEntityView<ProjectileView>(projectile));
+
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileUpdateMessage, w => { w.Write(100); WriteInfo(w, new Point(6, 1, 7)); });
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileSetTargetMessage, w => { w.Write(100); w.Write(BotId); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStartGuidingProjectileMessage, w => { w.Write(UserId); w.Write(100); });
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, w => { w.Write(100); w.Write(BotId); Write(w, new Point(6, 1, 7)); w.Write(30f); });
+
+            Assert.Equal(6f, projectile.Collider.Position.X);
+            Assert.Same(battle.Mercenary(BotId), projectile.Target);
+            Assert.Same(projectile, user.GuidedProjectile);
+
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStopGuidingProjectileMessage, w => w.Write(UserId));
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileOutMessage, w => { w.Write(100); w.Write(0L); });
+            FrameLoop.Tick();
+
+            Assert.Null(user.GuidedProjectile);
+            Assert.Null(battle.Game.GetProjectile(100));
+        }
+
+        [Fact]
+        public void ItemsOfEachTypeComeWithTheirViewsAndGo()
+        {
+            using var battle = new Battle().Begun();
+
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(200); w.Write((byte)ItemType.Supply); w.Write(""); WriteInfo(w, new Point(12, 0, 12)); });
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(201); w.Write((byte)ItemType.Battery); w.Write("battery_small"); WriteInfo(w, new Point(12, 0, 13)); });
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(202); w.Write((byte)ItemType.Flare); w.Write(""); WriteInfo(w, new Point(12, 0, 14)); });
+            battle.Feed(ItemMessageProcessor.ProcessItemUpdateMessage, w => { w.Write(200); WriteInfo(w, new Point(13, 0, 12)); });
+
+            var supply = battle.Game.GetItem(200);
+            Assert.Equal(13f, supply.Collider.Position.X);
+            Assert.NotNull(battle.View.GetEntityView<BatteryItemView>(battle.Game.GetItem(201)));
+            Assert.IsType<Flare>(battle.Game.GetItem(202));
+            var supplyView = battle.View.GetEntityView<SupplyItemView>(supply);
+            Assert.False(supplyView.Hidden);
+            Assert.NotNull(battle.View.GetEntityView<FlareItemView>(battle.Game.GetItem(202)));
+
+            battle.Feed(ItemMessageProcessor.ProcessItemOutMessage, w => { w.Write(200); Write(w, new Point(13, 0, 12)); });
+
+            Assert.Null(battle.Game.GetItem(200));
+            Assert.Null(battle.View.GetEntityView<SupplyItemView>(supply));
+        }
+
+        [Fact]
+        public void WeaponsDeployFireAimAndGo()
+        {
+            using var battle = new Battle().Begun();
+            var bot = battle.Mercenary(BotId);
+
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponInMessage, w =>
+            {
+                w.Write(300); w.Write("turret_gun"); w.Write(BotId); w.Write(1u); w.Write(80f);
+                WriteInfo(w, new Point(18, 0, 18));
+            });
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponUpdateMessage, w => { w.Write(300); w.Write(60f); WriteInfo(w, new Point(18, 0, 18), 45); });
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponSetTargetMessage, w => { w.Write(300); w.Write(UserId); });
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponStartFiringMessage, w => w.Write(bot.Weapon.Id));
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponStopFiringMessage, w => w.Write(bot.Weapon.Id));
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponFireMessage, w => { w.Write(BotId); w.Write(false); w.Write(135f); w.Write(true); });
+
+            var turret = battle.Game.GetWeapon(300);
+            Assert.Same(bot, turret.Mercenary);
+            Assert.Equal(60f, turret.Health);
+            Assert.Same(battle.Controller.UserMercenary, turret.Target);
+            Assert.Equal(135f, battle.View.GetMercenaryView(BotId).FireAngle);
+
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponOutMessage, w => { w.Write(300); Write(w, new Point(18, 0, 18)); });
+            Assert.Null(battle.Game.GetWeapon(300));
+        }
+
+        [Fact]
+        public void AnExplosionNearTheCameraShakesItAndItsImpactShowsTheDamage()
+        {
+            using var battle = new Battle().Begun();
+            var shake = GameCamera.Instance.GetComponent<ShakeModifier>();
+            var amplitude = shake.Amplitude;
+            var user = battle.Controller.UserMercenary;
+            // Where the camera looks, in the server's (unmirrored) coordinates.
+            var near = battle.Controller.ProcessMirrorCoordinates(GameCamera.Instance.TargetPosition);
+
+            battle.Feed(EntityMessageProcessor.ProcessExplosionInMessage, w =>
+            {
+                w.Write(near.x); w.Write(0f); w.Write(near.z); w.Write(2f); w.Write(10); w.Write("grenade_explosion");
+            });
+            battle.Feed(EntityMessageProcessor.ProcessExplosionImpactMessage, w => { w.Write(400); w.Write(UserId); Write(w, user.Collider.Position); w.Write(40f); });
+
+            Assert.True(shake.Amplitude > amplitude);
+            Assert.Contains("-40", EnergyNumbers());
+        }
+
+        [Fact]
+        public void EntityVisibilityShowsAndHidesTheView()
+        {
+            using var battle = new Battle().Begun();
+            var botView = battle.View.GetMercenaryView(BotId);
+
+            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, w => { w.Write(BotId); w.Write(false); WriteInfo(w, new Point(19, 0, 19)); w.Write(900f); w.Write(1000f); });
+            Assert.True(botView.Hidden);
+            Assert.Equal(900f, battle.Mercenary(BotId).Energy);
+
+            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, w => { w.Write(BotId); w.Write(true); WriteInfo(w, new Point(19, 0, 19)); w.Write(900f); w.Write(1000f); });
+            Assert.False(botView.Hidden);
+        }
+
+        [Fact]
+        public void ShrinkWarningStartsTheCountdownAndTheAreasThenShrinkSetsTheArea()
+        {
+            using var battle = new Battle(GameMode.Survival).Matched();
+            var survival = battle.UI.SurvivalScoreView;
+            var area = Battle.Field<ShrinkAreaView>(battle.View, "shrinkAreaView");
+
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkWarningMessage, w =>
+            {
+                w.Write(9.5f); Write(w, new Point(12, 0, 12)); Write(w, new Point(10, 0, 14)); w.Write(17f); w.Write(8f); w.Write(10f);
+            });
+
+            Assert.True(Battle.Field<GameObject>(survival, "shrinkCountdownGameObject").activeSelf);
+            Assert.Contains("10", Text(survival, "shrinkCountdownTimeText"));
+            Assert.Equal(new Vector3(10, 0, 14), Battle.Field<ShrinkTargetAreaView>(battle.View, "shrinkTargetAreaView").transform.position);
+
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkMessage, w => { Write(w, new Point(11, 0, 13)); w.Write(12f); });
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkImpactMessage, w => { w.Write(UserId); w.Write(5f); });
+
+            Assert.True(area.gameObject.activeSelf);
+            Assert.Equal(new Vector3(11, 0, 13), area.transform.position);
+        }
+
+        [Fact]
+        public void CratesComeTakeDamageAndGoAndTheNearestDropAlertShowsOnTheCompass()
+        {
+            using var battle = new Battle().Begun();
+
+            battle.Feed(CrateMessageProcessor.ProcessCrateInMessage, w => { w.Write(500); WriteInfo(w, new Point(12, 0, 12)); });
+            var crate = battle.Game.GetCrate(500);
+            var crateView = battle.View.GetEntityView<CrateView>(crate);
+            battle.Feed(CrateMessageProcessor.ProcessCrateUpdateMessage, w => { w.Write(500); WriteInfo(w, new Point(12, 0, 11)); });
+            battle.Feed(CrateMessageProcessor.ProcessCrateEnergyUpdateMessage, w => { w.Write(500); w.Write(250f); });
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, w => { w.Write(101); w.Write(500); Write(w, new Point(12, 0, 11)); w.Write(20f); });
+
+            Assert.Equal(11f, crate.Collider.Position.Z);
+            Assert.Equal(250f, crate.Energy);
+            Assert.False(crateView.Hidden);
+            Assert.Contains("-20", EnergyNumbers());
+
+            battle.Feed(CrateMessageProcessor.ProcessCrateOutMessage, w => w.Write(500));
+            Assert.Null(battle.Game.GetCrate(500));
+
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, w => { w.Write(600); Write(w, new Point(12, 0, 12)); w.Write(5f); });
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, w => { w.Write(601); Write(w, new Point(200, 0, 200)); w.Write(5f); });
+            Assert.Equal(600, battle.Controller.DropAlertEntityId);
+            Assert.Equal(new Vector2(12, 12), battle.Controller.DropAlertPosition);
+
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertOutMessage, w => w.Write(600));
+            Assert.False(battle.Controller.HasDropAlert);
+        }
+
+        [Fact]
+        public void ObserversSeeChatTeamBetsAndDeathBets()
+        {
+            using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
+            var observer = battle.UI.ObserverView;
+
+            battle.Feed(ObserverMessageProcessor.ProcessChatMessage, w => { w.Write("Ann"); w.Write("go blue"); });
+            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, w => { w.Write(7u); w.Write("Ann"); w.Write((byte)255); w.Write((byte)1); });
+            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, w => { w.Write(8u); w.Write("Bob"); w.Write((byte)255); w.Write((byte)1); });
+            battle.Feed(ObserverMessageProcessor.ProcessActivateDeathBetMessge);
+            battle.Feed(ObserverMessageProcessor.ProcessDeathBetMessage, w => { w.Write("Ann"); w.Write(BotId); w.Write((byte)1); });
+
+            Assert.Contains("go blue", observer.ChatView.Lines.Single());
+            Assert.Equal(2, observer.BetPanelView.GetBetCount(1));
+            Assert.True(Battle.Field<UnityEngine.UI.Button>(observer, "deathBetButton").gameObject.activeSelf);
+            var botView = battle.View.GetMercenaryView(BotId);
+            Assert.True(botView.HasDeathBet);
+
+            battle.Feed(ObserverMessageProcessor.ProcessDeathBetResultMessage, w => { w.Write("Ann"); w.Write(BotId); w.Write(true); });
+
+            Assert.False(botView.HasDeathBet);
+            Assert.Equal(2, observer.ChatView.Lines.Count);
+        }
+    }
+}
