@@ -73,19 +73,32 @@ namespace Game.Tests.Match
         }
 
         [Fact]
-        public void TheStandInsMatchStartsAfterItsCountdownAndMovesTheBot()
+        public void AFullMatchStartsAfterTheCountdownMovesTheBotAndItsResultRewardsTheUser()
         {
             using var battle = new Battle().Matched();
+            var user = AppUser.Instance;
+            var (softCurrency, rewards) = (user.SoftCurrency, user.RewardMap.Count);
             var bot = battle.Mercenary(Battle.BotId);
 
             battle.Started();
             var start = bot.Collider.Position;
             Assert.True(FrameLoop.RunUntil(() => bot.Collider.Position.X != start.X, 3));
-
             Assert.Equal(GameState.Playing, battle.Game.State);
             Assert.True(battle.Input.InputEnabled && battle.Input.FireEnabled);
             Assert.True(Object.FindObjectOfType<RuntimeLightmapManager>().Applied);
-            Assert.True(SceneManager.GetSceneByName("Arena0Supply").GetRootGameObjects().Single().activeSelf);
+
+            Assert.True(FrameLoop.RunUntil(() => GameResultPanelView.Instance != null, 10));
+            Assert.Equal(GameControllerState.Finished, battle.Controller.State);
+            Assert.Equal(TatamiClientState.Disconnected, battle.Controller.TatamiClient.State);
+            Assert.Equal(softCurrency + 30, user.SoftCurrency);
+            Assert.Equal(5u, user.SelectedMercenary.Medals);
+            Assert.Equal(rewards + 1, user.RewardMap.Count);
+            Assert.Equal(GameResult.Win, battle.View.GetMercenaryView(Battle.UserId).GameResult);
+
+            // Accepted page by page, the panel closes and the game exits.
+            var panel = GameResultPanelView.Instance;
+            FrameLoop.RunUntil(() => { panel.AcceptButtonClick(); return panel == null; }, 5);
+            AssertBackInMainScene(battle, GameControllerExitMode.Default);
             Assert.DoesNotContain("[Exception]", battle.Log);
         }
 

@@ -8,7 +8,10 @@ using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Levels;
 using Pellabex.Senso.Math;
+using Pellabex.Outpost.Model;
 using Pellabex.Senso.Model;
+using Pellabex.Senso.Model.Net;
+using Pellabex.Senso.Model.Bushido;
 using TMPro;
 using UnityEngine;
 using Xunit;
@@ -317,6 +320,48 @@ namespace Game.Tests.Match
 
             Assert.False(botView.HasDeathBet);
             Assert.Equal(2, observer.ChatView.Lines.Count);
+        }
+    
+        [Fact]
+        public void ASurvivalResultUpdatesTheUserAndLeavesThemWatchingAsAGhost()
+        {
+            using var battle = new Battle(GameMode.Survival).Begun();
+            var user = AppUser.Instance;
+            var rewards = user.RewardMap.Count;
+            var result = new GameResultResponse
+            {
+                Results = new[]
+                {
+                    new UserGameResultResponseData
+                    {
+                        UserId = user.Id, ClassId = user.SelectedMercenary.ClassId, UserName = user.Name, GameResult = (int)GameResult.Lose, TeamIndex = 0,
+                        MedalIncrement = 3, SoftCurrencyIncrement = 10,
+                        Mercenaries = new[] { new MercenaryMedalData { ClassId = user.SelectedMercenary.ClassId, Medals = 3, MedalChange = 3 } },
+                        Rewards = new[] { new RewardData { Id = 77, RewardId = "reward_default", Type = "default", UnlockEndDate = "", UserLevel = 1 } },
+                        UserUpdateData = new UserUpdateData { UpdateSoftCurrency = true, SoftCurrency = 510, VictoryRewardDate = "" },
+                    },
+                },
+            };
+
+            battle.Feed(GameMessageProcessor.ProcessGameResultMessage, w => { w.Write(true); w.Write(JsonUtility.ToJson(result)); w.Write(true); w.Write(61.5f); });
+            FrameLoop.Tick();
+
+            Assert.Equal(510u, user.SoftCurrency);
+            Assert.Equal(3u, user.SelectedMercenary.Medals);
+            Assert.Equal(rewards + 1, user.RewardMap.Count);
+            Assert.Equal(GameUserMode.Ghost, battle.Controller.GameUserMode);
+            Assert.False(battle.Input.InputEnabled);
+            Assert.NotNull(GameResultPanelView.Instance);
+        }
+
+        [Fact]
+        public void ABetResultOpensItsPopup()
+        {
+            using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
+
+            battle.Feed(GameMessageProcessor.ProcessBetResultMessage, w => { w.Write(true); w.Write(JsonUtility.ToJson(new UserBetResultResponseData { TeamBet = true, UserUpdateData = new UserUpdateData() })); });
+
+            Assert.NotNull(Object.FindObjectOfType<Pellabex.Parzival.UI.Components.PopupView>());
         }
     }
 }
