@@ -227,6 +227,9 @@ namespace Game.Tests.Match
                 canvas.transform.SetParent(uiRoot.transform, false);
             }
             SceneManager.MoveGameObjectToScene(uiRoot, scene);
+            var eventSystem = new GameObject("EventSystem");
+            eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>();
+            SceneManager.MoveGameObjectToScene(eventSystem, scene);
 
             var camera = Build<GameCamera>("GameCamera");
             camera.gameObject.AddComponent<ShakeModifier>();

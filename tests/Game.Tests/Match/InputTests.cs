@@ -1,0 +1,127 @@
+using System.Text.RegularExpressions;
+using com.just.joystick;
+using Pellabex.Outpost.Game.Input;
+using Pellabex.Outpost.Game.Message;
+using Pellabex.Outpost.Game.View;
+using Pellabex.Outpost.Game.View.UI;
+using Pellabex.Senso.Model;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using static Game.Tests.Match.Battle;
+
+namespace Game.Tests.Match
+{
+    /// <summary>A player's hands on the started match (user on team 0, so the Supply view is mirrored), and what
+    /// the stand-in server receives for each.</summary>
+    public class InputTests : EngineTest
+    {
+        private static void Press(Joystick stick, Vector2 offset, int pointer = 1)
+        {
+            var at = (Vector2)stick.transform.position;
+            stick.OnPointerDown(new PointerEventData(EventSystem.current) { pointerId = pointer, position = at + offset });
+            stick.OnDrag(new PointerEventData(EventSystem.current) { pointerId = pointer, position = at + offset });
+        }
+
+        private static void Release(Joystick stick, Vector2 offset, int pointer = 1)
+        {
+            stick.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = pointer, position = (Vector2)stick.transform.position + offset });
+        }
+
+        private static void AssertReceived(Battle battle, string line)
+        {
+            Assert.True(FrameLoop.RunUntil(() => battle.Server.Output.Contains(line), 3), $"the server did not receive: {line}");
+        }
+
+        [Fact]
+        public void TheMoveStickSendsItsMirroredAngleAndFullForward()
+        {
+            using var battle = new Battle().Begun();
+
+            // Pushed right (90 degrees), mirrored to 270: 270 / 360 * 256 = 192.
+            Press(battle.Joystick, new Vector2(80, 0));
+
+            AssertReceived(battle, $"joystick control {(byte)UserControl.Joystick} state {(byte)UserControlState.Update} angle 192 forward 255");
+        }
+
+        [Fact]
+        public void TheAimStickShowsTheFireHelperAndFiresOnRelease()
+        {
+            using var battle = new Battle().Begun();
+            var userView = battle.View.GetMercenaryView(UserId);
+
+            Press(battle.SecondaryJoystick, new Vector2(0, 60));
+            Assert.True(userView.FireHelperVisible);
+            Assert.Equal(FireHelperType.Primary, userView.FireHelperType);
+
+            Release(battle.SecondaryJoystick, new Vector2(0, 60));
+
+            Assert.False(userView.FireHelperVisible);
+            AssertReceived(battle, "fire special False at");
+        }
+
+        [Fact]
+        public void ATapOnTheGroundFiresAtTheMirroredPoint()
+        {
+            using var battle = new Battle().Begun();
+            var centre = new Vector3(Screen.width / 2f, Screen.height / 2f);
+
+            Input.SetMouse(centre, true);
+            FrameLoop.Tick();
+            Assert.True(battle.View.GetMercenaryView(UserId).FireHelperVisible);
+            Input.SetMouse(centre, false);
+            FrameLoop.Tick();
+
+            Assert.True(Pellabex.Parzival.Input.InputUtils.GetXZPlaneInputWorldPosition(centre, out var ground));
+            var target = battle.Controller.ProcessMirrorCoordinates(ground);
+            AssertReceived(battle, $"fire special False at {target.x:0.##} 0 {target.z:0.##}");
+        }
+
+        [Fact]
+        public void TheSpecialButtonArmsOneSpecialShot()
+        {
+            using var battle = new Battle().Begun();
+            var button = Battle.Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView");
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, w =>
+            {
+                w.Write(UserId);
+                WriteInfo(w, battle.Controller.UserMercenary.Collider.Position);
+                w.Write(1000f); w.Write(1000f); w.Write(1f); w.Write(1f); w.Write(0f);
+            });
+
+            battle.Input.UISpecialFireButtonDown();
+            battle.Input.UISpecialFireButtonUp();
+            Assert.True(battle.Controller.IsSpecialFireActive);
+            Assert.Equal(SpecialWeaponButtonViewState.Active, button.State);
+
+            Press(battle.SecondaryJoystick, new Vector2(60, 0));
+            Assert.Equal(FireHelperType.Special, battle.View.GetMercenaryView(UserId).FireHelperType);
+            Release(battle.SecondaryJoystick, new Vector2(60, 0));
+
+            AssertReceived(battle, "fire special True at");
+            Assert.False(battle.Controller.IsSpecialFireActive);
+            Assert.Equal(SpecialWeaponButtonViewState.Charging, button.State);
+        }
+
+        [Fact]
+        public void TheCameraReportsWhereItLooksOnceItHasMoved()
+        {
+            using var battle = new Battle().Begun();
+
+            Assert.True(FrameLoop.RunUntil(() => Regex.IsMatch(battle.Server.Output, @"camera at \d"), 3));
+        }
+
+        [Fact]
+        public void AnObserversDeathBetButtonTogglesTheBetMode()
+        {
+            using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
+            battle.Feed(ObserverMessageProcessor.ProcessActivateDeathBetMessge);
+
+            battle.UI.ObserverView.DeathBetButtonClick();
+            Assert.True(battle.Controller.IsDeathBetActive);
+
+            battle.UI.ObserverView.DeathBetButtonClick();
+            Assert.False(battle.Controller.IsDeathBetActive);
+        }
+    }
+}
