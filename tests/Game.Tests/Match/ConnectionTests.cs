@@ -127,9 +127,7 @@ namespace Game.Tests.Match
 
         internal static void AssertBackInMainScene(Battle battle, GameControllerExitMode exitMode)
         {
-            Assert.True(FrameLoop.RunUntil(() => battle.Controller == null, 5));
-            Assert.Equal(OutpostScene.Main, battle.App.CurrentScene);
-            Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
+            Assert.True(FrameLoop.RunUntil(() => battle.App.CurrentScene == OutpostScene.Main && SceneManager.GetActiveScene().buildIndex == 0 && battle.Controller == null, 5));
             Assert.Equal(exitMode, ((MainSceneData)OutpostModel.LoadSceneData).GameControllerExitMode);
         }
     }
