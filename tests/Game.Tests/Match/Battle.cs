@@ -98,16 +98,7 @@ namespace Game.Tests.Match
         public Battle Begun()
         {
             Matched();
-            Feed(GameMessageProcessor.ProcessGameStartMessage, w =>
-            {
-                w.Write((byte)0);
-                foreach (var (id, spawn) in new[] { (UserId, new Point(4, 0, 4)), (BotId, new Point(19, 0, 19)) })
-                {
-                    w.Write(id);
-                    Write(w, spawn);
-                    w.Write(45f);
-                }
-            });
+            Feed(GameMessageProcessor.ProcessGameStartMessage, (byte)0, UserId, new Point(4, 0, 4), 45f, BotId, new Point(19, 0, 19), 225f);
             Feed(GameMessageProcessor.ProcessGameResumeMessage);
             FrameLoop.Tick();
             return this;
@@ -163,31 +154,48 @@ namespace Game.Tests.Match
             }
         }
 
-        /// <summary>Feeds one server message, in the layout of game.md §2.5, to its processor.</summary>
-        public void Feed(GameController.MessageProcessor processor, Action<BinaryWriter> payload = null)
+        /// <summary>Entity info as the readers take it: float angle, Point position, Point speed, float target
+        /// linear speed.</summary>
+        public sealed class Info
+        {
+            public Point Position;
+            public float Angle;
+        }
+
+        public static Info At(float x, float z, float angle = 0) => new Info { Position = new Point(x, 0, z), Angle = angle };
+
+        /// <summary>Feeds one server message to its processor, its payload written value by value in the layout of
+        /// game.md §2.5 (BinaryWriter's encodings; a Point as three floats), and checks that all of it was read.</summary>
+        public void Feed(GameController.MessageProcessor processor, params object[] payload)
         {
             var stream = new MemoryStream();
-            var writer = new BinaryWriter(stream, Encoding.UTF8);
-            payload?.Invoke(writer);
+            var w = new BinaryWriter(stream, Encoding.UTF8);
+            foreach (var value in payload)
+            {
+                switch (value)
+                {
+                    case int v: w.Write(v); break;
+                    case uint v: w.Write(v); break;
+                    case long v: w.Write(v); break;
+                    case float v: w.Write(v); break;
+                    case byte v: w.Write(v); break;
+                    case bool v: w.Write(v); break;
+                    case string v: w.Write(v); break;
+                    case Point v: w.Write(v.X); w.Write(v.Y); w.Write(v.Z); break;
+                    case Info v: w.Write(v.Angle); Write(w, v.Position); Write(w, new Point(0, 0, 0)); w.Write(0f); break;
+                    default: throw new ArgumentException(value.GetType().Name);
+                }
+            }
             stream.Position = 0;
             processor(new BinaryReader(stream), Controller, Game, View, UI);
             Assert.Equal(stream.Length, stream.Position);
         }
 
-        public static void Write(BinaryWriter w, Point p)
+        private static void Write(BinaryWriter w, Point p)
         {
             w.Write(p.X);
             w.Write(p.Y);
             w.Write(p.Z);
-        }
-
-        /// <summary>Entity info: float angle, Point position, Point speed, float target linear speed.</summary>
-        public static void WriteInfo(BinaryWriter w, Point position, float angle = 0)
-        {
-            w.Write(angle);
-            Write(w, position);
-            Write(w, new Point(0, 0, 0));
-            w.Write(0f);
         }
 
         private void OnSceneLoaded(Scene scene, UnityEngine.SceneManagement.LoadSceneMode mode)
@@ -242,8 +250,8 @@ namespace Game.Tests.Match
             FieldOf(typeof(SurvivalScoreView), "compassPrefabGameObject").SetValue(survival, Prefab<CompassView>(typeof(Canvas)).gameObject);
             FieldOf(typeof(SurvivalScoreView), "shrinkCompassPrefabGameObject").SetValue(survival, Prefab<ShrinkCompassView>(typeof(Canvas)).gameObject);
             UI.gameObject.AddComponent<Canvas>();
-            Joystick = Field<ControlView>(UI, "controlView").GetType().GetField("joystick", Flags).GetValue(Field<ControlView>(UI, "controlView")) as com.just.joystick.Joystick;
-            SecondaryJoystick = Field<ControlView>(UI, "controlView").GetType().GetField("secondaryJoystick", Flags).GetValue(Field<ControlView>(UI, "controlView")) as com.just.joystick.Joystick;
+            Joystick = Field<com.just.joystick.Joystick>(UI.ControlView, "joystick");
+            SecondaryJoystick = Field<com.just.joystick.Joystick>(UI.ControlView, "secondaryJoystick");
 
             View = Build<GameView>("GameView",
                 ("matchmakingCutscenePrefabGameObject", MatchmakingCutscene()),

@@ -82,12 +82,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle().Begun();
             var button = Battle.Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView");
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, w =>
-            {
-                w.Write(UserId);
-                WriteInfo(w, battle.Controller.UserMercenary.Collider.Position);
-                w.Write(1000f); w.Write(1000f); w.Write(1f); w.Write(1f); w.Write(0f);
-            });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, UserId, At(4, 4), 1000f, 1000f, 1f, 1f, 0f);
 
             battle.Input.UISpecialFireButtonDown();
             battle.Input.UISpecialFireButtonUp();

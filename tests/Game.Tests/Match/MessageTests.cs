@@ -34,9 +34,9 @@ namespace Game.Tests.Match
             using var battle = new Battle().Matched();
             var score = battle.UI.SupplyScoreView;
 
-            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, w => { w.Write((byte)0); w.Write((byte)3); w.Write((byte)8); });
-            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, w => { w.Write((byte)1); w.Write((byte)5); w.Write((byte)8); });
-            battle.Feed(GameMessageProcessor.ProcessSupplyVictoryTimerStartMessage, w => { w.Write((byte)1); w.Write(10f); });
+            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, (byte)0, (byte)3, (byte)8);
+            battle.Feed(GameMessageProcessor.ProcessSupplyTeamItemCountMessage, (byte)1, (byte)5, (byte)8);
+            battle.Feed(GameMessageProcessor.ProcessSupplyVictoryTimerStartMessage, (byte)1, 10f);
             battle.Feed(GameMessageProcessor.ProcessSupplyVictoryTimerStopMessage);
 
             Assert.Equal("3", Text(score, "scoreLeftText"));
@@ -50,14 +50,14 @@ namespace Game.Tests.Match
             var sceneTile = GameObject.Find("Wall_13");
 
             MapMessageProcessor.StartBatch();
-            battle.Feed(MapMessageProcessor.ProcessTileDestroyedMessage, w => { w.Write(10); w.Write(13); });
+            battle.Feed(MapMessageProcessor.ProcessTileDestroyedMessage, 10, 13);
             Assert.True(sceneTile.activeSelf);
             MapMessageProcessor.EndBatch(battle.View);
 
             Assert.True(battle.Game.World.GetMap().Tiles[10, 13].Walkable);
             Assert.False(sceneTile.activeSelf);
 
-            battle.Feed(MapMessageProcessor.ProcessTileRegeneratedMessage, w => { w.Write(10); w.Write(13); });
+            battle.Feed(MapMessageProcessor.ProcessTileRegeneratedMessage, 10, 13);
             Assert.False(battle.Game.World.GetMap().Tiles[10, 13].Walkable);
             Assert.True(sceneTile.activeSelf);
         }
@@ -69,16 +69,11 @@ namespace Game.Tests.Match
             var bot = battle.Mercenary(BotId);
             var user = battle.Controller.UserMercenary;
 
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, w =>
-            {
-                w.Write(BotId);
-                WriteInfo(w, new Point(10, 0, 11), 90);
-                w.Write(400f); w.Write(1000f); w.Write(1f); w.Write(0f); w.Write(0f);
-            });
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenarySetTeamMessage, w => { w.Write(BotId); w.Write((byte)0); });
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, w => { w.Write(UserId); w.Write((byte)ItemType.Supply); w.Write(2); });
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, w => { w.Write(UserId); w.Write((byte)ItemType.Battery); w.Write(7); });
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryFlareStatusChangeMessage, w => { w.Write(UserId); w.Write(true); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, BotId, At(10, 11, 90), 400f, 1000f, 1f, 0f, 0f);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenarySetTeamMessage, BotId, (byte)0);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, UserId, (byte)ItemType.Supply, 2);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryItemCountUpdateMessage, UserId, (byte)ItemType.Battery, 7);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryFlareStatusChangeMessage, UserId, true);
 
             Assert.Equal(10f, bot.Collider.Position.X);
             Assert.Equal(11f, bot.Collider.Position.Z);
@@ -98,14 +93,14 @@ namespace Game.Tests.Match
             var user = battle.Controller.UserMercenary;
             var bot = battle.Mercenary(BotId);
 
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryDeadMessage, w => { w.Write(UserId); w.Write(BotId); w.Write(3f); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryDeadMessage, UserId, BotId, 3f);
 
             Assert.False(user.Alive);
             Assert.Equal(1, bot.Frags);
             Assert.NotNull(Object.FindObjectOfType<GameRespawnCountdownView>());
             Assert.Single(Battle.Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
 
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryRespawnMessage, w => { w.Write(UserId); WriteInfo(w, new Point(4, 0, 4)); w.Write(1000f); w.Write(1000f); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryRespawnMessage, UserId, At(4, 4), 1000f, 1000f);
 
             Assert.True(user.Alive);
             Assert.Equal(1000f, user.Energy);
@@ -121,7 +116,7 @@ namespace Game.Tests.Match
 
             foreach (var effect in new[] { "stun", "confusion", "anchor", "invulnerability", "damage", "heal" })
             {
-                battle.Feed(MercenaryMessageProcessor.ProcessMercenaryEffectTriggeredMessage, w => { w.Write(UserId); w.Write(effect); w.Write(25); });
+                battle.Feed(MercenaryMessageProcessor.ProcessMercenaryEffectTriggeredMessage, UserId, effect, 25);
             }
 
             Assert.Equal(new[] { "stun", "confusion", "anchor", "invulnerability" }, effects);
@@ -135,26 +130,22 @@ namespace Game.Tests.Match
             using var battle = new Battle().Begun();
             var user = battle.Controller.UserMercenary;
 
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileInMessage, w =>
-            {
-                w.Write(100); w.Write(UserId); w.Write("grenade"); w.Write(true); w.Write(1f);
-                WriteInfo(w, new Point(5, 1, 5));
-            });
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileInMessage, 100, UserId, "grenade", true, 1f, At(5, 5));
             var projectile = battle.Game.GetProjectile(100);
             Assert.Same(user.SpecialWeapon, projectile.Weapon);
             Assert.NotNull(battle.View.GetEntityView<ProjectileView>(projectile));
 
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileUpdateMessage, w => { w.Write(100); WriteInfo(w, new Point(6, 1, 7)); });
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileSetTargetMessage, w => { w.Write(100); w.Write(BotId); });
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStartGuidingProjectileMessage, w => { w.Write(UserId); w.Write(100); });
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, w => { w.Write(100); w.Write(BotId); Write(w, new Point(6, 1, 7)); w.Write(30f); });
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileUpdateMessage, 100, At(6, 7));
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileSetTargetMessage, 100, BotId);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStartGuidingProjectileMessage, UserId, 100);
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, 100, BotId, new Point(6, 1, 7), 30f);
 
             Assert.Equal(6f, projectile.Collider.Position.X);
             Assert.Same(battle.Mercenary(BotId), projectile.Target);
             Assert.Same(projectile, user.GuidedProjectile);
 
-            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStopGuidingProjectileMessage, w => w.Write(UserId));
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileOutMessage, w => { w.Write(100); w.Write(0L); });
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryStopGuidingProjectileMessage, UserId);
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileOutMessage, 100, 0L);
             FrameLoop.Tick();
 
             Assert.Null(user.GuidedProjectile);
@@ -166,10 +157,10 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle().Begun();
 
-            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(200); w.Write((byte)ItemType.Supply); w.Write(""); WriteInfo(w, new Point(12, 0, 12)); });
-            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(201); w.Write((byte)ItemType.Battery); w.Write("battery_small"); WriteInfo(w, new Point(12, 0, 13)); });
-            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, w => { w.Write(202); w.Write((byte)ItemType.Flare); w.Write(""); WriteInfo(w, new Point(12, 0, 14)); });
-            battle.Feed(ItemMessageProcessor.ProcessItemUpdateMessage, w => { w.Write(200); WriteInfo(w, new Point(13, 0, 12)); });
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, 200, (byte)ItemType.Supply, "", At(12, 12));
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, 201, (byte)ItemType.Battery, "battery_small", At(12, 13));
+            battle.Feed(ItemMessageProcessor.ProcessItemInMessage, 202, (byte)ItemType.Flare, "", At(12, 14));
+            battle.Feed(ItemMessageProcessor.ProcessItemUpdateMessage, 200, At(13, 12));
 
             var supply = battle.Game.GetItem(200);
             Assert.Equal(13f, supply.Collider.Position.X);
@@ -179,7 +170,7 @@ namespace Game.Tests.Match
             Assert.False(supplyView.Hidden);
             Assert.NotNull(battle.View.GetEntityView<FlareItemView>(battle.Game.GetItem(202)));
 
-            battle.Feed(ItemMessageProcessor.ProcessItemOutMessage, w => { w.Write(200); Write(w, new Point(13, 0, 12)); });
+            battle.Feed(ItemMessageProcessor.ProcessItemOutMessage, 200, new Point(13, 0, 12));
 
             Assert.Null(battle.Game.GetItem(200));
             Assert.Null(battle.View.GetEntityView<SupplyItemView>(supply));
@@ -191,16 +182,12 @@ namespace Game.Tests.Match
             using var battle = new Battle().Begun();
             var bot = battle.Mercenary(BotId);
 
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponInMessage, w =>
-            {
-                w.Write(300); w.Write("turret_gun"); w.Write(BotId); w.Write(1u); w.Write(80f);
-                WriteInfo(w, new Point(18, 0, 18));
-            });
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponUpdateMessage, w => { w.Write(300); w.Write(60f); WriteInfo(w, new Point(18, 0, 18), 45); });
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponSetTargetMessage, w => { w.Write(300); w.Write(UserId); });
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponStartFiringMessage, w => w.Write(bot.Weapon.Id));
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponStopFiringMessage, w => w.Write(bot.Weapon.Id));
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponFireMessage, w => { w.Write(BotId); w.Write(false); w.Write(135f); w.Write(true); });
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponInMessage, 300, "turret_gun", BotId, 1u, 80f, At(18, 18));
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponUpdateMessage, 300, 60f, At(18, 18, 45));
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponSetTargetMessage, 300, UserId);
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponStartFiringMessage, bot.Weapon.Id);
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponStopFiringMessage, bot.Weapon.Id);
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponFireMessage, BotId, false, 135f, true);
 
             var turret = battle.Game.GetWeapon(300);
             Assert.Same(bot, turret.Mercenary);
@@ -208,7 +195,7 @@ namespace Game.Tests.Match
             Assert.Same(battle.Controller.UserMercenary, turret.Target);
             Assert.Equal(135f, battle.View.GetMercenaryView(BotId).FireAngle);
 
-            battle.Feed(WeaponMessageProcessor.ProcessWeaponOutMessage, w => { w.Write(300); Write(w, new Point(18, 0, 18)); });
+            battle.Feed(WeaponMessageProcessor.ProcessWeaponOutMessage, 300, new Point(18, 0, 18));
             Assert.Null(battle.Game.GetWeapon(300));
         }
 
@@ -222,11 +209,8 @@ namespace Game.Tests.Match
             // Where the camera looks, in the server's (unmirrored) coordinates.
             var near = battle.Controller.ProcessMirrorCoordinates(GameCamera.Instance.TargetPosition);
 
-            battle.Feed(EntityMessageProcessor.ProcessExplosionInMessage, w =>
-            {
-                w.Write(near.x); w.Write(0f); w.Write(near.z); w.Write(2f); w.Write(10); w.Write("grenade_explosion");
-            });
-            battle.Feed(EntityMessageProcessor.ProcessExplosionImpactMessage, w => { w.Write(400); w.Write(UserId); Write(w, user.Collider.Position); w.Write(40f); });
+            battle.Feed(EntityMessageProcessor.ProcessExplosionInMessage, near.x, 0f, near.z, 2f, 10, "grenade_explosion");
+            battle.Feed(EntityMessageProcessor.ProcessExplosionImpactMessage, 400, UserId, user.Collider.Position, 40f);
 
             Assert.True(shake.Amplitude > amplitude);
             Assert.Contains("-40", EnergyNumbers());
@@ -238,11 +222,11 @@ namespace Game.Tests.Match
             using var battle = new Battle().Begun();
             var botView = battle.View.GetMercenaryView(BotId);
 
-            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, w => { w.Write(BotId); w.Write(false); WriteInfo(w, new Point(19, 0, 19)); w.Write(900f); w.Write(1000f); });
+            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, BotId, false, At(19, 19), 900f, 1000f);
             Assert.True(botView.Hidden);
             Assert.Equal(900f, battle.Mercenary(BotId).Energy);
 
-            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, w => { w.Write(BotId); w.Write(true); WriteInfo(w, new Point(19, 0, 19)); w.Write(900f); w.Write(1000f); });
+            battle.Feed(EntityMessageProcessor.ProcessEntityVisibilityMessage, BotId, true, At(19, 19), 900f, 1000f);
             Assert.False(botView.Hidden);
         }
 
@@ -253,17 +237,14 @@ namespace Game.Tests.Match
             var survival = battle.UI.SurvivalScoreView;
             var area = Battle.Field<ShrinkAreaView>(battle.View, "shrinkAreaView");
 
-            battle.Feed(ShrinkMessageProcessor.ProcessShrinkWarningMessage, w =>
-            {
-                w.Write(9.5f); Write(w, new Point(12, 0, 12)); Write(w, new Point(10, 0, 14)); w.Write(17f); w.Write(8f); w.Write(10f);
-            });
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkWarningMessage, 9.5f, new Point(12, 0, 12), new Point(10, 0, 14), 17f, 8f, 10f);
 
             Assert.True(Battle.Field<GameObject>(survival, "shrinkCountdownGameObject").activeSelf);
             Assert.Contains("10", Text(survival, "shrinkCountdownTimeText"));
             Assert.Equal(new Vector3(10, 0, 14), Battle.Field<ShrinkTargetAreaView>(battle.View, "shrinkTargetAreaView").transform.position);
 
-            battle.Feed(ShrinkMessageProcessor.ProcessShrinkMessage, w => { Write(w, new Point(11, 0, 13)); w.Write(12f); });
-            battle.Feed(ShrinkMessageProcessor.ProcessShrinkImpactMessage, w => { w.Write(UserId); w.Write(5f); });
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkMessage, new Point(11, 0, 13), 12f);
+            battle.Feed(ShrinkMessageProcessor.ProcessShrinkImpactMessage, UserId, 5f);
 
             Assert.True(area.gameObject.activeSelf);
             Assert.Equal(new Vector3(11, 0, 13), area.transform.position);
@@ -274,27 +255,27 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle().Begun();
 
-            battle.Feed(CrateMessageProcessor.ProcessCrateInMessage, w => { w.Write(500); WriteInfo(w, new Point(12, 0, 12)); });
+            battle.Feed(CrateMessageProcessor.ProcessCrateInMessage, 500, At(12, 12));
             var crate = battle.Game.GetCrate(500);
             var crateView = battle.View.GetEntityView<CrateView>(crate);
-            battle.Feed(CrateMessageProcessor.ProcessCrateUpdateMessage, w => { w.Write(500); WriteInfo(w, new Point(12, 0, 11)); });
-            battle.Feed(CrateMessageProcessor.ProcessCrateEnergyUpdateMessage, w => { w.Write(500); w.Write(250f); });
-            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, w => { w.Write(101); w.Write(500); Write(w, new Point(12, 0, 11)); w.Write(20f); });
+            battle.Feed(CrateMessageProcessor.ProcessCrateUpdateMessage, 500, At(12, 11));
+            battle.Feed(CrateMessageProcessor.ProcessCrateEnergyUpdateMessage, 500, 250f);
+            battle.Feed(ProjectileMessageProcessor.ProcessProjectileImpactMessage, 101, 500, new Point(12, 0, 11), 20f);
 
             Assert.Equal(11f, crate.Collider.Position.Z);
             Assert.Equal(250f, crate.Energy);
             Assert.False(crateView.Hidden);
             Assert.Contains("-20", EnergyNumbers());
 
-            battle.Feed(CrateMessageProcessor.ProcessCrateOutMessage, w => w.Write(500));
+            battle.Feed(CrateMessageProcessor.ProcessCrateOutMessage, 500);
             Assert.Null(battle.Game.GetCrate(500));
 
-            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, w => { w.Write(600); Write(w, new Point(12, 0, 12)); w.Write(5f); });
-            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, w => { w.Write(601); Write(w, new Point(200, 0, 200)); w.Write(5f); });
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, 600, new Point(12, 0, 12), 5f);
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertInMessage, 601, new Point(200, 0, 200), 5f);
             Assert.Equal(600, battle.Controller.DropAlertEntityId);
             Assert.Equal(new Vector2(12, 12), battle.Controller.DropAlertPosition);
 
-            battle.Feed(CrateMessageProcessor.ProcessDropAlertOutMessage, w => w.Write(600));
+            battle.Feed(CrateMessageProcessor.ProcessDropAlertOutMessage, 600);
             Assert.False(battle.Controller.HasDropAlert);
         }
 
@@ -304,11 +285,11 @@ namespace Game.Tests.Match
             using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
             var observer = battle.UI.ObserverView;
 
-            battle.Feed(ObserverMessageProcessor.ProcessChatMessage, w => { w.Write("Ann"); w.Write("go blue"); });
-            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, w => { w.Write(7u); w.Write("Ann"); w.Write((byte)255); w.Write((byte)1); });
-            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, w => { w.Write(8u); w.Write("Bob"); w.Write((byte)255); w.Write((byte)1); });
+            battle.Feed(ObserverMessageProcessor.ProcessChatMessage, "Ann", "go blue");
+            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, 7u, "Ann", (byte)255, (byte)1);
+            battle.Feed(ObserverMessageProcessor.ProcessTeamBetMessage, 8u, "Bob", (byte)255, (byte)1);
             battle.Feed(ObserverMessageProcessor.ProcessActivateDeathBetMessge);
-            battle.Feed(ObserverMessageProcessor.ProcessDeathBetMessage, w => { w.Write("Ann"); w.Write(BotId); w.Write((byte)1); });
+            battle.Feed(ObserverMessageProcessor.ProcessDeathBetMessage, "Ann", BotId, (byte)1);
 
             Assert.Contains("go blue", observer.ChatView.Lines.Single());
             Assert.Equal(2, observer.BetPanelView.GetBetCount(1));
@@ -316,7 +297,7 @@ namespace Game.Tests.Match
             var botView = battle.View.GetMercenaryView(BotId);
             Assert.True(botView.HasDeathBet);
 
-            battle.Feed(ObserverMessageProcessor.ProcessDeathBetResultMessage, w => { w.Write("Ann"); w.Write(BotId); w.Write(true); });
+            battle.Feed(ObserverMessageProcessor.ProcessDeathBetResultMessage, "Ann", BotId, true);
 
             Assert.False(botView.HasDeathBet);
             Assert.Equal(2, observer.ChatView.Lines.Count);
@@ -343,7 +324,7 @@ namespace Game.Tests.Match
                 },
             };
 
-            battle.Feed(GameMessageProcessor.ProcessGameResultMessage, w => { w.Write(true); w.Write(JsonUtility.ToJson(result)); w.Write(true); w.Write(61.5f); });
+            battle.Feed(GameMessageProcessor.ProcessGameResultMessage, true, JsonUtility.ToJson(result), true, 61.5f);
             FrameLoop.Tick();
 
             Assert.Equal(510u, user.SoftCurrency);
@@ -359,7 +340,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
 
-            battle.Feed(GameMessageProcessor.ProcessBetResultMessage, w => { w.Write(true); w.Write(JsonUtility.ToJson(new UserBetResultResponseData { TeamBet = true, UserUpdateData = new UserUpdateData() })); });
+            battle.Feed(GameMessageProcessor.ProcessBetResultMessage, true, JsonUtility.ToJson(new UserBetResultResponseData { TeamBet = true, UserUpdateData = new UserUpdateData() }));
 
             Assert.NotNull(Object.FindObjectOfType<Pellabex.Parzival.UI.Components.PopupView>());
         }
