@@ -53,10 +53,19 @@ namespace UnityEngine.EventSystems
             set => m_DragThreshold = value;
         }
 
-        /// <summary>Nothing is drawn, so no UI element is under any point: the list is only cleared.</summary>
+        /// <summary>The UI graphics under the point: each active and enabled Graphic whose rect holds it (a screen
+        /// point is taken as a world point, as on an overlay canvas).</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (var graphic in FindObjectsOfType<UI.Graphic>())
+            {
+                if (graphic.isActiveAndEnabled && graphic.transform is RectTransform rectTransform &&
+                    rectTransform.rect.Contains(rectTransform.InverseTransformPoint(eventData.position)))
+                {
+                    raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject });
+                }
+            }
         }
 
         private void OnEnable()

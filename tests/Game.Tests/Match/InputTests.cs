@@ -6,6 +6,7 @@ using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Senso.Model;
 using UnityEngine;
+using Object = UnityEngine.Object;
 using UnityEngine.EventSystems;
 using Xunit;
 using static Game.Tests.Match.Battle;
@@ -117,6 +118,18 @@ namespace Game.Tests.Match
 
             battle.UI.ObserverView.DeathBetButtonClick();
             Assert.False(battle.Controller.IsDeathBetActive);
+        }
+    
+        [Fact]
+        public void ASurvivalPlayerTapsTheFlightPathToDeployAndTheServersAnswerClosesTheMap()
+        {
+            using var battle = new Battle(GameMode.Survival).Begun();
+            var panel = Object.FindObjectOfType<MapDeployPanelView>();
+            var area = panel.transform.Find("MapScroll/Map/Path/Area").position;
+
+            panel.GetComponentInChildren<UIPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current) { position = area, pressPosition = area });
+
+            Assert.True(FrameLoop.RunUntil(() => panel == null, 3));
         }
     }
 }
