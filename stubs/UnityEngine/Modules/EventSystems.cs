@@ -22,6 +22,11 @@ namespace UnityEngine.EventSystems
         void OnPointerUp(PointerEventData eventData);
     }
 
+    public interface IDragHandler : IEventSystemHandler
+    {
+        void OnDrag(PointerEventData eventData);
+    }
+
     public abstract class UIBehaviour : MonoBehaviour
     {
         protected virtual void Awake()
@@ -48,10 +53,19 @@ namespace UnityEngine.EventSystems
             set => m_DragThreshold = value;
         }
 
-        /// <summary>Nothing is drawn, so no UI element is under any point: the list is only cleared.</summary>
+        /// <summary>The UI graphics under the point: each active and enabled Graphic whose rect holds it (a screen
+        /// point is taken as a world point, as on an overlay canvas).</summary>
         public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
         {
             raycastResults.Clear();
+            foreach (var graphic in FindObjectsOfType<UI.Graphic>())
+            {
+                if (graphic.isActiveAndEnabled && graphic.transform is RectTransform rectTransform &&
+                    rectTransform.rect.Contains(rectTransform.InverseTransformPoint(eventData.position)))
+                {
+                    raycastResults.Add(new RaycastResult { gameObject = graphic.gameObject });
+                }
+            }
         }
 
         private void OnEnable()
@@ -81,6 +95,8 @@ namespace UnityEngine.EventSystems
                 : base(eventSystem)
         {
         }
+
+        public int pointerId { get; set; }
 
         public Vector2 position { get; set; }
 
