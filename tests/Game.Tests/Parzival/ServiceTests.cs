@@ -285,6 +285,7 @@ namespace Game.Tests.Parzival
                         calls++;
                         received = bundle;
                     });
+                Assert.True(FrameLoop.RunUntil(() => calls > 0, 10));
                 FrameLoop.Tick(3);
 
                 Assert.Equal(1, calls);
