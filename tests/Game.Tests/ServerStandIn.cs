@@ -27,9 +27,21 @@ namespace Game.Tests
         /// <param name="failures">--fail options, ROUTE=STATUS[xCOUNT].</param>
         public ServerStandIn(params string[] failures)
         {
-            HttpPort = FreePort();
-            TcpPort = FreePort();
-            UdpPort = FreePort();
+            // The three ports are taken together, so that none is handed out twice.
+            var listeners = new[] { new TcpListener(IPAddress.Loopback, 0), new TcpListener(IPAddress.Loopback, 0) };
+            using var udp = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0));
+            foreach (var listener in listeners)
+            {
+                listener.Start();
+            }
+            HttpPort = ((IPEndPoint)listeners[0].LocalEndpoint).Port;
+            TcpPort = ((IPEndPoint)listeners[1].LocalEndpoint).Port;
+            UdpPort = ((IPEndPoint)udp.Client.LocalEndPoint).Port;
+            foreach (var listener in listeners)
+            {
+                listener.Stop();
+            }
+            udp.Close();
             var args = $"\"{ServerDll()}\" --http-port {HttpPort} --tcp-port {TcpPort} --udp-port {UdpPort}";
             foreach (var failure in failures)
             {
@@ -84,14 +96,6 @@ namespace Game.Tests
             process.Dispose();
         }
 
-        private static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         private static string ServerDll()
         {

@@ -31,8 +31,6 @@ namespace Game.Tests.App
             "reward_notification_1",
         };
 
-        private static List<(FieldInfo Field, object Value)> launchValues;
-        private static List<IEnumerable> launchEmptyCollections;
         private readonly StringWriter log = new StringWriter();
         private readonly TextWriter consoleOut = Console.Out;
         private readonly TextWriter consoleError = Console.Error;
@@ -41,7 +39,6 @@ namespace Game.Tests.App
         {
             Console.SetOut(log);
             Console.SetError(log);
-            NewLaunch();
             foreach (var key in SavedKeys)
             {
                 PlayerPrefs.DeleteKey(key);
@@ -59,47 +56,6 @@ namespace Game.Tests.App
         protected string Log => log.ToString();
 
         protected void AssertNoException() => Assert.False(Log.Contains("[Exception]"), Log);
-
-        [ModuleInitializer]
-        internal static void RecordLaunchState()
-        {
-            launchValues = new List<(FieldInfo, object)>();
-            launchEmptyCollections = new List<IEnumerable>();
-            var assemblies = new[] { typeof(OutpostApp).Assembly, typeof(BestHTTP.HTTPRequest).Assembly };
-            foreach (var type in assemblies.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                {
-                    if (field.IsLiteral)
-                    {
-                        continue;
-                    }
-                    var value = field.GetValue(null);
-                    if (!field.IsInitOnly)
-                    {
-                        launchValues.Add((field, value));
-                    }
-                    else if (value is IEnumerable collection && !(value is Array) && !collection.GetEnumerator().MoveNext())
-                    {
-                        launchEmptyCollections.Add(collection);
-                    }
-                }
-            }
-        }
-
-        /// <summary>What a new start of the program gives: static fields and events back to their values at launch,
-        /// collections that started empty emptied.</summary>
-        protected static void NewLaunch()
-        {
-            foreach (var (field, value) in launchValues)
-            {
-                field.SetValue(null, value);
-            }
-            foreach (var collection in launchEmptyCollections)
-            {
-                collection.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(collection, null);
-            }
-        }
 
         /// <summary>The Player's Main scene against the server, run until the bootstrap completes; with the menu, the
         /// scene also holds OutpostView and its panels.</summary>

@@ -53,7 +53,7 @@ namespace Game.Tests.Match
 
         public Battle(GameMode mode = GameMode.Supply, GameUserMode userMode = GameUserMode.Player, bool switchScene = true, params string[] failures)
         {
-            NewLaunch();
+            EngineTest.NewLaunch();
             Console.SetError(log);
             PlayerPrefs.DeleteKey("user_id");
             PlayerPrefs.DeleteKey("user_uid");
@@ -112,46 +112,8 @@ namespace Game.Tests.Match
             SceneManager.sceneLoaded -= OnSceneLoaded;
             FrameLoop.Reset();
             Server.Dispose();
-            NewLaunch();
+            EngineTest.NewLaunch();
             Console.SetError(consoleError);
-        }
-
-        private static List<(FieldInfo Field, object Value)> launchValues;
-        private static List<IEnumerable> launchEmptyCollections;
-
-        /// <summary>Static state at the program's launch, recorded once: each battle is a new launch.</summary>
-        [ModuleInitializer]
-        internal static void RecordLaunchState()
-        {
-            launchValues = new List<(FieldInfo, object)>();
-            launchEmptyCollections = new List<IEnumerable>();
-            foreach (var type in new[] { typeof(OutpostApp).Assembly, typeof(BestHTTP.HTTPRequest).Assembly }.SelectMany(a => a.GetTypes()).Where(t => !t.ContainsGenericParameters))
-            {
-                foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral))
-                {
-                    var value = field.GetValue(null);
-                    if (!field.IsInitOnly)
-                    {
-                        launchValues.Add((field, value));
-                    }
-                    else if (value is IEnumerable collection && !(value is Array) && !collection.GetEnumerator().MoveNext())
-                    {
-                        launchEmptyCollections.Add(collection);
-                    }
-                }
-            }
-        }
-
-        private static void NewLaunch()
-        {
-            foreach (var (field, value) in launchValues)
-            {
-                field.SetValue(null, value);
-            }
-            foreach (var collection in launchEmptyCollections)
-            {
-                collection.GetType().GetMethod("Clear", Type.EmptyTypes).Invoke(collection, null);
-            }
         }
 
         /// <summary>Entity info as the readers take it: float angle, Point position, Point speed, float target

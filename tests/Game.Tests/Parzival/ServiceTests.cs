@@ -22,31 +22,6 @@ namespace Game.Tests.Parzival
 {
     public class ServiceTests : EngineTest
     {
-        private const string AudioPool = "audio_manager:audio_sources";
-
-        public ServiceTests()
-        {
-            ClearFrameworkState();
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            ClearFrameworkState();
-        }
-
-        // The framework's static registries outlive the engine reset; each test here starts without languages or an
-        // audio pool or scene listeners, as a fresh start of the program would.
-        private static void ClearFrameworkState()
-        {
-            PoolingManager.DisposePool(AudioPool);
-            var type = typeof(LocalisationManager);
-            const BindingFlags flags = BindingFlags.Static | BindingFlags.NonPublic;
-            ((Dictionary<string, SystemLanguage>)type.GetField("languages", flags).GetValue(null)).Clear();
-            ((Dictionary<string, Dictionary<string, string>>)type.GetField("locales", flags).GetValue(null)).Clear();
-            type.GetProperty(nameof(LocalisationManager.CurrentLanguageId)).SetValue(null, null);
-            typeof(Pellabex.Parzival.Scenes.SceneManager).GetField("ActiveSceneChanged", flags).SetValue(null, null);
-        }
 
         [Fact]
         public void OneSecondTimerCallsItsCallbacksEverySecondUntilUnregistered()

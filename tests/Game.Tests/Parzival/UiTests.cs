@@ -259,9 +259,6 @@ namespace Game.Tests.Parzival
         [Fact]
         public void SceneManagerLoadsAGameSceneBesideMainAndSwitchesBack()
         {
-            // Listeners left by earlier tests' apps are dropped, as in a fresh start of the program.
-            typeof(ParzivalSceneManager).GetField(nameof(ParzivalSceneManager.ActiveSceneChanged),
-                BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             ParzivalSceneManager.Init();
             var switches = new List<string>();
             Action<Scene, Scene> onSwitch = (from, to) => switches.Add($"{from.buildIndex}>{to.buildIndex}");
