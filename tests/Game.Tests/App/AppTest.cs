@@ -6,7 +6,6 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Pellabex.Outpost;
-using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.UI.Components;
 using TMPro;
@@ -74,25 +73,8 @@ namespace Game.Tests.App
             if (withMenu)
             {
                 SceneViews.BuildOutpostView();
-                CacheBundleModels();
             }
             return app;
-        }
-
-        /// <summary>The server serves no asset bundle, so the reward models its bundle holds (looked up in AssetManager by
-        /// the rewards' PrefabId, an Animator at the root) are put in AssetManager's cache as blank objects, as the bundle
-        /// step would.</summary>
-        private static void CacheBundleModels()
-        {
-            var holder = new GameObject("Bundle");
-            holder.SetActive(false);
-            foreach (var prefabId in new[] { "reward_default", "reward_free", "reward_key" })
-            {
-                var model = new GameObject(prefabId);
-                model.transform.SetParent(holder.transform, false);
-                model.AddComponent<Animator>();
-                AssetManager.CacheObject(prefabId, model);
-            }
         }
 
         /// <summary>Quits the program and launches it again on the same device (PlayerPrefs kept).</summary>

@@ -249,21 +249,12 @@ namespace Pellabex.Outpost.Game.View
 
         /// <summary>
         /// The class model as an object of its own, under parent. The model is looked up in the
-        /// loaded assets, then in Resources; with neither, a bare object with an Animator stands in
-        /// for it.
+        /// loaded assets, then in Resources.
         /// </summary>
         public static GameObject CreateAssetRaw(string prefabId, Transform parent, bool worldPositionStays)
         {
             GameObject prefab = UnityObjectUtils.LoadPrefab<GameObject>(prefabId);
-            if (prefab != null)
-            {
-                return UnityObjectUtils.InstantiateGameObject(prefab, prefabId, parent, worldPositionStays);
-            }
-
-            var go = new GameObject(prefabId);
-            go.AddComponent<Animator>();
-            go.transform.SetParent(parent, worldPositionStays);
-            return go;
+            return UnityObjectUtils.InstantiateGameObject(prefab, prefabId, parent, worldPositionStays);
         }
 
         /// <summary>
