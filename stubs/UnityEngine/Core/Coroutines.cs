@@ -197,24 +197,18 @@ namespace UnityEngine
             internal MonoBehaviour Owner;
             internal string Method;
             internal float Time;
-            internal float Rate;
         }
 
         private static readonly List<Entry> s_Entries = new List<Entry>();
 
-        internal static void Add(MonoBehaviour owner, string methodName, float time, float repeatRate)
+        internal static void Add(MonoBehaviour owner, string methodName, float time)
         {
-            s_Entries.Add(new Entry { Owner = owner, Method = methodName, Time = UnityEngine.Time.time + time, Rate = repeatRate });
+            s_Entries.Add(new Entry { Owner = owner, Method = methodName, Time = UnityEngine.Time.time + time });
         }
 
-        internal static void Cancel(MonoBehaviour owner, string methodName)
+        internal static void Cancel(MonoBehaviour owner)
         {
-            s_Entries.RemoveAll(e => e.Owner == owner && (methodName == null || e.Method == methodName));
-        }
-
-        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
-        {
-            return s_Entries.Exists(e => e.Owner == owner && (methodName == null || e.Method == methodName));
+            s_Entries.RemoveAll(e => e.Owner == owner);
         }
 
         internal static void Run()
@@ -230,14 +224,7 @@ namespace UnityEngine
                     s_Entries.Remove(entry);
                     continue;
                 }
-                if (entry.Rate > 0f)
-                {
-                    entry.Time += entry.Rate;
-                }
-                else
-                {
-                    s_Entries.Remove(entry);
-                }
+                s_Entries.Remove(entry);
                 if (Engine.FindMethod(entry.Owner.GetType(), entry.Method, 0) == null)
                 {
                     Debug.LogError("Trying to Invoke method: " + entry.Owner.GetType().Name + "." + entry.Method + " couldn't be called.");

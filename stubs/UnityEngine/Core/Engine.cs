@@ -248,7 +248,7 @@ namespace UnityEngine
         private static void DestroyComponent(MonoBehaviour mb)
         {
             Coroutines.StopAll(mb);
-            Invokes.Cancel(mb, null);
+            Invokes.Cancel(mb);
             if (mb.m_Awoken && !mb.m_Destroyed)
             {
                 CallMessage(mb, "OnDestroy");

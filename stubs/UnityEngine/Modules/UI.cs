@@ -180,12 +180,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
 
-        public ButtonClickedEvent onClick
-        {
-            get => m_OnClick;
-            set => m_OnClick = value;
-        }
-
         /// <summary>A click presses the button when it is active and interactable.</summary>
         public virtual void OnPointerClick(PointerEventData eventData)
         {
