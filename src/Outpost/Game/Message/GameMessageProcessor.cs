@@ -383,7 +383,7 @@ namespace Pellabex.Outpost.Game.Message
 				PopupView popupView = UIManager.ShowErrorPopup(
 					"general_error_title".ToLocale(),
 					"game_result_error_body".ToLocale(),
-					new[] { "option_accept".ToLocale() }
+					"option_accept".ToLocale()
 				);
 
 				// Only a user who is leaving the match exits on popup close or choice; an observer

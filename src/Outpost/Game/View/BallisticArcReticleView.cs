@@ -3,7 +3,7 @@ namespace Pellabex.Outpost.Game.View {
 
     /// <summary>
     /// Draws a ribbon mesh along a projectile's parabola plus a flat quad marking the blast area at
-    /// its far end, both re-submitted every frame via UnityEngine.Graphics.DrawMesh.
+    /// its far end, both re-submitted every frame via Graphics.DrawMesh.
     /// </summary>
     public class BallisticArcReticleView : MonoBehaviour, IReticleView {
         [SerializeField]
