@@ -96,16 +96,10 @@ namespace Game.Tests
             process.Dispose();
         }
 
-
         private static string ServerDll()
         {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (dir != null && !Directory.Exists(Path.Combine(dir.FullName, "stubs", "Server")))
-            {
-                dir = dir.Parent;
-            }
             var configuration = new DirectoryInfo(AppContext.BaseDirectory).Parent.Name;
-            return Path.Combine(dir.FullName, "stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
+            return EngineTest.RepoFile("stubs", "Server", "bin", configuration, "net10.0", "Server.dll");
         }
     }
 }

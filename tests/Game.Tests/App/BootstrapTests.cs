@@ -33,8 +33,7 @@ namespace Game.Tests.App
         public void AConfigErrorOpensTheErrorPopupWhoseOptionRunsTheStepAgain()
         {
             using var server = new ServerStandIn("config/*=500x1");
-            server.UseForGame();
-            var app = Player.Program.BuildMainScene();
+            var app = Launch(server);
             var popup = Popup("general_error_title");
             Assert.False(app.Bootstrapped);
 
@@ -43,7 +42,6 @@ namespace Game.Tests.App
             Assert.NotNull(AppUser.Instance);
             AssertNoException();
         }
-    
 
         [Fact]
         public void ACancelledGameGoesBackToTheMainSceneWithTheGameCancelledNotice()

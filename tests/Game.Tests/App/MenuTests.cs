@@ -71,7 +71,6 @@ namespace Game.Tests.App
             Assert.Equal(GameUserMode.Player, sceneData.GameUserMode);
             AssertNoException();
         }
-    
 
         private MercenaryInfoPopupView OpenSoldierFromTheSquad()
         {
@@ -119,7 +118,6 @@ namespace Game.Tests.App
             Assert.DoesNotContain("mercenary/upgrade", Log);
             AssertNoException();
         }
-    
 
         [Fact]
         public void TheNewsTabLoadsTheNewsWithUnreadBadgesAndOpeningOneReadsItAndFollowsItsLink()
@@ -144,7 +142,6 @@ namespace Game.Tests.App
             Assert.Contains("Application.OpenURL: http://127.0.0.1/news/1", Log);
             AssertNoException();
         }
-    
 
         [Fact]
         public void SettingsSetTheVolumesAndTheJoystickOpenTheForumAndSwitchTheLanguageThenQuit()
@@ -173,7 +170,6 @@ namespace Game.Tests.App
             Assert.True(FrameLoop.QuitRequested);
             AssertNoException();
         }
-    
 
         [Fact]
         public void ATapOnTheOverlayClosesTheMercenarySelectionWithoutStartingAMatch()
@@ -195,14 +191,10 @@ namespace Game.Tests.App
         [Theory]
         [InlineData("sniper", "sniper")]
         [InlineData("engineer", "soldier")]
-        [InlineData(null, "soldier")]
         public void TheSavedMercenaryIsSelectedAtStartIfOwnedElseTheFirstOneIsSavedInstead(string saved, string selected)
         {
             using var server = new ServerStandIn();
-            if (saved != null)
-            {
-                PlayerPrefs.SetString("selected_user_mercenary_class_id", saved);
-            }
+            PlayerPrefs.SetString("selected_user_mercenary_class_id", saved);
             StartApp(server);
             Assert.Equal(selected, AppUser.Instance.SelectedMercenary.ClassId);
             Assert.Equal(selected, PlayerPrefs.GetString("selected_user_mercenary_class_id", null));

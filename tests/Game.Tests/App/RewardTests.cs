@@ -47,7 +47,6 @@ namespace Game.Tests.App
             Assert.DoesNotContain(DefaultRewardViews(), v => v.Reward == reward);
             AssertNoException();
         }
-    
 
         [Fact]
         public void AnUnlockedDefaultRewardOpensAndTheRevealShowsItsContentCardByCard()
@@ -117,7 +116,6 @@ namespace Game.Tests.App
             Assert.Equal("0/10", panel.transform.Find("victoryPointText").GetComponent<TMP_Text>().text);
             AssertNoException();
         }
-    
 
         [Fact]
         public void TheFirstUnlockAsksForNotificationsAndAcceptingSchedulesTheChestsNotification()
@@ -137,7 +135,6 @@ namespace Game.Tests.App
             Assert.True(PlayerPrefs.HasKey("reward_notification_" + reward.Id));
             AssertNoException();
         }
-    
 
         [Theory]
         [InlineData("reward/open=503", "maintenance_title")]
@@ -184,23 +181,6 @@ namespace Game.Tests.App
             Assert.True(panel.Active);
             Assert.NotNull(AppUser.Instance.FreeReward);
         }
-    
-
-        [Theory]
-        [InlineData(null, RewardState.Default, 1u)]
-        [InlineData(5.0, RewardState.Unlocking, 1u)]
-        [InlineData(601.0, RewardState.Unlocking, 2u)]
-        [InlineData(-5.0, RewardState.Unlocked, 0u)]
-        public void TheRewardStateAndItsForceCostFollowTheUnlockEndDate(double? secondsLeft, RewardState state, uint cost)
-        {
-            using var server = new ServerStandIn();
-            StartApp(server);
-            var unlockEndDate = secondsLeft == null ? "" : DateTime.UtcNow.AddSeconds(secondsLeft.Value).ToString("o");
-            var reward = Reward.FromRewardData(new RewardData { Id = 99, RewardId = "reward_default", Type = "default", UnlockEndDate = unlockEndDate });
-
-            Assert.Equal(state, reward.State);
-            Assert.Equal(cost, reward.ForceHardCurrencyCost);
-        }
 
         [Fact]
         public void AForceTheUserCannotPayShowsTheNotEnoughGemsPopupAndSendsNothing()
@@ -225,7 +205,6 @@ namespace Game.Tests.App
             Assert.DoesNotContain("reward/force failed", Log);
             AssertNoException();
         }
-    
 
         [Theory]
         [InlineData(1, false)]

@@ -25,6 +25,7 @@ using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
 using Xunit;
+using static Game.Tests.EngineTest;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 using Scene = UnityEngine.SceneManagement.Scene;
 
@@ -48,19 +49,10 @@ namespace Game.Tests.Match
         public GameInputManager Input;
         public com.just.joystick.Joystick Joystick, SecondaryJoystick;
 
-        private readonly StringWriter log = new StringWriter();
-        private readonly TextWriter consoleError = Console.Error;
-
         public Battle(GameMode mode = GameMode.Supply, GameUserMode userMode = GameUserMode.Player, bool switchScene = true, params string[] failures)
         {
-            EngineTest.NewLaunch();
-            Console.SetError(log);
-            PlayerPrefs.DeleteKey("user_id");
-            PlayerPrefs.DeleteKey("user_uid");
             Server = new ServerStandIn(failures);
-            Server.UseForGame();
-            App = Player.Program.BuildMainScene();
-            Assert.True(FrameLoop.RunUntil(() => App.Bootstrapped, 30));
+            App = StartApp(Server);
             // Objects that outlive the Main scene while it is disabled for the battle.
             foreach (var keep in new Component[] { CoroutineManager.Instance, Build<OutpostGameObjectPoolManager>("Pools"), Build<VfxPoolContainer>("Vfx") })
             {
@@ -82,14 +74,14 @@ namespace Game.Tests.Match
         /// started the countdown.</summary>
         public Battle Matched()
         {
-            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Matched && Game?.Mercenaries.Count == 2 && Game.State == GameState.Countdown, 10));
+            RunUntil(() => Controller != null && Controller.State == GameControllerState.Matched && Game?.Mercenaries.Count == 2 && Game.State == GameState.Countdown, "the match was not matched");
             return this;
         }
 
         /// <summary>Runs frames until the stand-in's GameStart and GameResume have started the match.</summary>
         public Battle Started()
         {
-            Assert.True(FrameLoop.RunUntil(() => Controller != null && Controller.State == GameControllerState.Started, 15));
+            RunUntil(() => Controller != null && Controller.State == GameControllerState.Started, "the match did not start", 15);
             return this;
         }
 
@@ -104,16 +96,11 @@ namespace Game.Tests.Match
             return this;
         }
 
-        /// <summary>Warnings, errors and exceptions logged so far.</summary>
-        public string Log => log.ToString();
-
         public void Dispose()
         {
             SceneManager.sceneLoaded -= OnSceneLoaded;
             FrameLoop.Reset();
             Server.Dispose();
-            EngineTest.NewLaunch();
-            Console.SetError(consoleError);
         }
 
         /// <summary>Entity info as the readers take it: float angle, Point position, Point speed, float target
@@ -188,15 +175,7 @@ namespace Game.Tests.Match
 
         private void BuildBattleScene(Scene scene)
         {
-            var uiRoot = new GameObject("[UI]");
-            uiRoot.AddComponent<RectTransform>();
-            foreach (var layer in new[] { "Backgroud", "Middlegroud", "Foreground", "Uberground" })
-            {
-                var canvas = new GameObject(layer);
-                canvas.AddComponent<Canvas>();
-                canvas.transform.SetParent(uiRoot.transform, false);
-            }
-            SceneManager.MoveGameObjectToScene(uiRoot, scene);
+            SceneManager.MoveGameObjectToScene(BuildUiRoot(), scene);
             var eventSystem = new GameObject("EventSystem");
             eventSystem.AddComponent<UnityEngine.EventSystems.EventSystem>();
             SceneManager.MoveGameObjectToScene(eventSystem, scene);
@@ -237,8 +216,6 @@ namespace Game.Tests.Match
         }
 
         private const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
-
-        public static T Field<T>(object target, string name) => (T)FieldOf(target.GetType(), name).GetValue(target);
 
         /// <summary>The waiting cutscene: a director whose loop timeline binds its "Mercenary" output to a stand-in
         /// model with hips, which PlayLoop replaces with the user's mercenary.</summary>
@@ -290,19 +267,6 @@ namespace Game.Tests.Match
             }
             Wire(component, 0);
             return component;
-        }
-
-        private static FieldInfo FieldOf(Type type, string name)
-        {
-            for (; type != null; type = type.BaseType)
-            {
-                var field = type.GetField(name, Flags | BindingFlags.DeclaredOnly);
-                if (field != null)
-                {
-                    return field;
-                }
-            }
-            throw new MissingFieldException(name);
         }
 
         private static void Wire(Component component, int depth)

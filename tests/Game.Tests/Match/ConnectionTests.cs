@@ -25,7 +25,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle();
 
-            Assert.True(FrameLoop.RunUntil(() => battle.Controller?.TatamiClient.IsUdpSupported == true, 5));
+            RunUntil(() => battle.Controller?.TatamiClient.IsUdpSupported == true, "the UDP token was not handed back", 5);
             Assert.Matches(@"handshake, udp 127\.0\.0\.1:\d+", battle.Server.Output);
         }
 
@@ -34,7 +34,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle();
 
-            Assert.True(FrameLoop.RunUntil(() => battle.Controller?.TatamiClient.State == TatamiClientState.Authenticated, 5));
+            RunUntil(() => battle.Controller?.TatamiClient.State == TatamiClientState.Authenticated, "not authenticated", 5);
             Assert.Contains($"auth user {AppUser.Instance.Id}: True", battle.Server.Output);
         }
 
@@ -43,7 +43,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle();
 
-            Assert.True(FrameLoop.RunUntil(() => Regex.Matches(battle.Server.Output, "] ping").Count >= 2, 5));
+            RunUntil(() => Regex.Matches(battle.Server.Output, "] ping").Count >= 2, "no second ping", 5);
         }
 
         [Fact]
@@ -51,7 +51,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle();
 
-            Assert.True(FrameLoop.RunUntil(() => battle.Server.Output.Contains("] ready"), 5));
+            RunUntil(() => battle.Server.Output.Contains("] ready"), "the client was not ready", 5);
             Assert.Contains($"matchmaking mode 1 user mode 0 class '{AppUser.Instance.SelectedMercenary.ClassId}'", battle.Server.Output);
             Assert.Equal("arena_0", battle.View.CMArena.Id);
             Assert.True(SceneManager.GetSceneByName("Arena0Matchmaking").isLoaded);
@@ -69,7 +69,7 @@ namespace Game.Tests.Match
             Assert.Equal(AppUser.Instance.SelectedMercenary.ClassId, battle.Controller.UserMercenary.CmClass.Id);
             Assert.NotNull(battle.View.GetMercenaryView(Battle.BotId));
             Assert.True(battle.Input.MovementEnabled && !battle.Input.FireEnabled);
-            Assert.DoesNotContain("[Exception]", battle.Log);
+            AssertNoException();
         }
 
         [Fact]
@@ -82,12 +82,12 @@ namespace Game.Tests.Match
 
             battle.Started();
             var start = bot.Collider.Position;
-            Assert.True(FrameLoop.RunUntil(() => bot.Collider.Position.X != start.X, 3));
+            RunUntil(() => bot.Collider.Position.X != start.X, "the bot did not move", 3);
             Assert.Equal(GameState.Playing, battle.Game.State);
             Assert.True(battle.Input.InputEnabled && battle.Input.FireEnabled);
             Assert.True(Object.FindObjectOfType<RuntimeLightmapManager>().Applied);
 
-            Assert.True(FrameLoop.RunUntil(() => GameResultPanelView.Instance != null, 10));
+            RunUntil(() => GameResultPanelView.Instance != null, "no result panel");
             Assert.Equal(GameControllerState.Finished, battle.Controller.State);
             Assert.Equal(TatamiClientState.Disconnected, battle.Controller.TatamiClient.State);
             Assert.Equal(softCurrency + 30, user.SoftCurrency);
@@ -97,9 +97,9 @@ namespace Game.Tests.Match
 
             // Accepted page by page, the panel closes and the game exits.
             var panel = GameResultPanelView.Instance;
-            FrameLoop.RunUntil(() => { panel.AcceptButtonClick(); return panel == null; }, 5);
+            RunUntil(() => { panel.AcceptButtonClick(); return panel == null; }, "the result panel did not close", 5);
             AssertBackInMainScene(battle, GameControllerExitMode.Default);
-            Assert.DoesNotContain("[Exception]", battle.Log);
+            AssertNoException();
         }
 
         [Fact]
@@ -110,7 +110,7 @@ namespace Game.Tests.Match
             battle.Server.Dispose();
 
             AssertBackInMainScene(battle, GameControllerExitMode.Cancel);
-            Assert.NotNull(Object.FindObjectOfType<PopupView>());
+            Popup("game_cancel_title");
         }
 
         [Fact]
@@ -119,15 +119,14 @@ namespace Game.Tests.Match
             using var battle = new Battle(GameMode.Survival, GameUserMode.Observer).Matched();
 
             battle.UI.ExitButtonClick();
-            var popup = Object.FindObjectOfType<PopupView>();
-            popup.OptionButtonClick(1);
+            ChooseOption(Popup("exit_game_title"), 1);
 
             AssertBackInMainScene(battle, GameControllerExitMode.Default);
         }
 
         internal static void AssertBackInMainScene(Battle battle, GameControllerExitMode exitMode)
         {
-            Assert.True(FrameLoop.RunUntil(() => battle.App.CurrentScene == OutpostScene.Main && SceneManager.GetActiveScene().buildIndex == 0 && battle.Controller == null, 5));
+            RunUntil(() => battle.App.CurrentScene == OutpostScene.Main && SceneManager.GetActiveScene().buildIndex == 0 && battle.Controller == null, "not back in the main scene", 5);
             Assert.Equal(exitMode, ((MainSceneData)OutpostModel.LoadSceneData).GameControllerExitMode);
         }
     }

@@ -31,7 +31,7 @@ namespace Game.Tests.Match
 
         private static void AssertReceived(Battle battle, string line)
         {
-            Assert.True(FrameLoop.RunUntil(() => battle.Server.Output.Contains(line), 3), $"the server did not receive: {line}");
+            RunUntil(() => battle.Server.Output.Contains(line), $"the server did not receive: {line}", 3);
         }
 
         [Fact]
@@ -82,7 +82,7 @@ namespace Game.Tests.Match
         public void TheSpecialButtonArmsOneSpecialShot()
         {
             using var battle = new Battle().Begun();
-            var button = Battle.Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView");
+            var button = Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView");
             battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, UserId, At(4, 4), 1000f, 1000f, 1f, 1f, 0f);
 
             battle.Input.UISpecialFireButtonDown();
@@ -104,7 +104,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle().Begun();
 
-            Assert.True(FrameLoop.RunUntil(() => Regex.IsMatch(battle.Server.Output, @"camera at \d"), 3));
+            RunUntil(() => Regex.IsMatch(battle.Server.Output, @"camera at \d"), "no camera report", 3);
         }
 
         [Fact]
@@ -129,7 +129,7 @@ namespace Game.Tests.Match
 
             panel.GetComponentInChildren<UIPointerClickHandler>().OnPointerClick(new PointerEventData(EventSystem.current) { position = area, pressPosition = area });
 
-            Assert.True(FrameLoop.RunUntil(() => panel == null, 3));
+            RunUntil(() => panel == null, "the map did not close", 3);
         }
     }
 }

@@ -24,7 +24,7 @@ namespace Game.Tests.Match
     /// matched the user (team 0, so the Supply view is mirrored: x becomes 23 - x) with a bot (team 1).</summary>
     public class MessageTests : EngineTest
     {
-        private static string Text(Component view, string field) => Battle.Field<TMP_Text>(view, field).text;
+        private static string Text(Component view, string field) => Field<TMP_Text>(view, field).text;
 
         private static IEnumerable<string> EnergyNumbers() => Object.FindObjectsOfType<EnergyUpdateView>().Select(v => Text(v, "valueText"));
 
@@ -82,7 +82,7 @@ namespace Game.Tests.Match
             Assert.Equal(2, user.Supplies);
             Assert.Equal(7, user.BatteryNumericalValue);
             Assert.True(user.HasFlare);
-            Assert.Equal(SpecialWeaponButtonViewState.Flare, Battle.Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView").State);
+            Assert.Equal(SpecialWeaponButtonViewState.Flare, Field<SpecialWeaponButtonView>(battle.UI.ControlView, "specialWeaponButtonView").State);
             Assert.True(battle.Input.SpecialFireEnabled);
         }
 
@@ -98,7 +98,7 @@ namespace Game.Tests.Match
             Assert.False(user.Alive);
             Assert.Equal(1, bot.Frags);
             Assert.NotNull(Object.FindObjectOfType<GameRespawnCountdownView>());
-            Assert.Single(Battle.Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
+            Assert.Single(Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
 
             battle.Feed(MercenaryMessageProcessor.ProcessMercenaryRespawnMessage, UserId, At(4, 4), 1000f, 1000f);
 
@@ -235,13 +235,13 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle(GameMode.Survival).Matched();
             var survival = battle.UI.SurvivalScoreView;
-            var area = Battle.Field<ShrinkAreaView>(battle.View, "shrinkAreaView");
+            var area = Field<ShrinkAreaView>(battle.View, "shrinkAreaView");
 
             battle.Feed(ShrinkMessageProcessor.ProcessShrinkWarningMessage, 9.5f, new Point(12, 0, 12), new Point(10, 0, 14), 17f, 8f, 10f);
 
-            Assert.True(Battle.Field<GameObject>(survival, "shrinkCountdownGameObject").activeSelf);
+            Assert.True(Field<GameObject>(survival, "shrinkCountdownGameObject").activeSelf);
             Assert.Contains("10", Text(survival, "shrinkCountdownTimeText"));
-            Assert.Equal(new Vector3(10, 0, 14), Battle.Field<ShrinkTargetAreaView>(battle.View, "shrinkTargetAreaView").transform.position);
+            Assert.Equal(new Vector3(10, 0, 14), Field<ShrinkTargetAreaView>(battle.View, "shrinkTargetAreaView").transform.position);
 
             battle.Feed(ShrinkMessageProcessor.ProcessShrinkMessage, new Point(11, 0, 13), 12f);
             battle.Feed(ShrinkMessageProcessor.ProcessShrinkImpactMessage, UserId, 5f);
@@ -293,7 +293,7 @@ namespace Game.Tests.Match
 
             Assert.Contains("go blue", observer.ChatView.Lines.Single());
             Assert.Equal(2, observer.BetPanelView.GetBetCount(1));
-            Assert.True(Battle.Field<UnityEngine.UI.Button>(observer, "deathBetButton").gameObject.activeSelf);
+            Assert.True(Field<UnityEngine.UI.Button>(observer, "deathBetButton").gameObject.activeSelf);
             var botView = battle.View.GetMercenaryView(BotId);
             Assert.True(botView.HasDeathBet);
 

@@ -36,7 +36,7 @@ namespace Game.Tests.Match
             using var battle = new Battle(switchScene: false, failures: failure.Contains('=') ? new[] { failure } : new string[0]);
             if (failure == "token")
             {
-                typeof(AppUser).GetField("<Token>k__BackingField", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(AppUser.Instance, "stale");
+                SetField(AppUser.Instance, "<Token>k__BackingField", "stale");
             }
             battle.App.SwitchScene(OutpostScene.Game, new GameSceneData(Pellabex.Senso.Model.GameMode.Supply, Pellabex.Senso.Model.GameUserMode.Player));
             if (failure == "cancel")
@@ -45,8 +45,8 @@ namespace Game.Tests.Match
             }
 
             ConnectionTests.AssertBackInMainScene(battle, GameControllerExitMode.Cancel);
-            Assert.NotNull(Object.FindObjectOfType<PopupView>());
-            Assert.DoesNotContain("[Exception]", battle.Log);
+            Popup("game_cancel_title");
+            AssertNoException();
         }
 
         [Fact]
@@ -64,9 +64,9 @@ namespace Game.Tests.Match
             server.Accept();
             server.Send(Reliable(ServerMessageCode.Chat, w => { w.Write("early"); w.Write("ignored"); }));
             server.Send(Reliable(ServerMessageCode.HandshakeToken, w => w.Write("token-1")));
-            Assert.Equal("token-1", Encoding.UTF8.GetString(server.ReceiveUdp(battle)));
+            Assert.Equal("token-1", Encoding.UTF8.GetString(server.ReceiveUdp()));
             server.Send(Reliable(ServerMessageCode.HandshakeResult, w => w.Write(true)));
-            Assert.True(FrameLoop.RunUntil(() => connected, 3));
+            RunUntil(() => connected, "not connected", 3);
 
             client.SendAuthRequest(42, "secret");
             var authRequest = server.Receive();
@@ -77,7 +77,7 @@ namespace Game.Tests.Match
             }
             Assert.Equal(expected.ToArray(), authRequest);
             server.Send(Reliable(ServerMessageCode.AuthResult, w => w.Write(true)));
-            Assert.True(FrameLoop.RunUntil(() => client.State == TatamiClientState.Authenticated, 3));
+            RunUntil(() => client.State == TatamiClientState.Authenticated, "not authenticated", 3);
             Assert.Equal(ClientMessageCode.Ping, (ClientMessageCode)BitConverter.ToUInt16(server.Receive(), 2));
 
             Assert.Empty(received);
@@ -89,7 +89,7 @@ namespace Game.Tests.Match
         {
             using var battle = new Battle(switchScene: false);
             using var server = new TestGameServer();
-            var client = server.Authenticated(battle);
+            var client = server.Authenticated();
             var received = new List<string>();
             client.MessageReceived += (source, type, reader) => received.Add($"{(ServerMessageCode)type} {reader.ReadInt32()}");
 
@@ -111,7 +111,7 @@ namespace Game.Tests.Match
             Assert.Contains("ItemOut 9", received);
 
             server.SendUdp(new byte[] { 0x02 });
-            Assert.Equal(TatamiMessage.GetPingMessage(), server.ReceiveUdp(battle));
+            Assert.Equal(TatamiMessage.GetPingMessage(), server.ReceiveUdp());
             Assert.Equal(TatamiMessage.GetPongMessage(), server.Receive());
             client.Close();
         }
@@ -157,18 +157,18 @@ namespace Game.Tests.Match
                 connection.ReceiveTimeout = 3000;
             }
 
-            public TatamiClient Authenticated(Battle battle)
+            public TatamiClient Authenticated()
             {
                 var client = new TatamiClient(Encoding.UTF8);
                 client.Connected += source => source.SendAuthRequest(1, "t");
                 client.Connect("127.0.0.1", TcpPort, UdpPort);
                 Accept();
                 Send(Reliable(ServerMessageCode.HandshakeToken, w => w.Write("t")));
-                ReceiveUdp(battle);
+                ReceiveUdp();
                 Send(Reliable(ServerMessageCode.HandshakeResult, w => w.Write(true)));
                 Receive();
                 Send(Reliable(ServerMessageCode.AuthResult, w => w.Write(true)));
-                Assert.True(FrameLoop.RunUntil(() => client.State == TatamiClientState.Authenticated, 3));
+                RunUntil(() => client.State == TatamiClientState.Authenticated, "not authenticated", 3);
                 Receive();
                 return client;
             }
@@ -186,7 +186,7 @@ namespace Game.Tests.Match
             public byte[] Receive()
             {
                 var stream = connection.GetStream();
-                Assert.True(FrameLoop.RunUntil(() => connection.Available > 0, 3));
+                RunUntil(() => connection.Available > 0, "the client sent nothing", 3);
                 byte[] Read(int count)
                 {
                     var buffer = new byte[count];
@@ -200,10 +200,10 @@ namespace Game.Tests.Match
             }
 
             /// <summary>The client's next UDP datagram, running frames until it has come.</summary>
-            public byte[] ReceiveUdp(Battle battle)
+            public byte[] ReceiveUdp()
             {
                 var task = udp.ReceiveAsync();
-                Assert.True(FrameLoop.RunUntil(() => task.IsCompleted, 3));
+                RunUntil(() => task.IsCompleted, "no datagram", 3);
                 clientUdp = task.Result.RemoteEndPoint;
                 return task.Result.Buffer;
             }

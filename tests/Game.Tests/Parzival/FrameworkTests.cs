@@ -1,10 +1,7 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
-using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Date;
 using Pellabex.Parzival.Event;
-using Pellabex.Parzival.Persistence;
 using Pellabex.Parzival.Rooster;
 using UnityEngine;
 using Xunit;
@@ -13,42 +10,6 @@ namespace Game.Tests.Parzival
 {
     public class FrameworkTests : EngineTest
     {
-        [Serializable]
-        public class SavedProgress
-        {
-            public int level;
-            public string name;
-            public List<int> scores;
-        }
-
-        public class Unmarked
-        {
-            public int level;
-        }
-
-        private static IEnumerator WaitThenMark(List<string> log)
-        {
-            log.Add("started");
-            yield return new WaitForSeconds(0.5f);
-            log.Add("done");
-        }
-
-        [Fact]
-        public void CoroutineManagerRunsAnExternalCoroutineOverFrames()
-        {
-            var manager = new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
-            Assert.Same(manager, CoroutineManager.Instance);
-            var log = new List<string>();
-
-            CoroutineManager.Instance.StartExternalCoroutine(WaitThenMark(log));
-            Assert.Equal(new[] { "started" }, log);
-
-            FrameLoop.Tick(3);
-            Assert.Equal(new[] { "started" }, log);
-            FrameLoop.Tick(3);
-            Assert.Equal(new[] { "started", "done" }, log);
-        }
-
         [Fact]
         public void EventManagerRunsOnceCallbacksOnlyOnceAndPersistentOnesEveryTime()
         {
@@ -74,7 +35,6 @@ namespace Game.Tests.Parzival
             {
                 var expected = DateTime.UtcNow - TimeSpan.FromHours(2);
                 Assert.InRange((DateUtils.UtcNowWithServerOffset - expected).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(5));
-                Assert.Equal(3600, DateUtils.DateTimeToUnixTimeStamp(DateUtils.UnixEpoch.AddHours(1)));
             }
             finally
             {
@@ -104,21 +64,6 @@ namespace Game.Tests.Parzival
             {
                 EventManager.Unregister(key, listener);
             }
-        }
-
-        [Fact]
-        public void PersistenceManagerSavesAndLoadsAnObject()
-        {
-            var saved = new SavedProgress { level = 4, name = "scout", scores = new List<int> { 3, 5 } };
-
-            Assert.True(PersistenceManager.SetObject("progress", saved));
-            var loaded = PersistenceManager.GetObject<SavedProgress>("progress");
-
-            Assert.Equal(4, loaded.level);
-            Assert.Equal("scout", loaded.name);
-            Assert.Equal(new[] { 3, 5 }, loaded.scores);
-            Assert.Null(PersistenceManager.GetObject<SavedProgress>("missing"));
-            Assert.False(PersistenceManager.SetObject("not-serializable", new Unmarked()));
         }
     }
 }

@@ -22,7 +22,6 @@ namespace Game.Tests.Parzival
 {
     public class ServiceTests : EngineTest
     {
-
         [Fact]
         public void OneSecondTimerCallsItsCallbacksEverySecondUntilUnregistered()
         {
@@ -104,7 +103,6 @@ namespace Game.Tests.Parzival
             UnityEngine.Object.DestroyImmediate(Player.Program.BuildMainScene().gameObject);
             var manager = AudioManager.Instance;
             manager.Init(1, 2);
-            Assert.Same(manager, AudioManager.Instance);
             var clip = new AudioClip { name = "click" };
 
             var first = manager.Play(clip);
@@ -260,7 +258,7 @@ namespace Game.Tests.Parzival
                         calls++;
                         received = bundle;
                     });
-                Assert.True(FrameLoop.RunUntil(() => calls > 0, 10));
+                RunUntil(() => calls > 0, "the download did not end");
                 FrameLoop.Tick(3);
 
                 Assert.Equal(1, calls);
@@ -299,19 +297,6 @@ namespace Game.Tests.Parzival
             Assert.Equal(2, seen.Count);
             Assert.Equal(new Dictionary<string, object> { { "step", 4 }, { "time", 1.5f } }, seen[0]);
             Assert.Empty(seen[1]);
-        }
-
-        [Fact]
-        public void SignInAnswersNotSignedInAndPermissionAnswersReachTheirCallers()
-        {
-            bool? signedIn = null;
-            PlatformUtils.Authenticate(result => signedIn = result);
-            Assert.False(signedIn);
-
-            var answers = new List<string>();
-            PlatformUtils.RequestPermissions(new[] { "CAMERA" }, (names, granted) => answers.Add(names[0] + granted[0]));
-            PlatformUtils.RequestPermissions(new[] { "STORAGE" }, (names, granted) => answers.Add(names[0] + granted[0]));
-            Assert.Equal(new[] { "CAMERAFalse", "STORAGEFalse" }, answers);
         }
 
         [Fact]

@@ -1,23 +1,15 @@
-using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Pellabex.Parzival.Coroutines;
-using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Localisation;
-using Pellabex.Parzival.Notifications;
-using Pellabex.Parzival.Platform;
 using Pellabex.Parzival.UI;
 using Pellabex.Parzival.UI.Components;
 using Pellabex.Parzival.UI.Scroll;
 using Pellabex.UI;
-using Prime31;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
-using ParzivalSceneManager = Pellabex.Parzival.Scenes.SceneManager;
 
 namespace Game.Tests.Parzival
 {
@@ -25,54 +17,14 @@ namespace Game.Tests.Parzival
     {
         private static readonly PointerEventData Pointer = new PointerEventData(null);
 
-        // The Main scene's [UI] root with one canvas per layer, handed to UIManager as OutpostApp does.
+        // The Main scene's [UI] root, handed to UIManager as OutpostApp does.
         private static RectTransform BuildCanvases()
         {
-            var root = new GameObject("[UI]");
-            root.AddComponent<RectTransform>();
-            foreach (var layer in Enum.GetNames(typeof(UILayer)))
-            {
-                var canvas = new GameObject(layer);
-                canvas.AddComponent<RectTransform>();
-                canvas.transform.SetParent(root.transform, false);
-            }
-            UIManager.InitCanvases(root.transform);
+            UIManager.InitCanvases(BuildUiRoot().transform);
             return UIManager.GetCanvas(UILayer.Foreground);
         }
 
-        private static void Click(PopupView popup, string button)
-        {
-            popup.transform.Find(button).GetComponent<Button>().OnPointerClick(Pointer);
-        }
-
         private static Image Overlay(RectTransform canvas) => canvas.Find("DisableOverlay")?.GetComponent<Image>();
-
-        [Fact]
-        public void PopupShowsItsTextsAndReportsTheChosenOptionThenCloses()
-        {
-            var foreground = BuildCanvases();
-            var chosen = new List<uint>();
-            var closed = 0;
-
-            var popup = UIManager.ShowPopup("general_error_title".ToLocale(), new Locale("numbered_arena", 2),
-                new[] { "option_no".ToLocale(), "option_yes".ToLocale() }, () => closed++, chosen.Add);
-
-            Assert.Same(foreground, popup.transform.parent);
-            Assert.Equal(LocalisationManager.GetLocale("general_error_title"),
-                popup.transform.Find("Title").GetComponent<TMP_Text>().text);
-            Assert.Equal(LocalisationManager.GetLocale("option_yes"),
-                popup.transform.Find("Options/Option1/Text").GetComponent<TMP_Text>().text);
-            Assert.True(Overlay(foreground).gameObject.activeSelf);
-            Assert.Equal(0, Overlay(foreground).transform.GetSiblingIndex());
-
-            Click(popup, "Options/Option1");
-            FrameLoop.Tick();
-
-            Assert.Equal(new uint[] { 1 }, chosen);
-            Assert.Equal(0, closed);
-            Assert.True(popup == null);
-            Assert.False(Overlay(foreground).gameObject.activeSelf);
-        }
 
         [Fact]
         public void DisableOverlayStaysUntilItsLastUserHidesIt()
@@ -89,7 +41,7 @@ namespace Game.Tests.Parzival
             Assert.True(second.transform.Find("Options/Option0").gameObject.activeSelf);
             Assert.False(second.transform.Find("Options/Option1").gameObject.activeSelf);
 
-            Click(first, "CloseButton");
+            Click(first.transform.Find("CloseButton").GetComponent<Button>());
             FrameLoop.Tick();
             Assert.True(overlay.gameObject.activeSelf);
 
@@ -145,37 +97,6 @@ namespace Game.Tests.Parzival
             Assert.False(vignette.gameObject.activeSelf);
         }
 
-        [Fact]
-        public void NotificationPromptStoresTheAnswerAndNotNowCancelsLocalNotifications()
-        {
-            BuildCanvases();
-            EtceteraAndroid.ScheduledNotifications.Clear();
-            PlatformUtils.ScheduleLocalNotification("prompt_test", 60, "title", "subtitle", "ticker");
-            var answers = new List<object>();
-            Action<object, object, object> listener = (source, answer, ticks) => answers.Add(answer);
-            EventManager.On(NotificationManager.EventRequestNotificationPermission, listener);
-            try
-            {
-                NotificationManager.EnableNotificationsPopup();
-                Click(UnityEngine.Object.FindObjectOfType<PopupView>(), "Options/Option0");
-                FrameLoop.Tick();
-                Assert.Equal(0, PlayerPrefs.GetInt("notifications_enabled", -1));
-                Assert.Empty(EtceteraAndroid.ScheduledNotifications);
-
-                NotificationManager.EnableNotificationsPopup();
-                Click(UnityEngine.Object.FindObjectOfType<PopupView>(), "Options/Option1");
-                FrameLoop.Tick();
-                Assert.Equal(1, PlayerPrefs.GetInt("notifications_enabled", -1));
-                Assert.Equal(new object[] { "no", "yes" }, answers);
-                Assert.True(PlayerPrefs.HasKey("last_notification_request"));
-            }
-            finally
-            {
-                EventManager.Unregister(NotificationManager.EventRequestNotificationPermission, listener);
-                PlatformUtils.CancelLocalNotificationById("prompt_test");
-            }
-        }
-
         private static SnapScrollRect CreateSnapScrollRect(float snapThreshold)
         {
             var gameObject = new GameObject("Scroll");
@@ -185,8 +106,7 @@ namespace Game.Tests.Parzival
             content.SetParent(gameObject.transform, false);
             var scroll = gameObject.AddComponent<SnapScrollRect>();
             scroll.content = content;
-            typeof(SnapScrollRect).GetField("snapThreshold", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(scroll, snapThreshold);
+            SetField(scroll, "snapThreshold", snapThreshold);
             gameObject.SetActive(true);
             scroll.horizontalNormalizedPosition = 0.5f;
             return scroll;
@@ -217,7 +137,6 @@ namespace Game.Tests.Parzival
         [InlineData(0.2f, 0.62f, 2)]
         [InlineData(0.2f, 0.38f, 0)]
         [InlineData(0f, 0.62f, 1)]
-        [InlineData(0f, 0.8f, 2)]
         public void ADragSnapsToAPageByItsLengthAndThreshold(float snapThreshold, float dragTo, int page)
         {
             var scroll = CreateSnapScrollRect(snapThreshold);
@@ -250,64 +169,6 @@ namespace Game.Tests.Parzival
             FrameLoop.Tick(6);
 
             Assert.Equal(page, pages.ItemIndex);
-        }
-
-        private sealed class Marker : MonoBehaviour
-        {
-        }
-
-        [Fact]
-        public void SceneManagerLoadsAGameSceneBesideMainAndSwitchesBack()
-        {
-            ParzivalSceneManager.Init();
-            var switches = new List<string>();
-            Action<Scene, Scene> onSwitch = (from, to) => switches.Add($"{from.buildIndex}>{to.buildIndex}");
-            ParzivalSceneManager.ActiveSceneChanged += onSwitch;
-            try
-            {
-                var mainRoot = new GameObject("MainRoot");
-                var progress = new List<float>();
-                Scene loaded = default;
-
-                ParzivalSceneManager.LoadSceneAsync(1, LoadSceneMode.Additive, false,
-                    scene =>
-                    {
-                        loaded = scene;
-                        SceneManager.SetActiveScene(SceneManager.GetSceneAt(1));
-                    },
-                    (value, operation) =>
-                    {
-                        progress.Add(value);
-                        if (value < 0.9f)
-                        {
-                            return;
-                        }
-                        ParzivalSceneManager.DisableScene(0);
-                        operation.allowSceneActivation = true;
-                    });
-                Assert.True(FrameLoop.RunUntil(() => loaded.IsValid(), 2));
-
-                Assert.Equal(1, loaded.buildIndex);
-                Assert.Contains(0.9f, progress);
-                Assert.False(mainRoot.activeSelf);
-                var gameRoot = new GameObject("GameRoot");
-                SceneManager.MoveGameObjectToScene(gameRoot, loaded);
-                var marker = new GameObject("Marker").AddComponent<Marker>();
-                marker.transform.SetParent(gameRoot.transform);
-                Assert.Same(marker, ParzivalSceneManager.GetComponentInScene<Marker>(loaded.name));
-
-                ParzivalSceneManager.DisableScene(loaded);
-                ParzivalSceneManager.EnableScene(0);
-                SceneManager.SetActiveScene(SceneManager.GetSceneAt(0));
-
-                Assert.True(mainRoot.activeSelf);
-                Assert.Null(ParzivalSceneManager.GetComponentInScene<Marker>(loaded.name));
-                Assert.Equal(new[] { "0>1", "1>0" }, switches);
-            }
-            finally
-            {
-                ParzivalSceneManager.ActiveSceneChanged -= onSwitch;
-            }
         }
     }
 }

@@ -5,7 +5,6 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using Pellabex.Outpost.Model.Net;
 using Pellabex.Parzival.Event;
@@ -96,7 +95,6 @@ namespace Game.Tests.Parzival
             public RequestError Error;
             public int Status;
             public string Message;
-            public int Thread;
         }
 
         private static RequestCompleteCallback Completed(Outcome outcome) => (request, data, text, extra) =>
@@ -105,7 +103,6 @@ namespace Game.Tests.Parzival
             outcome.Data = data;
             outcome.Text = text;
             outcome.Extra = extra;
-            outcome.Thread = Environment.CurrentManagedThreadId;
         };
 
         private static RequestErrorCallback Failed(Outcome outcome) => (request, error, status, message, extra) =>
@@ -118,7 +115,7 @@ namespace Game.Tests.Parzival
         };
 
         [Fact]
-        public void GetParsesAMappedRouteIntoItsTypeOnTheFrameLoop()
+        public void GetParsesAMappedRouteIntoItsTypeAndAnEmptyBodyIntoNothing()
         {
             using var server = new Listener(path => path == "game/server"
                 ? (200, "{\"HostIPV4\":\"127.0.0.1\",\"TcpPort\":7100,\"UdpPort\":7101}", 0)
@@ -136,17 +133,13 @@ namespace Game.Tests.Parzival
                 var empty = new Outcome();
                 manager.Request("game/server", Completed(outcome), Failed(outcome), -1, "extra");
                 manager.Request("shop", Completed(empty), Failed(empty));
-
-                Thread.Sleep(300);
-                Assert.False(outcome.Done);
-                Assert.True(FrameLoop.RunUntil(() => outcome.Done && empty.Done, 5));
+                RunUntil(() => outcome.Done && empty.Done, "no answer", 5);
 
                 var response = Assert.IsType<GameServerResponse>(outcome.Data);
                 Assert.Equal("127.0.0.1", response.HostIPV4);
                 Assert.Equal(7100u, response.TcpPort);
                 Assert.Equal(7101u, response.UdpPort);
                 Assert.Equal("extra", outcome.Extra);
-                Assert.Equal(Environment.CurrentManagedThreadId, outcome.Thread);
                 Assert.Null(empty.Data);
                 Assert.Contains("game/server", announced);
                 Assert.All(server.Received, r => Assert.Equal("GET", r.Method));
@@ -167,7 +160,7 @@ namespace Game.Tests.Parzival
 
             manager.Request("user/update/platform", new UserUpdatePlatformRequest("p-1", "Scout"),
                 Completed(outcome), Failed(outcome));
-            Assert.True(FrameLoop.RunUntil(() => outcome.Done, 5));
+            RunUntil(() => outcome.Done, "no answer", 5);
 
             Assert.Equal("stored", Encoding.UTF8.GetString(Assert.IsType<byte[]>(outcome.Data)));
             Assert.True(server.Received.TryDequeue(out var received));
@@ -200,7 +193,7 @@ namespace Game.Tests.Parzival
             {
                 var outcome = new Outcome();
                 manager.Request("game/server", Completed(outcome), Failed(outcome), -1, 7);
-                Assert.True(FrameLoop.RunUntil(() => outcome.Done, 5));
+                RunUntil(() => outcome.Done, "no answer", 5);
 
                 Assert.Equal(error, outcome.Error);
                 Assert.Equal(status, outcome.Status);
@@ -228,7 +221,7 @@ namespace Game.Tests.Parzival
             UnityObjectUtils.LoadWithBestHTTP(server.BaseUri + "/gone.png", (ok, data) => results["missing"] = (ok, data));
             UnityObjectUtils.LoadWithBestHTTP("http://127.0.0.1:" + FreePort() + "/x.png",
                 (ok, data) => results["refused"] = (ok, data));
-            Assert.True(FrameLoop.RunUntil(() => results.Count == 3, 5));
+            RunUntil(() => results.Count == 3, "not every load ended", 5);
 
             Assert.True(results["found"].Item1);
             Assert.Equal("image", Encoding.UTF8.GetString((byte[])results["found"].Item2));

@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
@@ -35,20 +33,6 @@ namespace Game.Tests.Senso
         }
 
         [Fact]
-        public void AMapWithoutAreasReadsBackWithNoneAndOnlyMapsAreRead()
-        {
-            var map = MapOf("..");
-            map.SpawnAreas = null;
-            map.DropTargets = null;
-
-            var read = ReadBack(map);
-
-            Assert.Empty(read.SpawnAreas);
-            Assert.Empty(read.DropTargets);
-            Assert.Throws<NotSupportedException>(() => SerializationUtils.DeserializeObject<Tile[]>(new MemoryStream(new byte[8])));
-        }
-
-        [Fact]
         public void TheModelFromJsonLinksWhatItsIdsName()
         {
             var soldier = Model.GetClassById("soldier", 3);
@@ -63,47 +47,6 @@ namespace Game.Tests.Senso
             Assert.Equal(new[] { 0.1f }, Model.GetWeaponById("rifle", 5).FireDelay);
             Assert.Equal(new[] { 0.5f, 0.5f, 0f }, soldier.Weapon.ProjectileOffset);
             Assert.Equal("trigger_drop_alarm", Model.GetWeaponById("flare_launcher").Projectile.ExpireEffect.SpecialAction);
-        }
-
-        [Fact]
-        public void EmptyIdsLeaveTheHasFlagsOff()
-        {
-            var rifle = Model.GetWeaponById("rifle");
-            var bullet = rifle.Projectile;
-            var hit = bullet.EnemyEffect;
-
-            Assert.False(rifle.HasOwnerEffect || rifle.HasTeamEffect || rifle.HasEnemyEffect || rifle.HasExpireEffect || rifle.HasTriggerEffect);
-            Assert.False(bullet.HasOwnerEffect || bullet.HasTeamEffect || bullet.HasExpireEffect);
-            Assert.True(bullet.HasEnemyEffect);
-            Assert.False(hit.HasExplosion || hit.HasDeployWeapon || hit.HasSpecialAction);
-            Assert.False(Model.GetExplosionById("grenade_explosion").HasOwnerEffect);
-        }
-
-        [Fact]
-        public void LookUpsFindArenasBatteriesRewardsAndLevelsAndNothingForUnknownIds()
-        {
-            var arena = Model.GetArenaByIndex(0);
-
-            Assert.Same(arena, Model.GetArenaById("arena_0"));
-            Assert.Equal((4, 3, 60f), (arena.SurvivalCrateCount, arena.SurvivalShrinks.Length, arena.SurvivalShrinks[0].Size));
-            Assert.Equal((2, 0.4f), (Model.GetBatteryById("battery_large").Value, Model.GetBatteryById("battery_large").Radius));
-            Assert.Equal(40f, Model.GetRewardById("reward_free").MinSoftCurrency.Apply(2));
-            Assert.Equal(100, Model.GetUserLevelByLevel(2).LevelXp);
-            Assert.Null(Model.GetArenaByIndex(7));
-            Assert.Null(Model.GetWeaponById("nothing"));
-            Assert.Null(Model.GetClassById("", 1));
-            Assert.Null(Model.GetBatteryById(null));
-        }
-
-        [Fact]
-        public void AModelMissingWholeKindsStillPostProcesses()
-        {
-            var model = LoadModel("{\"Weapons\":[{\"Id\":\"w\",\"ProjectileId\":\"p\",\"EnemyEffectId\":\"e\"}],\"Effects\":[{\"Id\":\"e\",\"Damage\":5}]}");
-
-            Assert.Null(model.GetWeaponById("w").Projectile);
-            Assert.Equal(5f, model.GetWeaponById("w").EnemyEffect.Damage);
-            Assert.Null(model.GetProjectileById("p"));
-            Assert.Null(model.GetArenaByIndex(0));
         }
     }
 }

@@ -40,20 +40,10 @@ namespace Game.Tests.Senso
             typeof(ConfigManager).GetProperty(nameof(ConfigManager.Config)).SetValue(null, config);
         }
 
-        public static string RepoFile(params string[] parts)
-        {
-            var dir = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!Directory.Exists(Path.Combine(dir.FullName, "stubs", "Server")))
-            {
-                dir = dir.Parent;
-            }
-            return Path.Combine(new[] { dir.FullName }.Concat(parts).ToArray());
-        }
-
         /// <summary>As ConfigManager takes the model/{Version} body: WebServiceManager's JSON reader, then PostProcess.</summary>
-        public static ConfigModel LoadModel(string json = null)
+        public static ConfigModel LoadModel()
         {
-            json = json ?? File.ReadAllText(RepoFile("stubs", "Server", "data", "model.json"));
+            var json = File.ReadAllText(RepoFile("stubs", "Server", "data", "model.json"));
             var model = (ConfigModel)ReflectionUtils.JsonUtilityFromJsonByType(typeof(ConfigModel), json);
             model.PostProcess();
             return model;
