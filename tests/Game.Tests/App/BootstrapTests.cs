@@ -7,7 +7,6 @@ using Pellabex.Senso.Model;
 using TMPro;
 using UnityEngine.SceneManagement;
 using Pellabex.Outpost.Model;
-using Pellabex.Parzival.UI.Components;
 using UnityEngine;
 using Xunit;
 

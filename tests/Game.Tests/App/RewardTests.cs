@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Rewards;
 using Pellabex.Parzival.Localisation;

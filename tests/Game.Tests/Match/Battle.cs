@@ -1,9 +1,5 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
-using System.Runtime.CompilerServices;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using System.Text;
 using Pellabex.Outpost;

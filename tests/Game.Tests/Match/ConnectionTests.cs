@@ -7,10 +7,8 @@ using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Net;
-using Pellabex.Parzival.UI.Components;
 using Object = UnityEngine.Object;
 using Pellabex.Senso.Model;
-using UnityEngine;
 using Xunit;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 

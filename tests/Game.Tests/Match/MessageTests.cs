@@ -1,17 +1,13 @@
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Camera;
 using Pellabex.Outpost.Game.Message;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
-using Pellabex.Outpost.Levels;
 using Pellabex.Senso.Math;
 using Pellabex.Outpost.Model;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Net;
-using Pellabex.Senso.Model.Bushido;
 using TMPro;
 using UnityEngine;
 using Xunit;

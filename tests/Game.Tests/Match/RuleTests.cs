@@ -7,17 +7,14 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using Pellabex.Outpost;
-using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.Message;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Net;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Net;
-using Pellabex.Parzival.UI.Components;
 using Pellabex.Senso.Model.Net;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 namespace Game.Tests.Match
 {

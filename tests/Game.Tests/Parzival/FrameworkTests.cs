@@ -31,15 +31,9 @@ namespace Game.Tests.Parzival
         public void DateUtilsAppliesTheServerOffset()
         {
             DateUtils.SetServerDateOffset(TimeSpan.FromHours(2));
-            try
-            {
-                var expected = DateTime.UtcNow - TimeSpan.FromHours(2);
-                Assert.InRange((DateUtils.UtcNowWithServerOffset - expected).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(5));
-            }
-            finally
-            {
-                DateUtils.SetServerDateOffset(TimeSpan.Zero);
-            }
+
+            var expected = DateTime.UtcNow - TimeSpan.FromHours(2);
+            Assert.InRange((DateUtils.UtcNowWithServerOffset - expected).Duration(), TimeSpan.Zero, TimeSpan.FromSeconds(5));
         }
 
         [Fact]
@@ -47,23 +41,16 @@ namespace Game.Tests.Parzival
         {
             var announced = new List<object>();
             var key = RoosterManager.GetRoosterPlayerPrefKey("news");
-            Action<object, object, object> listener = (s, id, count) => announced.Add(count);
-            EventManager.On(key, listener);
-            try
-            {
-                RoosterManager.UpdateRooster("news", 0);
-                RoosterManager.UpdateRooster("news", 2);
-                RoosterManager.ConsumeRooster("news");
-                RoosterManager.ConsumeRooster("news");
-                RoosterManager.ConsumeRooster("news");
+            EventManager.On(key, (s, id, count) => announced.Add(count));
 
-                Assert.Equal(0, PlayerPrefs.GetInt(key));
-                Assert.Equal(new object[] { 2, 1, 0 }, announced);
-            }
-            finally
-            {
-                EventManager.Unregister(key, listener);
-            }
+            RoosterManager.UpdateRooster("news", 0);
+            RoosterManager.UpdateRooster("news", 2);
+            RoosterManager.ConsumeRooster("news");
+            RoosterManager.ConsumeRooster("news");
+            RoosterManager.ConsumeRooster("news");
+
+            Assert.Equal(0, PlayerPrefs.GetInt(key));
+            Assert.Equal(new object[] { 2, 1, 0 }, announced);
         }
     }
 }

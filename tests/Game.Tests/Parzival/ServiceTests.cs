@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Reflection;
 using Pellabex.Parzival.Analytics;
 using Pellabex.Parzival.Assets;
 using Pellabex.Parzival.Audio;
@@ -134,37 +133,29 @@ namespace Game.Tests.Parzival
         public void LanguageSelectsItsLocalesAndMissingTextsFallBack()
         {
             var announced = new List<object>();
-            Action<object, object, object> listener = (source, languageId, unused) => announced.Add(languageId);
-            EventManager.On(LocalisationManager.EventSetLanguage, listener);
-            try
+            EventManager.On(LocalisationManager.EventSetLanguage, (source, languageId, unused) => announced.Add(languageId));
+            foreach (var languageId in new[] { "En", "Es", "Ja" })
             {
-                foreach (var languageId in new[] { "En", "Es", "Ja" })
-                {
-                    LocalisationManager.AddLanguage(languageId);
-                }
-                LocalisationManager.AddLocale("En", "loading", "Loading");
-                LocalisationManager.AddLocale("Es", "loading", "Cargando\\nespera");
-                LocalisationManager.AddLocale("Es", "arena_label", "Arena {0}");
-                LocalisationManager.AddLocale("Ja", "loading", "Rōdingu");
-                var text = new GameObject("Label").AddComponent<TextMeshProUGUI>();
-
-                Assert.True(LocalisationManager.SetLanguage("Es"));
-                text.ApplyLocale("loading");
-                Assert.Equal("Cargando\nespera", text.text);
-                text.ApplyLocale("arena_label", 3);
-                Assert.Equal("Arena 3", text.text);
-                Assert.Equal("OK", LocalisationManager.GetLocale("option_accept"));
-                Assert.Equal("news_panel_header", LocalisationManager.GetLocale("news_panel_header"));
-
-                Assert.True(LocalisationManager.SetLanguage(SystemLanguage.Japanese));
-                Assert.Equal("Rōdingu", LocalisationManager.GetLocale("loading"));
-                Assert.Equal(new object[] { "Es", "Ja" }, announced);
-                Assert.Equal("Ja", PlayerPrefs.GetString("selected_language_id", ""));
+                LocalisationManager.AddLanguage(languageId);
             }
-            finally
-            {
-                EventManager.Unregister(LocalisationManager.EventSetLanguage, listener);
-            }
+            LocalisationManager.AddLocale("En", "loading", "Loading");
+            LocalisationManager.AddLocale("Es", "loading", "Cargando\\nespera");
+            LocalisationManager.AddLocale("Es", "arena_label", "Arena {0}");
+            LocalisationManager.AddLocale("Ja", "loading", "Rōdingu");
+            var text = new GameObject("Label").AddComponent<TextMeshProUGUI>();
+
+            Assert.True(LocalisationManager.SetLanguage("Es"));
+            text.ApplyLocale("loading");
+            Assert.Equal("Cargando\nespera", text.text);
+            text.ApplyLocale("arena_label", 3);
+            Assert.Equal("Arena 3", text.text);
+            Assert.Equal("OK", LocalisationManager.GetLocale("option_accept"));
+            Assert.Equal("news_panel_header", LocalisationManager.GetLocale("news_panel_header"));
+
+            Assert.True(LocalisationManager.SetLanguage(SystemLanguage.Japanese));
+            Assert.Equal("Rōdingu", LocalisationManager.GetLocale("loading"));
+            Assert.Equal(new object[] { "Es", "Ja" }, announced);
+            Assert.Equal("Ja", PlayerPrefs.GetString("selected_language_id", ""));
         }
 
         [Fact]
@@ -191,27 +182,19 @@ namespace Game.Tests.Parzival
             const string overlayPath = "Prefabs/GenericUI/DisableOverlay";
             const string bundledPath = "Prefabs/Bundled/Only";
             var bundled = new GameObject("Bundled");
-            try
-            {
-                var overlay = UnityObjectUtils.LoadPrefab<GameObject>(overlayPath);
-                Assert.NotNull(overlay.GetComponent<Image>());
-                Assert.False(AssetManager.HasObject(overlayPath));
-                Assert.Same(overlay, UnityObjectUtils.LoadPrefab<GameObject>(overlayPath, true));
-                Assert.Same(overlay, AssetManager.GetObject<GameObject>(overlayPath));
+            var overlay = UnityObjectUtils.LoadPrefab<GameObject>(overlayPath);
+            Assert.NotNull(overlay.GetComponent<Image>());
+            Assert.False(AssetManager.HasObject(overlayPath));
+            Assert.Same(overlay, UnityObjectUtils.LoadPrefab<GameObject>(overlayPath, true));
+            Assert.Same(overlay, AssetManager.GetObject<GameObject>(overlayPath));
 
-                AssetManager.CacheObject(bundledPath, bundled);
-                Assert.Same(bundled, UnityObjectUtils.LoadPrefab<GameObject>(bundledPath));
-                Assert.Null(UnityObjectUtils.LoadPrefab<Image>(bundledPath));
-                Assert.Null(UnityObjectUtils.LoadPrefab<GameObject>("Prefabs/Nowhere"));
-                var copy = UnityObjectUtils.InstantiatePrefab<GameObject>(overlayPath);
-                Assert.NotSame(overlay, copy);
-                Assert.NotNull(copy.GetComponent<Image>());
-            }
-            finally
-            {
-                AssetManager.UncacheObject(overlayPath);
-                AssetManager.UncacheObject(bundledPath);
-            }
+            AssetManager.CacheObject(bundledPath, bundled);
+            Assert.Same(bundled, UnityObjectUtils.LoadPrefab<GameObject>(bundledPath));
+            Assert.Null(UnityObjectUtils.LoadPrefab<Image>(bundledPath));
+            Assert.Null(UnityObjectUtils.LoadPrefab<GameObject>("Prefabs/Nowhere"));
+            var copy = UnityObjectUtils.InstantiatePrefab<GameObject>(overlayPath);
+            Assert.NotSame(overlay, copy);
+            Assert.NotNull(copy.GetComponent<Image>());
         }
 
         [Fact]
@@ -220,25 +203,17 @@ namespace Game.Tests.Parzival
             var texture = new Texture2D(4, 4);
             var sprite = Sprite.Create(texture, new Rect(0, 0, 4, 4), Vector2.zero);
             var newer = new Texture2D(2, 2);
-            try
-            {
-                AssetManager.CacheObject("arena_1", texture);
-                AssetManager.CacheObject("arena_1", sprite);
-                Assert.Same(texture, AssetManager.GetObject<Texture2D>("arena_1"));
-                Assert.Same(sprite, AssetManager.GetObject<Sprite>("arena_1_sprite"));
-                Assert.Null(AssetManager.GetObject<Sprite>("arena_1"));
-                Assert.False(AssetManager.HasObject<Sprite>("arena_1"));
+            AssetManager.CacheObject("arena_1", texture);
+            AssetManager.CacheObject("arena_1", sprite);
+            Assert.Same(texture, AssetManager.GetObject<Texture2D>("arena_1"));
+            Assert.Same(sprite, AssetManager.GetObject<Sprite>("arena_1_sprite"));
+            Assert.Null(AssetManager.GetObject<Sprite>("arena_1"));
+            Assert.False(AssetManager.HasObject<Sprite>("arena_1"));
 
-                AssetManager.CacheObject("arena_1", newer);
-                Assert.Same(newer, AssetManager.GetObject<Texture2D>("arena_1"));
-                Assert.True(AssetManager.UncacheObject(newer));
-                Assert.False(AssetManager.HasObject("arena_1"));
-            }
-            finally
-            {
-                AssetManager.UncacheObject("arena_1");
-                AssetManager.UncacheObject("arena_1_sprite");
-            }
+            AssetManager.CacheObject("arena_1", newer);
+            Assert.Same(newer, AssetManager.GetObject<Texture2D>("arena_1"));
+            Assert.True(AssetManager.UncacheObject(newer));
+            Assert.False(AssetManager.HasObject("arena_1"));
         }
 
         [Fact]
@@ -246,30 +221,22 @@ namespace Game.Tests.Parzival
         {
             new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
             var errors = new List<object>();
-            Action<object, object, object> listener = (source, uri, error) => errors.Add(uri);
-            EventManager.On(AssetManager.EventAssetBundleLoadError, listener);
-            try
-            {
-                var calls = 0;
-                AssetBundle received = null;
-                AssetManager.LoadAssetBundle("http://127.0.0.1:9/asset_bundles/linux/ui",
-                    PostLoadAssetBundleActionType.CacheAndLoadAll, 3, (www, bundle) =>
-                    {
-                        calls++;
-                        received = bundle;
-                    });
-                RunUntil(() => calls > 0, "the download did not end");
-                FrameLoop.Tick(3);
+            EventManager.On(AssetManager.EventAssetBundleLoadError, (source, uri, error) => errors.Add(uri));
+            var calls = 0;
+            AssetBundle received = null;
+            AssetManager.LoadAssetBundle("http://127.0.0.1:9/asset_bundles/linux/ui",
+                PostLoadAssetBundleActionType.CacheAndLoadAll, 3, (www, bundle) =>
+                {
+                    calls++;
+                    received = bundle;
+                });
+            RunUntil(() => calls > 0, "the download did not end");
+            FrameLoop.Tick(3);
 
-                Assert.Equal(1, calls);
-                Assert.Null(received);
-                Assert.Equal(new object[] { "http://127.0.0.1:9/asset_bundles/linux/ui" }, errors);
-                Assert.Null(AssetManager.GetAssetBundle("ui"));
-            }
-            finally
-            {
-                EventManager.Unregister(AssetManager.EventAssetBundleLoadError, listener);
-            }
+            Assert.Equal(1, calls);
+            Assert.Null(received);
+            Assert.Equal(new object[] { "http://127.0.0.1:9/asset_bundles/linux/ui" }, errors);
+            Assert.Null(AssetManager.GetAssetBundle("ui"));
         }
 
         [Fact]
@@ -291,7 +258,6 @@ namespace Game.Tests.Parzival
             finally
             {
                 UnityEngine.Analytics.Analytics.enabled = true;
-                AnalyticManager.SetCustomPropertyProcessor(null);
             }
 
             Assert.Equal(2, seen.Count);
@@ -321,8 +287,6 @@ namespace Game.Tests.Parzival
         [Fact]
         public void LocalNotificationsAreScheduledAndCancelledById()
         {
-            EtceteraAndroid.ScheduledNotifications.Clear();
-
             var first = PlatformUtils.ScheduleLocalNotification("reward_notification_4", 3600, "Chest ready",
                 "Your chest is open", "reward_notification_ticker");
             var second = PlatformUtils.ScheduleLocalNotification("reward_notification_5", 60, "Chest ready",

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Localisation;
 using Pellabex.Parzival.UI;
-using Pellabex.Parzival.UI.Components;
 using Pellabex.Parzival.UI.Scroll;
 using Pellabex.UI;
 using TMPro;

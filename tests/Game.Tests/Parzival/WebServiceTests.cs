@@ -10,7 +10,6 @@ using Pellabex.Outpost.Model.Net;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Net;
 using Pellabex.Parzival.UnityObject;
-using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Parzival
@@ -125,29 +124,21 @@ namespace Game.Tests.Parzival
             manager.AddRouteTypeMap("game/server", typeof(GameServerResponse));
             manager.AddRouteTypeMap("shop", typeof(ShopResponse));
             var announced = new List<object>();
-            Action<object, object, object> listener = (source, route, text) => announced.Add(route);
-            EventManager.On(WebServiceManager.EventRequestComplete, listener);
-            try
-            {
-                var outcome = new Outcome();
-                var empty = new Outcome();
-                manager.Request("game/server", Completed(outcome), Failed(outcome), -1, "extra");
-                manager.Request("shop", Completed(empty), Failed(empty));
-                RunUntil(() => outcome.Done && empty.Done, "no answer", 5);
+            EventManager.On(WebServiceManager.EventRequestComplete, (source, route, text) => announced.Add(route));
+            var outcome = new Outcome();
+            var empty = new Outcome();
+            manager.Request("game/server", Completed(outcome), Failed(outcome), -1, "extra");
+            manager.Request("shop", Completed(empty), Failed(empty));
+            RunUntil(() => outcome.Done && empty.Done, "no answer", 5);
 
-                var response = Assert.IsType<GameServerResponse>(outcome.Data);
-                Assert.Equal("127.0.0.1", response.HostIPV4);
-                Assert.Equal(7100u, response.TcpPort);
-                Assert.Equal(7101u, response.UdpPort);
-                Assert.Equal("extra", outcome.Extra);
-                Assert.Null(empty.Data);
-                Assert.Contains("game/server", announced);
-                Assert.All(server.Received, r => Assert.Equal("GET", r.Method));
-            }
-            finally
-            {
-                EventManager.Unregister(WebServiceManager.EventRequestComplete, listener);
-            }
+            var response = Assert.IsType<GameServerResponse>(outcome.Data);
+            Assert.Equal("127.0.0.1", response.HostIPV4);
+            Assert.Equal(7100u, response.TcpPort);
+            Assert.Equal(7101u, response.UdpPort);
+            Assert.Equal("extra", outcome.Extra);
+            Assert.Null(empty.Data);
+            Assert.Contains("game/server", announced);
+            Assert.All(server.Received, r => Assert.Equal("GET", r.Method));
         }
 
         [Fact]
@@ -181,34 +172,24 @@ namespace Game.Tests.Parzival
                 : kind == "slow" ? (200, "late", 3000) : (500, "broken", 0));
             var manager = new WebServiceManager(kind == "refused" ? "http://127.0.0.1:" + FreePort() : server.BaseUri,
                 new HashSet<int> { 460 });
-            var requestTimeout = manager.RequestTimeout;
             if (kind == "slow")
             {
                 manager.RequestTimeout = TimeSpan.FromMilliseconds(300);
             }
             var announced = new List<object>();
-            Action<object, object, object> listener = (source, e, code) => announced.Add(e);
-            EventManager.On(WebServiceManager.EventRequestError, listener);
-            try
-            {
-                var outcome = new Outcome();
-                manager.Request("game/server", Completed(outcome), Failed(outcome), -1, 7);
-                RunUntil(() => outcome.Done, "no answer", 5);
+            EventManager.On(WebServiceManager.EventRequestError, (source, e, code) => announced.Add(e));
+            var outcome = new Outcome();
+            manager.Request("game/server", Completed(outcome), Failed(outcome), -1, 7);
+            RunUntil(() => outcome.Done, "no answer", 5);
 
-                Assert.Equal(error, outcome.Error);
-                Assert.Equal(status, outcome.Status);
-                Assert.Equal(7, outcome.Extra);
-                if (message != null)
-                {
-                    Assert.Equal(message, outcome.Message);
-                }
-                Assert.Contains(error, announced);
-            }
-            finally
+            Assert.Equal(error, outcome.Error);
+            Assert.Equal(status, outcome.Status);
+            Assert.Equal(7, outcome.Extra);
+            if (message != null)
             {
-                manager.RequestTimeout = requestTimeout;
-                EventManager.Unregister(WebServiceManager.EventRequestError, listener);
+                Assert.Equal(message, outcome.Message);
             }
+            Assert.Contains(error, announced);
         }
 
         [Fact]

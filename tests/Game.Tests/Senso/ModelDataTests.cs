@@ -1,6 +1,5 @@
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
-using Pellabex.Senso.Model.Config;
 using Xunit;
 
 namespace Game.Tests.Senso

@@ -1,4 +1,3 @@
-using System.Linq;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Physics;
