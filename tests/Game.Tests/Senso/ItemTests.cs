@@ -29,9 +29,13 @@ namespace Game.Tests.Senso
             Assert.All(crates, c => Assert.InRange(c.Collider.Position.Y, 0f, 0.01f));
         }
 
-        [Fact]
-        public void ACrateShotOpenDropsWhatItHeldForAMercenaryToPickUp()
+        /// <summary>The seed decides what the crate holds: a battery with seed 1, a flare with seed 2.</summary>
+        [Theory]
+        [InlineData(1, ItemType.Battery)]
+        [InlineData(2, ItemType.Flare)]
+        public void ACrateShotOpenDropsWhatItHeldForAMercenaryToPickUp(int seed, ItemType held)
         {
+            Seed(seed);
             var map = Open(16);
             map.Tiles[8, 8] = new Tile { Walkable = true, Type = 1 };
             var game = Survival(map, perTeam: 2);
@@ -40,6 +44,7 @@ namespace Game.Tests.Senso
             Start(game);
             var crate = game.Crates.Values.Single();
             var item = crate.items.Single();
+            Assert.Equal(held, item.ItemType);
 
             sniper.RequestFire(false, 12, 8);
             Assert.Contains(Tick(game, 2), u => u is GameUpdate_CrateEnergyUpdate c && c.Crate == crate);
@@ -63,7 +68,6 @@ namespace Game.Tests.Senso
             }
             else
             {
-                Assert.Equal(ItemType.Flare, item.ItemType);
                 Assert.True(picker.HasFlare);
                 Assert.Contains(pickup, u => u is GameUpdate_MercenaryFlareStatusChange f && f.Status);
             }

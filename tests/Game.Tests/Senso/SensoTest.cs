@@ -2,11 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Pellabex.Outpost.Model.Config;
 using Pellabex.Parzival.Reflection;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Config;
+using Pellabex.Senso.Utils;
 using Xunit;
 using SensoGame = Pellabex.Senso.Model.Game;
 
@@ -27,6 +29,13 @@ namespace Game.Tests.Senso
         {
             // Entities read the client config (Prediction off, as in the server stand-in's config.json).
             SetClientConfig(new Config());
+            Seed(1);
+        }
+
+        /// <summary>The game's random numbers from a fixed seed, so that every run deals the same crates, drops and spawns.</summary>
+        protected static void Seed(int seed)
+        {
+            typeof(RandomUtils).GetField("rnd", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new Random(seed));
         }
 
         public override void Dispose()
