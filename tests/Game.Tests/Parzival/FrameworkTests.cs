@@ -1,7 +1,10 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Date;
 using Pellabex.Parzival.Event;
+using Pellabex.Parzival.Persistence;
 using Pellabex.Parzival.Rooster;
 using UnityEngine;
 using Xunit;
@@ -10,6 +13,50 @@ namespace Game.Tests.Parzival
 {
     public class FrameworkTests : EngineTest
     {
+        [Serializable]
+        public class SavedProgress
+        {
+            public int level;
+            public List<int> scores;
+        }
+
+        public class Unmarked
+        {
+            public int level;
+        }
+
+        private static IEnumerator WaitThenMark(List<string> log)
+        {
+            log.Add("started");
+            yield return new WaitForSeconds(0.5f);
+            log.Add("done");
+        }
+
+        [Fact]
+        public void CoroutineManagerRunsAnExternalCoroutineOverFrames()
+        {
+            new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
+            var log = new List<string>();
+
+            CoroutineManager.Instance.StartExternalCoroutine(WaitThenMark(log));
+            FrameLoop.Tick(3);
+            Assert.Equal(new[] { "started" }, log);
+            FrameLoop.Tick(3);
+            Assert.Equal(new[] { "started", "done" }, log);
+        }
+
+        [Fact]
+        public void PersistenceManagerSavesAndLoadsAnObjectAndRefusesAnUnserializableOne()
+        {
+            Assert.True(PersistenceManager.SetObject("progress", new SavedProgress { level = 4, scores = new List<int> { 3, 5 } }));
+            var loaded = PersistenceManager.GetObject<SavedProgress>("progress");
+
+            Assert.Equal(4, loaded.level);
+            Assert.Equal(new[] { 3, 5 }, loaded.scores);
+            Assert.Null(PersistenceManager.GetObject<SavedProgress>("missing"));
+            Assert.False(PersistenceManager.SetObject("unmarked", new Unmarked()));
+        }
+
         [Fact]
         public void EventManagerRunsOnceCallbacksOnlyOnceAndPersistentOnesEveryTime()
         {
