@@ -11,7 +11,6 @@ namespace UnityEngine
         // Called once per frame until it returns true; then the operation is done. Other stand-ins in this assembly
         // (AssetBundleRequest, ...) pass their own step.
         private readonly Func<AsyncOperation, bool> m_Step;
-        private Action<AsyncOperation> m_Completed;
 
         public AsyncOperation() : this(null)
         {
@@ -28,22 +27,6 @@ namespace UnityEngine
         public float progress { get; internal set; }
 
         public bool allowSceneActivation { get; set; } = true;
-
-        public event Action<AsyncOperation> completed
-        {
-            add
-            {
-                if (isDone)
-                {
-                    value?.Invoke(this);
-                }
-                else
-                {
-                    m_Completed += value;
-                }
-            }
-            remove => m_Completed -= value;
-        }
 
         internal static void RunPending()
         {
@@ -64,14 +47,6 @@ namespace UnityEngine
                     s_Pending.Remove(operation);
                     operation.progress = 1f;
                     operation.isDone = true;
-                    try
-                    {
-                        operation.m_Completed?.Invoke(operation);
-                    }
-                    catch (Exception e)
-                    {
-                        Debug.LogException(e);
-                    }
                 }
             }
         }

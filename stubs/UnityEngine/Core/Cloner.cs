@@ -12,7 +12,7 @@ namespace UnityEngine
     {
         private const int MaxDepth = 10;
 
-        internal static Object Instantiate(Object original, Transform parent, bool worldSpace, Vector3? position, Quaternion? rotation)
+        internal static Object Instantiate(Object original)
         {
             if (Object.IsNull(original))
             {
@@ -35,26 +35,7 @@ namespace UnityEngine
                 }
             }
             root.name = source.name + "(Clone)";
-            var t = root.transform;
-            if (!Object.IsNull(parent))
-            {
-                t.m_Parent = parent;
-                parent.m_Children.Add(t);
-            }
-            else
-            {
-                Engine.AttachRoot(root);
-            }
-            if (position.HasValue)
-            {
-                t.position = position.Value;
-                t.rotation = rotation.Value;
-            }
-            else if (worldSpace)
-            {
-                t.position = source.transform.position;
-                t.rotation = source.transform.rotation;
-            }
+            Engine.AttachRoot(root);
             if (root.activeInHierarchy)
             {
                 Engine.Activate(root);

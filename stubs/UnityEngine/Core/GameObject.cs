@@ -156,25 +156,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>()
-        {
-            var results = new List<T>();
-            GetComponents(results);
-            return results.ToArray();
-        }
-
-        public void GetComponents<T>(List<T> results)
-        {
-            results.Clear();
-            foreach (var c in m_Components)
-            {
-                if (c is T t && !c.m_Destroyed)
-                {
-                    results.Add(t);
-                }
-            }
-        }
-
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
         public T GetComponentInChildren<T>(bool includeInactive)
@@ -195,37 +176,6 @@ namespace UnityEngine
                 result[i] = (T)(object)found[i];
             }
             return result;
-        }
-
-        public T GetComponentInParent<T>()
-        {
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                if (t.gameObject.ActiveInChain)
-                {
-                    var c = t.gameObject.GetComponent<T>();
-                    if (c != null)
-                    {
-                        return c;
-                    }
-                }
-            }
-            return default(T);
-        }
-
-        public T[] GetComponentsInParent<T>() => GetComponentsInParent<T>(false);
-
-        public T[] GetComponentsInParent<T>(bool includeInactive)
-        {
-            var results = new List<T>();
-            for (var t = transform; t != null; t = t.m_Parent)
-            {
-                if (includeInactive || t.gameObject.ActiveInChain)
-                {
-                    results.AddRange(t.gameObject.GetComponents<T>());
-                }
-            }
-            return results.ToArray();
         }
 
         // Active objects in the loaded scenes, by name or by path ("Parent/Child"; "/Root/Child" from a root).

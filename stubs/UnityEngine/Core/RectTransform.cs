@@ -37,12 +37,6 @@ namespace UnityEngine
             set => m_SizeDelta = value;
         }
 
-        public Vector2 pivot
-        {
-            get => m_Pivot;
-            set => m_Pivot = value;
-        }
-
         public Vector2 anchoredPosition
         {
             get => new Vector2(m_LocalPosition.x, m_LocalPosition.y);

@@ -15,7 +15,7 @@
 //       "children": [ ...same form... ]}
 //    Only "name" is required. Every object has a Transform; list {"type": "UnityEngine.RectTransform", ...} to get a
 //    RectTransform. Transform fields are its properties: "localPosition", "localEulerAngles", "localScale", and for a
-//    RectTransform also "anchoredPosition", "sizeDelta", "anchorMin", "anchorMax", "pivot" (vectors as {"x":0,"y":0,"z":0}).
+//    RectTransform also "anchoredPosition", "sizeDelta", "anchorMin", "anchorMax" (vectors as {"x":0,"y":0,"z":0}).
 //
 // A field that holds an engine object (GameObject, a component, an asset) is written as
 //      {"ref": "Child/Sub", "component": "Full.Type.Name"}  an object inside the same prefab: the path is relative to
@@ -57,8 +57,6 @@ namespace UnityEngine
             var asset = LoadAsset(path);
             return asset == null ? null : Pick(asset, systemTypeInstance);
         }
-
-        public static ResourceRequest LoadAsync(string path) => LoadAsync(path, typeof(Object));
 
         public static ResourceRequest LoadAsync<T>(string path) where T : Object => LoadAsync(path, typeof(T));
 

@@ -14,11 +14,9 @@ namespace UnityEngine
 
         public static bool fullScreen { get; set; } = true;
 
-        public static ScreenOrientation orientation { get; set; } = ScreenOrientation.Portrait;
+        public static ScreenOrientation orientation { get; } = ScreenOrientation.Portrait;
 
         public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-
-        public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
@@ -26,17 +24,6 @@ namespace UnityEngine
             Screen.height = height;
             fullScreen = fullscreen;
         }
-    }
-
-    public struct Resolution
-    {
-        public int width { get; set; }
-
-        public int height { get; set; }
-
-        public int refreshRate { get; set; }
-
-        public override string ToString() => width + " x " + height + " @ " + refreshRate + "Hz";
     }
 
     public enum ScreenOrientation

@@ -19,13 +19,9 @@ namespace UnityEngine
 
         public static int frameCount { get; internal set; }
 
-        public static float maximumDeltaTime { get; set; } = 0.33333334f;
+        public static float maximumDeltaTime { get; } = 0.33333334f;
 
-        public static float timeScale
-        {
-            get => s_TimeScale;
-            set => s_TimeScale = value < 0f ? 0f : value;
-        }
+        public static float timeScale => s_TimeScale;
 
         // Real seconds since start; with FrameLoop.FixedDeltaTime set it advances by that step each frame instead.
         public static float realtimeSinceStartup => FrameLoop.FixedDeltaTime > 0f ? (float)s_RealOffset : (float)s_Clock.Elapsed.TotalSeconds;

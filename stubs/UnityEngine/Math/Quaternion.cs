@@ -123,9 +123,6 @@ namespace UnityEngine
             return point + t * rotation.w + Vector3.Cross(qv, t);
         }
 
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 0.999999f;
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
-
         internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {
             // Columns of the rotation matrix are r, u, f.

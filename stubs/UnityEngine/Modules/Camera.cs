@@ -31,8 +31,6 @@ namespace UnityEngine
         [SerializeField]
         private RenderTexture m_TargetTexture;
 
-        private float? aspectSet;
-
         private Matrix4x4? projectionMatrixSet;
 
         public Camera()
@@ -64,17 +62,9 @@ namespace UnityEngine
             set => m_FieldOfView = value;
         }
 
-        public float nearClipPlane
-        {
-            get => m_NearClipPlane;
-            set => m_NearClipPlane = value;
-        }
+        public float nearClipPlane => m_NearClipPlane;
 
-        public float farClipPlane
-        {
-            get => m_FarClipPlane;
-            set => m_FarClipPlane = value;
-        }
+        public float farClipPlane => m_FarClipPlane;
 
         public bool orthographic
         {
@@ -100,12 +90,8 @@ namespace UnityEngine
 
         private int pixelHeight => m_TargetTexture != null ? m_TargetTexture.height : Screen.height;
 
-        /// <summary>Width over height of the target, unless set.</summary>
-        public float aspect
-        {
-            get => aspectSet ?? (pixelHeight > 0 ? (float) pixelWidth / pixelHeight : 1f);
-            set => aspectSet = value;
-        }
+        /// <summary>Width over height of the target.</summary>
+        public float aspect => pixelHeight > 0 ? (float) pixelWidth / pixelHeight : 1f;
 
         /// <summary>The matrix set, or else the one made from the camera's settings (OpenGL convention).</summary>
         public Matrix4x4 projectionMatrix
@@ -197,16 +183,8 @@ namespace UnityEngine
         [SerializeField]
         private float m_CookieSize = 10f;
 
-        public Texture cookie
-        {
-            get => m_Cookie;
-            set => m_Cookie = value;
-        }
+        public Texture cookie => m_Cookie;
 
-        public float cookieSize
-        {
-            get => m_CookieSize;
-            set => m_CookieSize = value;
-        }
+        public float cookieSize => m_CookieSize;
     }
 }

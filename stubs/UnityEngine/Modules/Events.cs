@@ -1,14 +1,10 @@
-// Stand-in for Unity's UnityEngine.Events (UnityEvent, UnityEvent<T0>, UnityAction): listeners really run on Invoke.
+// Stand-in for Unity's UnityEngine.Events (UnityEvent, UnityEvent<T0>): listeners set in data really run on Invoke.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
 
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
-
-    public delegate void UnityAction<T0>(T0 arg0);
-
     /// <summary>
     /// A listener set in data (a prefab): a method of the target called by name, with no argument, the
     /// event's argument, or the argument kept here that fits the method's one parameter.
@@ -121,72 +117,18 @@ namespace UnityEngine.Events
     [Serializable]
     public class UnityEvent : UnityEventBase
     {
-        [NonSerialized]
-        private List<UnityAction> listeners;
-
-        public void AddListener(UnityAction call)
-        {
-            (listeners ?? (listeners = new List<UnityAction>())).Add(call);
-        }
-
-        public void RemoveListener(UnityAction call)
-        {
-            listeners?.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-        }
-
         public void Invoke()
         {
             InvokePersistentCalls(new object[0]);
-            if (listeners == null)
-            {
-                return;
-            }
-
-            foreach (var listener in listeners.ToArray())
-            {
-                listener();
-            }
         }
     }
 
     [Serializable]
     public abstract class UnityEvent<T0> : UnityEventBase
     {
-        [NonSerialized]
-        private List<UnityAction<T0>> listeners;
-
-        public void AddListener(UnityAction<T0> call)
-        {
-            (listeners ?? (listeners = new List<UnityAction<T0>>())).Add(call);
-        }
-
-        public void RemoveListener(UnityAction<T0> call)
-        {
-            listeners?.Remove(call);
-        }
-
-        public void RemoveAllListeners()
-        {
-            listeners?.Clear();
-        }
-
         public void Invoke(T0 arg0)
         {
             InvokePersistentCalls(new object[] {arg0});
-            if (listeners == null)
-            {
-                return;
-            }
-
-            foreach (var listener in listeners.ToArray())
-            {
-                listener(arg0);
-            }
         }
     }
 }

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public struct RaycastHit
     {
-        public Vector3 point { get; set; }
+        public Vector3 point { get; }
 
         /// <summary>The transform of the collider hit; none is.</summary>
         public Transform transform => null;

@@ -13,8 +13,6 @@ namespace UnityEngine.SocialPlatforms
 
     public interface ILocalUser : IUserProfile
     {
-        bool authenticated { get; }
-
         void Authenticate(Action<bool> callback);
     }
 }
@@ -28,8 +26,6 @@ namespace UnityEngine
             public string id => "0";
 
             public string userName => string.Empty;
-
-            public bool authenticated => false;
 
             /// <summary>Never signs in: the callback hears false.</summary>
             public void Authenticate(Action<bool> callback)

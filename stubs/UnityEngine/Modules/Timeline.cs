@@ -61,11 +61,7 @@ namespace UnityEngine.Playables
 
         private float startTime;
 
-        public PlayableAsset playableAsset
-        {
-            get => m_PlayableAsset;
-            set => m_PlayableAsset = value;
-        }
+        public PlayableAsset playableAsset => m_PlayableAsset;
 
         /// <summary>Seconds of game time since Play, wrapped (Loop) or held (otherwise) at the asset's duration.</summary>
         public double time

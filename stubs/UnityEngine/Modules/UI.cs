@@ -211,12 +211,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
-
         /// <summary>Kept within min and max; a change raises onValueChanged.</summary>
         public virtual float value
         {
@@ -247,12 +241,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private ToggleEvent m_OnValueChanged = new ToggleEvent();
-
-        public ToggleEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
 
         /// <summary>A change raises onValueChanged.</summary>
         public bool isOn
@@ -320,12 +308,6 @@ namespace UnityEngine.UI
         {
             get => m_Vertical;
             set => m_Vertical = value;
-        }
-
-        public ScrollRectEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
         }
 
         public float horizontalNormalizedPosition

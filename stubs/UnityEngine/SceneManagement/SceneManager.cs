@@ -81,8 +81,6 @@ namespace UnityEngine.SceneManagement
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
-        public static event Action<Scene> sceneUnloaded;
-
         public static event Action<Scene, Scene> activeSceneChanged;
 
         public static int sceneCount
@@ -308,7 +306,6 @@ namespace UnityEngine.SceneManagement
             {
                 s_Active = s_Scenes[0];
             }
-            sceneUnloaded?.Invoke(ToScene(data));
         }
 
         private static Scene ToScene(SceneData data) => new Scene { m_Handle = data?.Handle ?? 0 };
