@@ -46,8 +46,6 @@ namespace UnityEngine
 
         public bool CompareTag(string tag) => m_Tag == tag;
 
-        public Scene scene => transform.root.gameObject.m_Scene;
-
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy => !m_IsAsset && ActiveInChain;
@@ -92,12 +90,10 @@ namespace UnityEngine
             }
             foreach (RequireComponent require in componentType.GetCustomAttributes(typeof(RequireComponent), true))
             {
-                foreach (var needed in new[] { require.m_Type0, require.m_Type1, require.m_Type2 })
+                var needed = require.m_Type0;
+                if (needed != null && GetComponent(needed) == null)
                 {
-                    if (needed != null && GetComponent(needed) == null)
-                    {
-                        AddComponent(needed);
-                    }
+                    AddComponent(needed);
                 }
             }
             var component = (Component)Activator.CreateInstance(componentType, true);

@@ -15,7 +15,7 @@ namespace UnityEngine
     {
         public int fingerId { get; }
 
-        public Vector2 position { get; set; }
+        public Vector2 position { get; }
 
         public TouchPhase phase { get; }
     }

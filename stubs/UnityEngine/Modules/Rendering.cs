@@ -75,11 +75,7 @@ namespace UnityEngine
         [SerializeField]
         private float m_Time = 5f;
 
-        public float time
-        {
-            get => m_Time;
-            set => m_Time = value;
-        }
+        public float time => m_Time;
 
         /// <summary>There are no trail points to remove.</summary>
         public void Clear()

@@ -158,11 +158,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>The target graphic as an Image; without one set, the Image on the same object.</summary>
-        public Image image
-        {
-            get => m_TargetGraphic != null ? m_TargetGraphic as Image : GetComponent<Image>();
-            set => m_TargetGraphic = value;
-        }
+        public Image image => m_TargetGraphic != null ? m_TargetGraphic as Image : GetComponent<Image>();
 
         protected virtual bool IsInteractable()
         {

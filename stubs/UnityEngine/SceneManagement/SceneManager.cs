@@ -77,7 +77,6 @@ namespace UnityEngine.SceneManagement
         private static SceneData s_DontDestroyOnLoad;
         private static SceneData s_Active;
         private static int s_NextHandle;
-        internal static float s_LevelLoadTime;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
 
@@ -208,7 +207,6 @@ namespace UnityEngine.SceneManagement
             s_ByHandle.Clear();
             s_Active = null;
             s_DontDestroyOnLoad = null;
-            s_LevelLoadTime = 0f;
             s_NoScene.Clear();
             s_BuildScenes = null;
         }
@@ -274,7 +272,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             s_Scenes.Add(data);
-            s_LevelLoadTime = Time.time;
             var content = Resources.Load<GameObject>("Scenes/" + data.Name);
             if (content != null)
             {
