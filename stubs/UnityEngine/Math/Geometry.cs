@@ -75,10 +75,6 @@ namespace UnityEngine
         public int top;
         public int bottom;
 
-        public RectOffset()
-        {
-        }
-
         public RectOffset(int left, int right, int top, int bottom)
         {
             this.left = left;

@@ -6,16 +6,12 @@ namespace UnityEngine
 {
     public enum AudioRolloffMode
     {
-        Logarithmic,
-        Linear,
-        Custom
+        Logarithmic
     }
 
     public enum AudioVelocityUpdateMode
     {
-        Auto,
-        Fixed,
-        Dynamic
+        Auto
     }
 
     public class AudioClip : Object
