@@ -21,11 +21,7 @@ namespace UnityEngine
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
-        public Vector3 eulerAngles
-        {
-            get => ToEuler(this);
-            set => this = Euler(value);
-        }
+        public Vector3 eulerAngles => ToEuler(this);
 
         public Quaternion normalized
         {
@@ -122,9 +118,6 @@ namespace UnityEngine
             var t = Vector3.Cross(qv, point) * 2f;
             return point + t * rotation.w + Vector3.Cross(qv, t);
         }
-
-        public static bool operator ==(Quaternion lhs, Quaternion rhs) => Dot(lhs, rhs) > 0.999999f;
-        public static bool operator !=(Quaternion lhs, Quaternion rhs) => !(lhs == rhs);
 
         internal static Quaternion FromBasis(Vector3 r, Vector3 u, Vector3 f)
         {

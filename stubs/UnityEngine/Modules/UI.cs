@@ -60,10 +60,7 @@ namespace UnityEngine.UI
     {
         public enum Type
         {
-            Simple,
-            Sliced,
-            Tiled,
-            Filled
+            Simple
         }
 
         [SerializeField]
@@ -131,9 +128,7 @@ namespace UnityEngine.UI
         public enum Transition
         {
             None,
-            ColorTint,
-            SpriteSwap,
-            Animation
+            ColorTint
         }
 
         [SerializeField]
@@ -158,11 +153,7 @@ namespace UnityEngine.UI
         }
 
         /// <summary>The target graphic as an Image; without one set, the Image on the same object.</summary>
-        public Image image
-        {
-            get => m_TargetGraphic != null ? m_TargetGraphic as Image : GetComponent<Image>();
-            set => m_TargetGraphic = value;
-        }
+        public Image image => m_TargetGraphic != null ? m_TargetGraphic as Image : GetComponent<Image>();
 
         protected virtual bool IsInteractable()
         {
@@ -211,12 +202,6 @@ namespace UnityEngine.UI
         [SerializeField]
         private SliderEvent m_OnValueChanged = new SliderEvent();
 
-        public SliderEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
-
         /// <summary>Kept within min and max; a change raises onValueChanged.</summary>
         public virtual float value
         {
@@ -247,12 +232,6 @@ namespace UnityEngine.UI
 
         [SerializeField]
         private ToggleEvent m_OnValueChanged = new ToggleEvent();
-
-        public ToggleEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
-        }
 
         /// <summary>A change raises onValueChanged.</summary>
         public bool isOn
@@ -320,12 +299,6 @@ namespace UnityEngine.UI
         {
             get => m_Vertical;
             set => m_Vertical = value;
-        }
-
-        public ScrollRectEvent onValueChanged
-        {
-            get => m_OnValueChanged;
-            set => m_OnValueChanged = value;
         }
 
         public float horizontalNormalizedPosition

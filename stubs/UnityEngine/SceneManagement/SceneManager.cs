@@ -77,11 +77,8 @@ namespace UnityEngine.SceneManagement
         private static SceneData s_DontDestroyOnLoad;
         private static SceneData s_Active;
         private static int s_NextHandle;
-        internal static float s_LevelLoadTime;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-
-        public static event Action<Scene> sceneUnloaded;
 
         public static event Action<Scene, Scene> activeSceneChanged;
 
@@ -210,7 +207,6 @@ namespace UnityEngine.SceneManagement
             s_ByHandle.Clear();
             s_Active = null;
             s_DontDestroyOnLoad = null;
-            s_LevelLoadTime = 0f;
             s_NoScene.Clear();
             s_BuildScenes = null;
         }
@@ -276,7 +272,6 @@ namespace UnityEngine.SceneManagement
                 }
             }
             s_Scenes.Add(data);
-            s_LevelLoadTime = Time.time;
             var content = Resources.Load<GameObject>("Scenes/" + data.Name);
             if (content != null)
             {
@@ -308,7 +303,6 @@ namespace UnityEngine.SceneManagement
             {
                 s_Active = s_Scenes[0];
             }
-            sceneUnloaded?.Invoke(ToScene(data));
         }
 
         private static Scene ToScene(SceneData data) => new Scene { m_Handle = data?.Handle ?? 0 };
