@@ -47,5 +47,20 @@ namespace Game.Tests.Senso
             Assert.Equal(new[] { 0.5f, 0.5f, 0f }, soldier.Weapon.ProjectileOffset);
             Assert.Equal("trigger_drop_alarm", Model.GetWeaponById("flare_launcher").Projectile.ExpireEffect.SpecialAction);
         }
+            [Fact]
+        public void LookUpsFindArenasBatteriesRewardsAndLevelsAndNothingForUnknownIds()
+        {
+            var arena = Model.GetArenaByIndex(0);
+
+            Assert.Same(arena, Model.GetArenaById("arena_0"));
+            Assert.Equal((4, 3, 60f), (arena.SurvivalCrateCount, arena.SurvivalShrinks.Length, arena.SurvivalShrinks[0].Size));
+            Assert.Equal((2, 0.4f), (Model.GetBatteryById("battery_large").Value, Model.GetBatteryById("battery_large").Radius));
+            Assert.Equal(40f, Model.GetRewardById("reward_free").MinSoftCurrency.Apply(2));
+            Assert.Equal(100, Model.GetUserLevelByLevel(2).LevelXp);
+            Assert.Null(Model.GetArenaByIndex(7));
+            Assert.Null(Model.GetWeaponById("nothing"));
+            Assert.Null(Model.GetClassById("", 1));
+            Assert.Null(Model.GetBatteryById(null));
+        }
     }
 }
