@@ -47,7 +47,8 @@ namespace Game.Tests.Senso
             Assert.Equal(new[] { 0.5f, 0.5f, 0f }, soldier.Weapon.ProjectileOffset);
             Assert.Equal("trigger_drop_alarm", Model.GetWeaponById("flare_launcher").Projectile.ExpireEffect.SpecialAction);
         }
-            [Fact]
+
+        [Fact]
         public void LookUpsFindArenasBatteriesRewardsAndLevelsAndNothingForUnknownIds()
         {
             var arena = Model.GetArenaByIndex(0);
