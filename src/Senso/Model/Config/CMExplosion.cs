@@ -9,7 +9,7 @@ namespace Pellabex.Senso.Model.Config
     /// ConfigModel.PostProcess.
     /// </summary>
     [Serializable]
-    public class CMExplosion
+    public class CMExplosion : CMTargetEffects
     {
         public string Id;
         public string PrefabId;
@@ -21,30 +21,5 @@ namespace Pellabex.Senso.Model.Config
         public int DestructionRange;
         public bool AffectMap;
         public float ShakeAmount;
-        public string OwnerEffectId;
-        public string TeamEffectId;
-        public string EnemyEffectId;
-
-        [NonSerialized]
-        public CMEffect OwnerEffect;
-        [NonSerialized]
-        public CMEffect TeamEffect;
-        [NonSerialized]
-        public CMEffect EnemyEffect;
-
-        public bool HasOwnerEffect
-        {
-            get { return OwnerEffect != null; }
-        }
-
-        public bool HasTeamEffect
-        {
-            get { return TeamEffect != null; }
-        }
-
-        public bool HasEnemyEffect
-        {
-            get { return EnemyEffect != null; }
-        }
     }
 }

@@ -9,7 +9,7 @@ namespace Pellabex.Senso.Model.Config
     /// Effects are named by id and filled by ConfigModel.PostProcess.
     /// </summary>
     [Serializable]
-    public class CMProjectile
+    public class CMProjectile : CMTargetEffects
     {
         public string Id;
         public string PrefabId;
@@ -27,34 +27,10 @@ namespace Pellabex.Senso.Model.Config
         public bool Guided;
         public bool Piercing;
         public float Homing;
-        public string OwnerEffectId;
-        public string TeamEffectId;
-        public string EnemyEffectId;
         public string ExpireEffectId;
 
         [NonSerialized]
-        public CMEffect OwnerEffect;
-        [NonSerialized]
-        public CMEffect TeamEffect;
-        [NonSerialized]
-        public CMEffect EnemyEffect;
-        [NonSerialized]
         public CMEffect ExpireEffect;
-
-        public bool HasOwnerEffect
-        {
-            get { return OwnerEffect != null; }
-        }
-
-        public bool HasTeamEffect
-        {
-            get { return TeamEffect != null; }
-        }
-
-        public bool HasEnemyEffect
-        {
-            get { return EnemyEffect != null; }
-        }
 
         public bool HasExpireEffect
         {

@@ -12,7 +12,7 @@ namespace Pellabex.Senso.Model.Config
     /// and the effects are named by id and filled by ConfigModel.PostProcess.
     /// </summary>
     [Serializable]
-    public class CMWeapon
+    public class CMWeapon : CMTargetEffects
     {
         public string Id;
         public string NameLocaleId;
@@ -48,20 +48,11 @@ namespace Pellabex.Senso.Model.Config
         public float Homing;
         public bool CanDeployOnWater;
         public string ProjectileId;
-        public string OwnerEffectId;
-        public string TeamEffectId;
-        public string EnemyEffectId;
         public string ExpireEffectId;
         public string TriggerEffectId;
 
         [NonSerialized]
         public CMProjectile Projectile;
-        [NonSerialized]
-        public CMEffect OwnerEffect;
-        [NonSerialized]
-        public CMEffect TeamEffect;
-        [NonSerialized]
-        public CMEffect EnemyEffect;
         [NonSerialized]
         public CMEffect ExpireEffect;
         [NonSerialized]
@@ -70,21 +61,6 @@ namespace Pellabex.Senso.Model.Config
         public bool HasProjectile
         {
             get { return Projectile != null; }
-        }
-
-        public bool HasOwnerEffect
-        {
-            get { return OwnerEffect != null; }
-        }
-
-        public bool HasTeamEffect
-        {
-            get { return TeamEffect != null; }
-        }
-
-        public bool HasEnemyEffect
-        {
-            get { return EnemyEffect != null; }
         }
 
         public bool HasExpireEffect

@@ -42,18 +42,14 @@ namespace Pellabex.Senso.Model.Config
             foreach (var cmWeapon in Weapons ?? new CMWeapon[0])
             {
                 cmWeapon.Projectile = GetProjectileById(cmWeapon.ProjectileId);
-                cmWeapon.OwnerEffect = GetEffectById(cmWeapon.OwnerEffectId);
-                cmWeapon.TeamEffect = GetEffectById(cmWeapon.TeamEffectId);
-                cmWeapon.EnemyEffect = GetEffectById(cmWeapon.EnemyEffectId);
+                LinkTargetEffects(cmWeapon);
                 cmWeapon.ExpireEffect = GetEffectById(cmWeapon.ExpireEffectId);
                 cmWeapon.TriggerEffect = GetEffectById(cmWeapon.TriggerEffectId);
             }
 
             foreach (var cmProjectile in Projectiles ?? new CMProjectile[0])
             {
-                cmProjectile.OwnerEffect = GetEffectById(cmProjectile.OwnerEffectId);
-                cmProjectile.TeamEffect = GetEffectById(cmProjectile.TeamEffectId);
-                cmProjectile.EnemyEffect = GetEffectById(cmProjectile.EnemyEffectId);
+                LinkTargetEffects(cmProjectile);
                 cmProjectile.ExpireEffect = GetEffectById(cmProjectile.ExpireEffectId);
             }
 
@@ -65,10 +61,15 @@ namespace Pellabex.Senso.Model.Config
 
             foreach (var cmExplosion in Explosions ?? new CMExplosion[0])
             {
-                cmExplosion.OwnerEffect = GetEffectById(cmExplosion.OwnerEffectId);
-                cmExplosion.TeamEffect = GetEffectById(cmExplosion.TeamEffectId);
-                cmExplosion.EnemyEffect = GetEffectById(cmExplosion.EnemyEffectId);
+                LinkTargetEffects(cmExplosion);
             }
+        }
+
+        private void LinkTargetEffects(CMTargetEffects targetEffects)
+        {
+            targetEffects.OwnerEffect = GetEffectById(targetEffects.OwnerEffectId);
+            targetEffects.TeamEffect = GetEffectById(targetEffects.TeamEffectId);
+            targetEffects.EnemyEffect = GetEffectById(targetEffects.EnemyEffectId);
         }
 
         /// <summary>
