@@ -428,15 +428,16 @@ namespace Pellabex.Outpost.Game {
 		}
 
 		/// <summary>
-		/// Maps a secondary-stick angle and deflection to a ground point around the user mercenary.
-		/// Angle 0 points along +z and 90 along +x, and full deflection reaches the projectile
-		/// range, or 1 unit when no range is found. Expects UserMercenary to be set.
+		/// Maps a secondary-stick angle and deflection to a ground point around the user mercenary's
+		/// view, which stands at its mirrored position, like a tap on the ground. Angle 0 points
+		/// along +z and 90 along +x, and full deflection reaches the projectile range of the weapon
+		/// that will fire, or 1 unit when no range is found. Expects UserMercenary to be set.
 		/// </summary>
 		private Vector3 GetSecondaryJoystickFireTargetPosition(float angle, float value) {
-			Vector3 point = UserMercenary.Collider.Position.ToVector3();
+			Vector3 point = ProcessMirrorCoordinates(UserMercenary.Collider.Position.ToVector3());
 			Weapon weapon = IsSpecialFireActive
-				? UserMercenary.Weapon
-				: UserMercenary.SpecialWeapon;
+				? UserMercenary.SpecialWeapon
+				: UserMercenary.Weapon;
 
 			float range = weapon?.CmWeapon?.Projectile?.Range ?? 1f;
 

@@ -3,17 +3,22 @@ using UnityEngine;
 namespace Pellabex.Outpost.Levels
 {
     /// <summary>
-    /// Lives in a battle scene and applies that scene's baked lighting once the scene is shown
-    /// (GameView.ShowGameScene). The stand-in engine bakes no lightmaps, so applying only records
-    /// that it was done.
+    /// Lives in a battle scene and applies that scene's baked lightmaps once the scene is shown
+    /// (GameView.ShowGameScene), in place of those of the scene shown before.
     /// </summary>
     public class RuntimeLightmapManager : MonoBehaviour
     {
-        public bool Applied { get; private set; }
+        [SerializeField] private Texture2D[] lightmapColors;
 
         public void Apply()
         {
-            Applied = true;
+            var lightmaps = new LightmapData[lightmapColors.Length];
+            for (int i = 0; i < lightmaps.Length; i++)
+            {
+                lightmaps[i] = new LightmapData { lightmapColor = lightmapColors[i] };
+            }
+
+            LightmapSettings.lightmaps = lightmaps;
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Verso.Net;
 using Pellabex.Senso;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model.Config;

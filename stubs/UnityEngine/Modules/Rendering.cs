@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering (renderers, meshes, materials, shaders, Graphics, QualitySettings, UnityEngine.Rendering): nothing is drawn; values set are kept.
+// Stand-in for Unity's rendering (renderers, meshes, materials, shaders, Graphics, QualitySettings, LightmapSettings, UnityEngine.Rendering): nothing is drawn; values set are kept.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Rendering;
@@ -402,6 +402,16 @@ namespace UnityEngine
         public static int antiAliasing { get; set; }
 
         public static int vSyncCount { get; set; } = 1;
+    }
+
+    public sealed class LightmapData
+    {
+        public Texture2D lightmapColor { get; set; }
+    }
+
+    public static class LightmapSettings
+    {
+        public static LightmapData[] lightmaps { get; set; } = new LightmapData[0];
     }
 }
 

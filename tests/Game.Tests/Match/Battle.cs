@@ -37,6 +37,9 @@ namespace Game.Tests.Match
     {
         public const int UserId = 1, BotId = 2;
 
+        /// <summary>The battle scene's baked lightmap.</summary>
+        public static readonly Texture2D Lightmap = new Texture2D(4, 4);
+
         public readonly ServerStandIn Server;
         public readonly OutpostApp App;
         public GameController Controller;
@@ -162,7 +165,7 @@ namespace Game.Tests.Match
                 }
                 if (size == 24)
                 {
-                    tiles.gameObject.AddComponent<RuntimeLightmapManager>();
+                    SetField(tiles.gameObject.AddComponent<RuntimeLightmapManager>(), "lightmapColors", new[] { Lightmap });
                 }
                 SceneManager.MoveGameObjectToScene(tiles.gameObject, scene);
                 tiles.gameObject.SetActive(true);

@@ -3,12 +3,12 @@ using System.Text.RegularExpressions;
 using Pellabex.Outpost;
 using Pellabex.Outpost.Game;
 using Pellabex.Outpost.Game.View.UI;
-using Pellabex.Outpost.Levels;
 using Pellabex.Outpost.Model;
 using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Outpost.Net;
 using Object = UnityEngine.Object;
 using Pellabex.Senso.Model;
+using UnityEngine;
 using Xunit;
 using SceneManager = UnityEngine.SceneManagement.SceneManager;
 
@@ -83,7 +83,7 @@ namespace Game.Tests.Match
             RunUntil(() => bot.Collider.Position.X != start.X, "the bot did not move", 3);
             Assert.Equal(GameState.Playing, battle.Game.State);
             Assert.True(battle.Input.InputEnabled && battle.Input.FireEnabled);
-            Assert.True(Object.FindObjectOfType<RuntimeLightmapManager>().Applied);
+            Assert.Same(Battle.Lightmap, LightmapSettings.lightmaps.Single().lightmapColor);
 
             RunUntil(() => GameResultPanelView.Instance != null, "no result panel");
             Assert.Equal(GameControllerState.Finished, battle.Controller.State);
@@ -91,7 +91,6 @@ namespace Game.Tests.Match
             Assert.Equal(softCurrency + 30, user.SoftCurrency);
             Assert.Equal(5u, user.SelectedMercenary.Medals);
             Assert.Equal(rewards + 1, user.RewardMap.Count);
-            Assert.Equal(GameResult.Win, battle.View.GetMercenaryView(Battle.UserId).GameResult);
 
             // Accepted page by page, the panel closes and the game exits.
             var panel = GameResultPanelView.Instance;

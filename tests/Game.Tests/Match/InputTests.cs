@@ -29,6 +29,9 @@ namespace Game.Tests.Match
             stick.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = pointer, position = (Vector2)stick.transform.position + offset });
         }
 
+        private static bool HelperShown(Battle battle, string helper) =>
+            battle.View.GetMercenaryView(UserId).transform.Find("ReticleContainer/" + helper).gameObject.activeInHierarchy;
+
         private static void AssertReceived(Battle battle, string line)
         {
             RunUntil(() => battle.Server.Output.Contains(line), $"the server did not receive: {line}", 3);
@@ -46,19 +49,18 @@ namespace Game.Tests.Match
         }
 
         [Fact]
-        public void TheAimStickShowsTheFireHelperAndFiresOnRelease()
+        public void TheAimStickShowsTheFireHelperAndFiresOnReleaseAsFarAsTheRifleReachesOnTheSideItPoints()
         {
             using var battle = new Battle().Begun();
-            var userView = battle.View.GetMercenaryView(UserId);
 
-            Press(battle.SecondaryJoystick, new Vector2(0, 60));
-            Assert.True(userView.FireHelperVisible);
-            Assert.Equal(FireHelperType.Primary, userView.FireHelperType);
+            Press(battle.SecondaryJoystick, new Vector2(-150, 0));
+            Assert.True(HelperShown(battle, "PrimaryFireHelper"));
 
-            Release(battle.SecondaryJoystick, new Vector2(0, 60));
+            Release(battle.SecondaryJoystick, new Vector2(-150, 0));
 
-            Assert.False(userView.FireHelperVisible);
-            AssertReceived(battle, "fire special False at");
+            Assert.False(HelperShown(battle, "PrimaryFireHelper"));
+            // The user at (4, 4) stands at (19, 19) in the mirrored view: 8 to the left there is 8 along +x here.
+            AssertReceived(battle, "fire special False at 12 0 4");
         }
 
         [Fact]
@@ -69,7 +71,7 @@ namespace Game.Tests.Match
 
             Input.SetMouse(centre, true);
             FrameLoop.Tick();
-            Assert.True(battle.View.GetMercenaryView(UserId).FireHelperVisible);
+            Assert.True(HelperShown(battle, "PrimaryFireHelper"));
             Input.SetMouse(centre, false);
             FrameLoop.Tick();
 
@@ -91,7 +93,7 @@ namespace Game.Tests.Match
             Assert.Equal(SpecialWeaponButtonViewState.Active, button.State);
 
             Press(battle.SecondaryJoystick, new Vector2(60, 0));
-            Assert.Equal(FireHelperType.Special, battle.View.GetMercenaryView(UserId).FireHelperType);
+            Assert.True(HelperShown(battle, "SpecialFireHelper"));
             Release(battle.SecondaryJoystick, new Vector2(60, 0));
 
             AssertReceived(battle, "fire special True at");

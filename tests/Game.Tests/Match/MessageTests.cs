@@ -6,6 +6,7 @@ using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Senso.Math;
 using Pellabex.Outpost.Model;
+using Pellabex.Parzival.Pooling;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Net;
 using TMPro;
@@ -74,6 +75,10 @@ namespace Game.Tests.Match
             Assert.Equal(10f, bot.Collider.Position.X);
             Assert.Equal(11f, bot.Collider.Position.Z);
             Assert.Equal(400f, bot.Energy);
+            var botStatus = Field<MercenaryStatusView>(battle.View.GetMercenaryView(BotId), "mercenaryStatusView");
+            var botHealthFill = Field<UnityEngine.UI.Image>(Field<GumSlider>(botStatus, "mercenaryHealthBarFillSlider"), "fillImage");
+            RunUntil(() => Mathf.Approximately(botHealthFill.fillAmount, 0.4f), "the bot's health bar did not fall to 400 of 1000", 3);
+            Assert.Equal("400", Text(botStatus, "mercenaryHealthText"));
             Assert.Equal(0, bot.TeamIndex);
             Assert.Equal(2, user.Supplies);
             Assert.Equal(7, user.BatteryNumericalValue);
@@ -129,7 +134,7 @@ namespace Game.Tests.Match
             battle.Feed(ProjectileMessageProcessor.ProcessProjectileInMessage, 100, UserId, "grenade", true, 1f, At(5, 5));
             var projectile = battle.Game.GetProjectile(100);
             Assert.Same(user.SpecialWeapon, projectile.Weapon);
-            Assert.NotNull(battle.View.GetEntityView<ProjectileView>(projectile));
+            var view = battle.View.GetEntityView<ProjectileView>(projectile);
 
             battle.Feed(ProjectileMessageProcessor.ProcessProjectileUpdateMessage, 100, At(6, 7));
             battle.Feed(ProjectileMessageProcessor.ProcessProjectileSetTargetMessage, 100, BotId);
@@ -146,6 +151,14 @@ namespace Game.Tests.Match
 
             Assert.Null(user.GuidedProjectile);
             Assert.Null(battle.Game.GetProjectile(100));
+            AssertBackInPool(view);
+        }
+
+        private static void AssertBackInPool(Component view)
+        {
+            var pool = Field<PoolManager>(view, "poolManager");
+            RunUntil(() => Field<List<IPoolable>>(pool, "items").Contains((IPoolable)view), $"{view.name} did not go back to its pool", 3);
+            AssertNoException();
         }
 
         [Fact]
@@ -189,7 +202,8 @@ namespace Game.Tests.Match
             Assert.Same(bot, turret.Mercenary);
             Assert.Equal(60f, turret.Health);
             Assert.Same(battle.Controller.UserMercenary, turret.Target);
-            Assert.Equal(135f, battle.View.GetMercenaryView(BotId).FireAngle);
+            // Turned to the fire angle as the view turns an entity: -135, mirrored to 45.
+            Assert.Equal(45f, battle.View.GetMercenaryView(BotId).transform.eulerAngles.y, 3);
 
             battle.Feed(WeaponMessageProcessor.ProcessWeaponOutMessage, 300, new Point(18, 0, 18));
             Assert.Null(battle.Game.GetWeapon(300));
@@ -210,6 +224,7 @@ namespace Game.Tests.Match
 
             Assert.True(shake.Amplitude > amplitude);
             Assert.Contains("-40", EnergyNumbers());
+            AssertBackInPool(Object.FindObjectOfType<ExplosionView>());
         }
 
         [Fact]
@@ -287,16 +302,19 @@ namespace Game.Tests.Match
             battle.Feed(ObserverMessageProcessor.ProcessActivateDeathBetMessge);
             battle.Feed(ObserverMessageProcessor.ProcessDeathBetMessage, "Ann", BotId, (byte)1);
 
-            Assert.Contains("go blue", observer.ChatView.Lines.Single());
+            Assert.Contains("go blue", Text(observer.ChatView, "messagesText"));
             Assert.Equal(2, observer.BetPanelView.GetBetCount(1));
             Assert.True(Field<UnityEngine.UI.Button>(observer, "deathBetButton").gameObject.activeSelf);
             var botView = battle.View.GetMercenaryView(BotId);
+            var marker = Field<DeathBetMarkerView>(Field<MercenaryStatusView>(botView, "mercenaryStatusView"), "deathBetMarkerView");
             Assert.True(botView.HasDeathBet);
+            Assert.True(marker.gameObject.activeInHierarchy);
 
             battle.Feed(ObserverMessageProcessor.ProcessDeathBetResultMessage, "Ann", BotId, true);
 
             Assert.False(botView.HasDeathBet);
-            Assert.Equal(2, observer.ChatView.Lines.Count);
+            Assert.False(marker.gameObject.activeSelf);
+            Assert.Equal(2, Text(observer.ChatView, "messagesText").Split('\n').Length);
         }
     
         [Fact]

@@ -17,7 +17,9 @@ namespace Pellabex.Outpost.Game.View
     /// View of a mercenary, made from the Prefabs/Battle/MercenaryContainer prefab rather than a
     /// pool. The class model (CMClass.PrefabId) and its weapons go under the asset container, whose
     /// object follows the view's Show/Hide. Fire helpers are kept per FireHelperType under the
-    /// reticle container; damage, heal and shield impacts trigger the container's effects.
+    /// reticle container; damage, heal and shield impacts trigger the container's effects. Its
+    /// status bar (Prefabs/BattleUI/Universal/MercenaryStatus) floats in the UI's mercenary status
+    /// container, follows the mercenary's updates and is shown, hidden and destroyed with the view.
     /// </summary>
     public class MercenaryView : EntityView
     {
@@ -37,6 +39,7 @@ namespace Pellabex.Outpost.Game.View
         private GameObject assetGameObject;
         private Animator animator;
         private List<GameObject> weaponGameObjects = new List<GameObject>();
+        private MercenaryStatusView mercenaryStatusView;
 
         /// <summary>
         /// Shields of the weapons this mercenary is firing, e.g. a deployed shield.
@@ -48,13 +51,30 @@ namespace Pellabex.Outpost.Game.View
         public bool IsUserMercenaryView => GameController.Instance.IsUserMercenary(Mercenary);
 
         public bool HasDeathBet { get; private set; }
-        public string DeathBetUserName { get; private set; }
-        public byte DeathBetTeamIndex { get; private set; }
 
-        public FireHelperType FireHelperType { get; private set; }
-        public bool FireHelperVisible { get; private set; }
-        public float FireAngle { get; private set; }
-        public GameResult GameResult { get; private set; }
+        /// <summary>
+        /// Seconds that a death bet's marker counts down before it hides itself.
+        /// </summary>
+        private const uint DeathBetMarkerTime = 10;
+
+        /// <summary>
+        /// Coloured the way TurretView colours its bar: by the user's own team in player mode; for
+        /// spectators, team 1 in Supply and every mercenary in Survival.
+        /// </summary>
+        private bool ShowAsSecondaryTeam
+        {
+            get
+            {
+                GameController gameController = GameController.Instance;
+                if (gameController.GameUserMode == GameUserMode.Player)
+                {
+                    return !gameController.IsUserMercenaryTeam(Mercenary.TeamIndex);
+                }
+
+                return gameController.GameMode == GameMode.Survival ||
+                       (gameController.GameMode == GameMode.Supply && Mercenary.TeamIndex == 1);
+            }
+        }
 
         public void InitMercenary(Mercenary mercenary, global::Pellabex.Senso.Model.Game game)
         {
@@ -66,9 +86,57 @@ namespace Pellabex.Outpost.Game.View
             weaponGameObjects = CreateWeapons(mercenary.CmClass.Weapon, assetGameObject, mercenary.CmClass.Handedness);
 
             Mercenary.Respawned += MercenaryOnRespawned;
+            Mercenary.EnergyUpdated += MercenaryOnEnergyUpdated;
 
             HideFireHelper();
             Init(mercenary, null);
+            CreateMercenaryStatusView();
+        }
+
+        private void CreateMercenaryStatusView()
+        {
+            GameObject prefab = Resources.Load<GameObject>("Prefabs/BattleUI/Universal/MercenaryStatus");
+            mercenaryStatusView = UnityObjectUtils.InstantiateGameObjectWithComponent<MercenaryStatusView>(prefab,
+                string.Format("MercenaryStatus_{0}", Mercenary), GameUIView.Instance.MercenaryStatusContainerRectTransform);
+            mercenaryStatusView.Init(mercenaryStatusView.gameObject.name, null, this);
+
+            GameMode gameMode = GameController.Instance.GameMode;
+            mercenaryStatusView.UpdateVisiblity(true, IsUserMercenaryView, gameMode == GameMode.Supply,
+                gameMode == GameMode.Survival, true, ShowAsSecondaryTeam);
+            mercenaryStatusView.SetUserNameText(Mercenary.Name);
+            MercenaryOnEnergyUpdated(Mercenary, Mercenary.Energy);
+            UpdateMercenaryStatusView();
+        }
+
+        private void MercenaryOnEnergyUpdated(Mercenary mercenary, float energy)
+        {
+            mercenaryStatusView.UpdateMercenaryHealth(energy, mercenary.MaxEnergy);
+        }
+
+        /// <summary>
+        /// Weapon energy and item counts arrive in their own messages without an event, so they
+        /// are taken with each update of the mercenary.
+        /// </summary>
+        protected override void EntityOnUpdated(Entity entity)
+        {
+            base.EntityOnUpdated(entity);
+            UpdateMercenaryStatusView();
+        }
+
+        private void UpdateMercenaryStatusView()
+        {
+            mercenaryStatusView.UpdateWeaponEnergyBarFill(Mercenary.Weapon.Energy);
+            mercenaryStatusView.UpdateSupplyItemCounter(Mercenary.Supplies);
+            mercenaryStatusView.UpdateBatteryItemCounter(Mercenary.BatteryNumericalValue);
+        }
+
+        /// <summary>
+        /// The reticle keeps its world angle while the mercenary turns.
+        /// </summary>
+        protected override void Update()
+        {
+            base.Update();
+            reticleContainerView.UpdateAngle();
         }
 
         private void MercenaryOnRespawned(Mercenary mercenary)
@@ -80,12 +148,14 @@ namespace Pellabex.Outpost.Game.View
         {
             base.Show();
             assetContainer.gameObject.SetActive(true);
+            mercenaryStatusView.Show();
         }
 
         public override void Hide()
         {
             base.Hide();
             assetContainer.gameObject.SetActive(false);
+            mercenaryStatusView.Hide();
             HideFireHelper();
         }
 
@@ -94,9 +164,6 @@ namespace Pellabex.Outpost.Game.View
         /// </summary>
         public void ShowFireHelper(Vector3 position, FireHelperType fireHelperType)
         {
-            FireHelperType = fireHelperType;
-            FireHelperVisible = true;
-
             Vector3 offset = position - transform.position;
             // Unity's yaw: 0 faces +z, 90 faces +x.
             reticleContainerView.SetAngle(Mathf.Atan2(offset.x, offset.z) * Mathf.Rad2Deg);
@@ -110,23 +177,21 @@ namespace Pellabex.Outpost.Game.View
 
         public void HideFireHelper()
         {
-            FireHelperVisible = false;
             reticleContainerView.Disable();
         }
 
         /// <summary>
-        /// angle is the server's fire angle; the primary weapon plays shoot_1, the special shoot_2.
+        /// angle is the server's fire angle, which the mercenary turns to before easing back to its
+        /// own angle; the primary weapon plays shoot_1, the special shoot_2.
         /// </summary>
         public void PlayFireAnimation(float angle, bool isPrimaryFire)
         {
-            FireAngle = angle;
+            transform.eulerAngles = new Vector3(0f, GameController.Instance.ProcessMirrorAngle(-angle), 0f);
             animator.SetTrigger(isPrimaryFire ? AnimatorParameters.Shoot1 : AnimatorParameters.Shoot2);
         }
 
         public void ProcessGameEnd(GameResult gameResult)
         {
-            GameResult = gameResult;
-
             switch (gameResult)
             {
                 case GameResult.Win:
@@ -220,14 +285,13 @@ namespace Pellabex.Outpost.Game.View
         public void ShowDeathBetMarker(string userName, byte teamIndex)
         {
             HasDeathBet = true;
-            DeathBetUserName = userName;
-            DeathBetTeamIndex = teamIndex;
+            mercenaryStatusView.ShowDeathBetMarker(userName, DeathBetMarkerTime);
         }
 
         public void HideDeathBetMarker()
         {
             HasDeathBet = false;
-            DeathBetUserName = null;
+            mercenaryStatusView.HideDeathBetMarker();
         }
 
         protected override void OnDestroy()
@@ -237,6 +301,8 @@ namespace Pellabex.Outpost.Game.View
             if (Mercenary != null)
             {
                 Mercenary.Respawned -= MercenaryOnRespawned;
+                Mercenary.EnergyUpdated -= MercenaryOnEnergyUpdated;
+                mercenaryStatusView.SafeDestroy();
             }
 
             foreach (ShieldView shieldView in shieldViews.Values)

@@ -16,8 +16,6 @@ namespace Pellabex.Outpost.Game.View.UI
 
 		private readonly List<string> lines = new List<string>();
 
-		public IList<string> Lines => lines;
-
 		public void AddMessage(string name, string text, Color color)
 		{
 			lines.Add(string.Format("<color=#{0:X2}{1:X2}{2:X2}>{3}</color>: {4}", Mathf.RoundToInt(color.r * 255f),
