@@ -359,9 +359,9 @@ namespace Pellabex.Outpost.Bootstrap
                 }
             }
             
-            // English is always the starting language, whatever the device locale is. CreateUser
-            // later sends this language id.
-            LocalisationManager.SetLanguage("En");
+            // The language saved by the last SetLanguage, English when none is saved, whatever the
+            // device locale is. CreateUser later sends this language id.
+            LocalisationManager.SetLanguage(PlayerPrefs.GetString("selected_language_id", "En"));
         }
         
         #endregion

@@ -144,7 +144,7 @@ namespace Game.Tests.App
         }
 
         [Fact]
-        public void SettingsSetTheVolumesAndTheJoystickOpenTheForumAndSwitchTheLanguageThenQuit()
+        public void SettingsSetTheVolumesAndTheJoystickOpenTheForumAndSwitchTheLanguageThenQuitAndTheNextLaunchStartsInIt()
         {
             using var server = new ServerStandIn();
             StartApp(server, withMenu: true);
@@ -168,6 +168,9 @@ namespace Game.Tests.App
             Assert.Equal("Es", LocalisationManager.CurrentLanguageId);
             Assert.Equal("Es", settings.transform.Find("languageIdText").GetComponent<TMP_Text>().text);
             Assert.True(FrameLoop.QuitRequested);
+
+            RestartApp(server);
+            Assert.Equal("Es", LocalisationManager.CurrentLanguageId);
             AssertNoException();
         }
 
