@@ -40,6 +40,11 @@ namespace Pellabex.Server
         public object Sync => sync;
 
         /// <summary>
+        /// The push notification token that each player's device sent last, by player id.
+        /// </summary>
+        public Dictionary<uint, string> NotificationTokens { get; } = new Dictionary<uint, string>();
+
+        /// <summary>
         /// The player that last signed in, for requests that name nobody.
         /// </summary>
         public UserAuthResponse Current { get; private set; }

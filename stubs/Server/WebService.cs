@@ -167,8 +167,12 @@ namespace Pellabex.Server
                     return "{}";
                 }
                 case "user/update/notifications":
-                    Player(context);
+                {
+                    UserAuthResponse player = Player(context);
+                    players.NotificationTokens[player.Id] = Text(request, "Token");
+                    Console.WriteLine($"[WebService] player {player.Id} push token {players.NotificationTokens[player.Id]}");
                     return "{}";
+                }
                 case "news":
                     return File.ReadAllText(Path.Combine(dataPath, "news.json"));
                 case "reward/unlock":

@@ -117,7 +117,7 @@ namespace Game.Tests.App
         }
 
         [Fact]
-        public void TheFirstUnlockAsksForNotificationsAndAcceptingSchedulesTheChestsNotification()
+        public void TheFirstUnlockAsksForNotificationsAndAcceptingSchedulesTheChestsNotificationAndSendsThePushToken()
         {
             using var server = new ServerStandIn();
             StartApp(server, withMenu: true);
@@ -132,6 +132,7 @@ namespace Game.Tests.App
             Assert.InRange(long.Parse(PlayerPrefs.GetString("last_notification_request", "0")), DateTime.UtcNow.AddMinutes(-1).Ticks, DateTime.UtcNow.Ticks);
             RunUntil(() => reward.State == RewardState.Unlocking, "the unlock did not start");
             Assert.True(PlayerPrefs.HasKey("reward_notification_" + reward.Id));
+            RunUntil(() => server.Output.Contains($"player {AppUser.Instance.Id} push token "), "the push token was not sent");
             AssertNoException();
         }
 
