@@ -1,9 +1,10 @@
-// Stand-in for Unity's WWW and AssetBundle: a plain download ends at once with an error; an asset bundle download
-// (LoadFromCacheOrDownload) is a real GET, and the bundle it gives, named after the URL's last segment, holds the
+// Stand-in for Unity's WWW and AssetBundle: a download (new WWW or LoadFromCacheOrDownload, which caches nothing) is a
+// real GET, and the bundle it gives, named after the URL's last segment, holds the
 // assets of Resources/AssetBundles/<name>/ (an asset path without its extension: "Assets/Outpost/X.shadervariants" is
 // Resources/AssetBundles/<name>/Assets/Outpost/X.json).
 using System;
 using System.Net.Http;
+using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -12,48 +13,51 @@ namespace UnityEngine
     {
         private static readonly HttpClient s_Http = new HttpClient();
         private readonly string url;
-        private readonly Task<string> download;
+        private readonly Task<(string error, byte[] bytes)> download;
 
+        /// <summary>A GET of the URL: the error is null when the server answers 200, the body is what it sent.</summary>
         public WWW(string url)
         {
             this.url = url;
-            download = Task.FromResult($"WWW stand-in: nothing is served for {url}");
-        }
-
-        private WWW(string url, Task<string> download)
-        {
-            this.url = url;
-            this.download = download;
-        }
-
-        /// <summary>An asset bundle, downloaded: the error is null when the server answers 200.</summary>
-        public static WWW LoadFromCacheOrDownload(string url, int version)
-        {
-            return new WWW(url, Task.Run(async () =>
+            download = Task.Run(async () =>
             {
                 try
                 {
                     var response = await s_Http.GetAsync(url);
-                    return response.IsSuccessStatusCode ? null : $"{(int)response.StatusCode} {response.ReasonPhrase}";
+                    var body = await response.Content.ReadAsByteArrayAsync();
+                    return (response.IsSuccessStatusCode ? null : $"{(int)response.StatusCode} {response.ReasonPhrase}", body);
                 }
                 catch (HttpRequestException e)
                 {
-                    return e.Message;
+                    return (e.Message, new byte[0]);
                 }
-            }));
+            });
+        }
+
+        public static WWW LoadFromCacheOrDownload(string url, int version)
+        {
+            return new WWW(url);
         }
 
         public bool isDone => download.IsCompleted;
 
         public float progress => isDone ? 1f : 0f;
 
-        public string error => isDone ? download.Result : null;
+        public string error => isDone ? download.Result.error : null;
 
-        public byte[] bytes => new byte[0];
+        public byte[] bytes => isDone ? download.Result.bytes : new byte[0];
 
-        public string text => string.Empty;
+        public string text => Encoding.UTF8.GetString(bytes);
 
-        public Texture2D texture => null;
+        public Texture2D texture
+        {
+            get
+            {
+                var loaded = new Texture2D(2, 2);
+                loaded.LoadImage(bytes);
+                return loaded;
+            }
+        }
 
         private AssetBundle bundle;
 

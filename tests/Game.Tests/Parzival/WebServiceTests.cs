@@ -7,9 +7,11 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using Pellabex.Outpost.Model.Net;
+using Pellabex.Parzival.Coroutines;
 using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Net;
 using Pellabex.Parzival.UnityObject;
+using UnityEngine;
 using Xunit;
 
 namespace Game.Tests.Parzival
@@ -208,6 +210,21 @@ namespace Game.Tests.Parzival
             Assert.Equal("image", Encoding.UTF8.GetString((byte[])results["found"].Item2));
             Assert.Equal((false, null), results["missing"]);
             Assert.Equal((false, null), results["refused"]);
+        }
+
+        [Fact]
+        public void LoadWithWwwHandsOverTheServedFileOrTheErrorOfAMissingOne()
+        {
+            new GameObject("CoroutineManager").AddComponent<CoroutineManager>();
+            using var server = new Listener(path => path == "news.txt" ? (200, "news", 0) : (404, "missing", 0));
+            var results = new Dictionary<string, (WWW Www, object Data)>();
+
+            UnityObjectUtils.LoadWithWWW<string>(server.BaseUri + "/news.txt", (www, data) => results["found"] = (www, data));
+            UnityObjectUtils.LoadWithWWW<string>(server.BaseUri + "/gone.txt", (www, data) => results["missing"] = (www, data));
+            RunUntil(() => results.Count == 2, "not every load ended", 5);
+
+            Assert.Equal((null, "news"), (results["found"].Www.error, results["found"].Data));
+            Assert.Equal(("404 Not Found", null), (results["missing"].Www.error, results["missing"].Data));
         }
     }
 }
