@@ -234,14 +234,16 @@ namespace Pellabex.Server
         }
 
         /// <summary>
-        /// maps/{name} is written by Maps; asset_bundles/{platform}/{name} answers for any bundle (the
-        /// engine stand-in takes a bundle's assets from its Resources); every other file comes from data/static.
+        /// maps/{name} is written by Maps; asset_bundles/{platform}/{name} answers for a bundle that the model
+        /// lists, 404 for any other (the engine stand-in takes a bundle's assets from its Resources); every
+        /// other file comes from data/static.
         /// </summary>
         private byte[] Static(string path)
         {
             if (path.StartsWith("asset_bundles/"))
             {
-                return Encoding.UTF8.GetBytes(path);
+                string name = path.Substring(path.LastIndexOf('/') + 1);
+                return model.Find("AssetBundles", name) != null ? Encoding.UTF8.GetBytes(path) : throw new RouteException(404, $"no asset bundle {name}");
             }
             if (path.StartsWith("maps/"))
             {
