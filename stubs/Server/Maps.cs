@@ -1,12 +1,13 @@
 // Stand-in for the game server's maps: the maps LevelInfo names, served under static/maps in the game's own map format.
 using System.IO;
+using System.Text;
 using Pellabex.Senso.Math;
 using Pellabex.Senso.Model;
 
 namespace Pellabex.Server
 {
     /// <summary>
-    /// Two plain maps, both written by the game's SerializationUtils: a small lobby for any name
+    /// Two plain maps, both written in the form the game's SerializationUtils reads: a small lobby for any name
     /// ending in "_matchmaking", and a 24 x 24 arena for any other name ending in "_supply" or
     /// "_survival". Tile (x, z) is centred on (x, z); heights are in sixteenths of a unit.
     /// </summary>
@@ -36,7 +37,7 @@ namespace Pellabex.Server
             }
 
             var stream = new MemoryStream();
-            SerializationUtils.SerializeObject(map, stream);
+            SerializeObject(map, stream);
             return stream.ToArray();
         }
 
@@ -97,6 +98,72 @@ namespace Pellabex.Server
             map.SpawnAreas = new[] { Spawn(ArenaSpawns[0], 0), Spawn(ArenaSpawns[1], 1) };
             map.DropTargets = new Shape[] { new Shape { Type = Shape.ShapeType.Box, Position = new Point(12, 0, 12), Size = new Point(4, 1, 4) } };
             return map;
+        }
+
+        /// <summary>
+        /// Writes the map to the stream, which is left open, in the form the game's SerializationUtils reads.
+        /// Missing spawn areas or drop targets are written as none.
+        /// </summary>
+        private static void SerializeObject(Map map, Stream stream)
+        {
+            using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
+            {
+                WriteMap(writer, map);
+            }
+        }
+
+        private static void WriteMap(BinaryWriter writer, Map map)
+        {
+            writer.Write(map.Width);
+            writer.Write(map.Height);
+            for (var x = 0; x < map.Width; x++)
+            {
+                for (var z = 0; z < map.Height; z++)
+                {
+                    WriteTile(writer, map.Tiles[x, z]);
+                }
+            }
+            WriteTile(writer, map.BorderTile);
+
+            var spawnAreas = map.SpawnAreas ?? new SpawnArea[0];
+            writer.Write(spawnAreas.Length);
+            foreach (var spawnArea in spawnAreas)
+            {
+                WriteShape(writer, spawnArea);
+                writer.Write(spawnArea.Initial);
+                writer.Write(spawnArea.TeamIndex);
+            }
+
+            var dropTargets = map.DropTargets ?? new Shape[0];
+            writer.Write(dropTargets.Length);
+            foreach (var dropTarget in dropTargets)
+            {
+                WriteShape(writer, dropTarget);
+            }
+        }
+
+        private static void WriteTile(BinaryWriter writer, Tile tile)
+        {
+            writer.Write(tile.Walkable);
+            writer.Write(tile.Cover);
+            writer.Write(tile.Breakable);
+            writer.Write(tile.Regeneration);
+            writer.Write(tile.Height);
+            writer.Write(tile.Type);
+        }
+
+        private static void WriteShape(BinaryWriter writer, Shape shape)
+        {
+            writer.Write(shape.Type);
+            WritePoint(writer, shape.Position);
+            WritePoint(writer, shape.Size);
+        }
+
+        private static void WritePoint(BinaryWriter writer, Point point)
+        {
+            writer.Write(point.X);
+            writer.Write(point.Y);
+            writer.Write(point.Z);
         }
     }
 }

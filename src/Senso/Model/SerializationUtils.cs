@@ -1,13 +1,12 @@
 using System;
 using System.IO;
 using System.Text;
-using Pellabex.Senso.Math;
 using Pellabex.Senso.Utils;
 
 namespace Pellabex.Senso.Model
 {
     /// <summary>
-    /// Reads and writes maps, as the web service serves them under maps/{name}. Little-endian
+    /// Reads maps, as the web service serves them under maps/{name}. Little-endian
     /// BinaryWriter values, in this order:
     /// <code>
     /// Map:       int32 Width | int32 Height | Width x Height Tile (x outer, z inner: [0,0], [0,1] ...)
@@ -17,7 +16,7 @@ namespace Pellabex.Senso.Model
     /// SpawnArea: Shape | bool Initial | byte TeamIndex
     /// Point:     float32 X | float32 Y | float32 Z
     /// </code>
-    /// A bool is one byte, 0 or 1. Missing spawn areas or drop targets are written as none.
+    /// A bool is one byte, 0 or 1.
     /// </summary>
     public static class SerializationUtils
     {
@@ -34,24 +33,6 @@ namespace Pellabex.Senso.Model
             using (var reader = new BinaryReader(stream, Encoding.UTF8, true))
             {
                 return (T)(object)ReadMap(reader);
-            }
-        }
-
-        /// <summary>
-        /// Writes the object to the stream, which is left open, in the form DeserializeObject reads.
-        /// Only Map is supported.
-        /// </summary>
-        public static void SerializeObject<T>(T value, Stream stream)
-        {
-            var map = value as Map;
-            if (map == null)
-            {
-                throw new NotSupportedException("SerializationUtils writes only Map, not " + typeof(T).Name);
-            }
-
-            using (var writer = new BinaryWriter(stream, Encoding.UTF8, true))
-            {
-                WriteMap(writer, map);
             }
         }
 
@@ -90,36 +71,6 @@ namespace Pellabex.Senso.Model
             return map;
         }
 
-        private static void WriteMap(BinaryWriter writer, Map map)
-        {
-            writer.Write(map.Width);
-            writer.Write(map.Height);
-            for (var x = 0; x < map.Width; x++)
-            {
-                for (var z = 0; z < map.Height; z++)
-                {
-                    WriteTile(writer, map.Tiles[x, z]);
-                }
-            }
-            WriteTile(writer, map.BorderTile);
-
-            var spawnAreas = map.SpawnAreas ?? new SpawnArea[0];
-            writer.Write(spawnAreas.Length);
-            foreach (var spawnArea in spawnAreas)
-            {
-                WriteShape(writer, spawnArea);
-                writer.Write(spawnArea.Initial);
-                writer.Write(spawnArea.TeamIndex);
-            }
-
-            var dropTargets = map.DropTargets ?? new Shape[0];
-            writer.Write(dropTargets.Length);
-            foreach (var dropTarget in dropTargets)
-            {
-                WriteShape(writer, dropTarget);
-            }
-        }
-
         private static Tile ReadTile(BinaryReader reader)
         {
             return new Tile
@@ -133,35 +84,11 @@ namespace Pellabex.Senso.Model
             };
         }
 
-        private static void WriteTile(BinaryWriter writer, Tile tile)
-        {
-            writer.Write(tile.Walkable);
-            writer.Write(tile.Cover);
-            writer.Write(tile.Breakable);
-            writer.Write(tile.Regeneration);
-            writer.Write(tile.Height);
-            writer.Write(tile.Type);
-        }
-
         private static void ReadShape(BinaryReader reader, Shape shape)
         {
             shape.Type = reader.ReadByte();
             shape.Position = reader.ReadPoint();
             shape.Size = reader.ReadPoint();
-        }
-
-        private static void WriteShape(BinaryWriter writer, Shape shape)
-        {
-            writer.Write(shape.Type);
-            WritePoint(writer, shape.Position);
-            WritePoint(writer, shape.Size);
-        }
-
-        private static void WritePoint(BinaryWriter writer, Point point)
-        {
-            writer.Write(point.X);
-            writer.Write(point.Y);
-            writer.Write(point.Z);
         }
     }
 }

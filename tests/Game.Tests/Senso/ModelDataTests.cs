@@ -1,36 +1,9 @@
-using Pellabex.Senso.Math;
-using Pellabex.Senso.Model;
 using Xunit;
 
 namespace Game.Tests.Senso
 {
     public class ModelDataTests : SensoTest
     {
-        [Fact]
-        public void TheMapReaderReadsWhatItsWriterWrote()
-        {
-            var map = MapOf("#b~", "c12");
-            map.Tiles[1, 0].Regeneration = 7;
-            map.BorderTile = new Tile { Height = 16, Type = 9 };
-            map.SpawnAreas = new[] { Spawn(1, 2.5f, 3.5f, 2), Spawn(255, 1, 1) };
-            map.SpawnAreas[1].Type = Shape.ShapeType.Cylinder;
-            map.SpawnAreas[1].Initial = false;
-            map.DropTargets = new[] { Area<Shape>(4, 5, 1.5f) };
-
-            var read = ReadBack(map);
-
-            Assert.Equal((3, 2), (read.Width, read.Height));
-            Assert.Equal(map.Tiles, read.Tiles);
-            Assert.Equal(map.BorderTile, read.BorderTile);
-            Assert.Equal(2, read.SpawnAreas.Length);
-            for (var i = 0; i < 2; i++)
-            {
-                var (a, b) = (map.SpawnAreas[i], read.SpawnAreas[i]);
-                Assert.Equal((a.Type, a.Position, a.Size, a.Initial, a.TeamIndex), (b.Type, b.Position, b.Size, b.Initial, b.TeamIndex));
-            }
-            Assert.Equal((Shape.ShapeType.Box, new Point(4, 0, 5), new Point(1.5f, 1, 1.5f)), (read.DropTargets[0].Type, read.DropTargets[0].Position, read.DropTargets[0].Size));
-        }
-
         [Fact]
         public void TheModelFromJsonLinksWhatItsIdsName()
         {

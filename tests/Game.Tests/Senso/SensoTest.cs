@@ -16,7 +16,7 @@ namespace Game.Tests.Senso
 {
     /// <summary>
     /// Builds matches as the game's code does: the model read from the web service's JSON (stubs/Server/data/model.json)
-    /// and post-processed, a map written and read back by SerializationUtils, a World and a Supply or Survival game,
+    /// and post-processed, a map built by the test, a World and a Supply or Survival game,
     /// mercenaries spawned and started by ProcessMatchmakingComplete, then one ServerUpdate a tick at 10 Hz.
     /// </summary>
     public abstract class SensoTest : EngineTest
@@ -111,14 +111,6 @@ namespace Game.Tests.Senso
             return area;
         }
 
-        public static Map ReadBack(Map map)
-        {
-            var stream = new MemoryStream();
-            SerializationUtils.SerializeObject(map, stream);
-            stream.Position = 0;
-            return SerializationUtils.DeserializeObject<Map>(stream);
-        }
-
         protected GameConfig GameConfigFor(Map map, GameMode mode, int teams, int mercenariesPerTeam)
         {
             return new GameConfig
@@ -137,7 +129,7 @@ namespace Game.Tests.Senso
 
         protected SupplyDropGame Supply(Map map, int dropInterval = 100000, int respawnTicks = 20, int teams = 2, int perTeam = 1)
         {
-            return new SupplyDropGame(GameConfigFor(ReadBack(map), GameMode.Supply, teams, perTeam), dropInterval, respawnTicks);
+            return new SupplyDropGame(GameConfigFor(map, GameMode.Supply, teams, perTeam), dropInterval, respawnTicks);
         }
 
         /// <summary>Shrinks as (time s, duration s, size %); the end countdown, warning and damage interval as given.</summary>
@@ -145,7 +137,7 @@ namespace Game.Tests.Senso
         {
             var arena = Model.GetArenaByIndex(0);
             arena.SurvivalShrinks = shrinks.Select(s => new CMShrink { Time = s.time, Duration = s.duration, Size = s.size }).ToArray();
-            return new SurvivalGame(GameConfigFor(ReadBack(map), GameMode.Survival, teams, perTeam), endTicks, arena, shrinkDamage, warningSeconds, damageSeconds);
+            return new SurvivalGame(GameConfigFor(map, GameMode.Survival, teams, perTeam), endTicks, arena, shrinkDamage, warningSeconds, damageSeconds);
         }
 
         protected Mercenary Join(SensoGame game, string classId, byte team, float x = 1, float z = 1, int rank = 0)
