@@ -18,8 +18,4 @@ for _ in $(seq 1 100); do
 done
 grep -q 'listening' "$log" || { echo "server stand-in is not listening" >&2; exit 1; }
 
-if [ -d stubs/Player ]; then
-    dotnet run --project stubs/Player -- "$@"
-else
-    echo "stubs/Player is not there yet; the server stand-in was up and is stopped now"
-fi
+dotnet run --project stubs/Player -- "$@"

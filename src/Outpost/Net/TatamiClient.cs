@@ -147,7 +147,7 @@ namespace Pellabex.Outpost.Net
             client.Connect(host, tcpPort);
 
             udpIPEndPoint = new IPEndPoint(Dns.GetHostAddresses(host)[0], udpPort);
-            udpClient = new UdpClient(0, udpIPEndPoint.AddressFamily);
+            udpClient = new UdpClient(0);
             udpClient.BeginReceive(OnUdpClientBeginReceive, udpClient);
 
             pingMessage = TatamiMessage.GetPingMessage();

@@ -1,4 +1,5 @@
-// Stand-in for Unity's UnityEngine.EventSystems: the event system, pointer data and UIBehaviour; UI raycasts hit nothing.
+// Stand-in for Unity's UnityEngine.EventSystems: the event system, pointer data and UIBehaviour; a UI raycast hits the
+// active graphics under the point.
 using System.Collections.Generic;
 
 namespace UnityEngine.EventSystems

@@ -28,8 +28,6 @@ namespace UnityEngine.SceneManagement
 
         public bool isLoaded => Data != null && Data.Loaded;
 
-        public bool IsValid() => Data != null;
-
         public GameObject[] GetRootGameObjects()
         {
             var data = Data;
