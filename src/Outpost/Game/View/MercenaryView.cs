@@ -58,22 +58,32 @@ namespace Pellabex.Outpost.Game.View
         private const uint DeathBetMarkerTime = 10;
 
         /// <summary>
-        /// Coloured the way TurretView colours its bar: by the user's own team in player mode; for
-        /// spectators, team 1 in Supply and every mercenary in Survival.
+        /// Whether the bars of a mercenary of this team, and of its turrets, take the other team's
+        /// colours. Player mode colours by the user's own team. Spectator modes use fixed rules:
+        /// team 1 in Supply, every team in Survival, and no other mode.
         /// </summary>
-        private bool ShowAsSecondaryTeam
+        public static bool ShowAsSecondaryTeam(byte teamIndex)
         {
-            get
-            {
-                GameController gameController = GameController.Instance;
-                if (gameController.GameUserMode == GameUserMode.Player)
-                {
-                    return !gameController.IsUserMercenaryTeam(Mercenary.TeamIndex);
-                }
+            bool showAsSecondaryTeam = false;
 
-                return gameController.GameMode == GameMode.Survival ||
-                       (gameController.GameMode == GameMode.Supply && Mercenary.TeamIndex == 1);
+            if (GameController.Instance.GameUserMode == GameUserMode.Player)
+            {
+                showAsSecondaryTeam = !GameController.Instance.IsUserMercenaryTeam(teamIndex);
             }
+            else
+            {
+                switch (GameController.Instance.GameMode)
+                {
+                    case GameMode.Supply:
+                        showAsSecondaryTeam = teamIndex == 1;
+                        break;
+                    case GameMode.Survival:
+                        showAsSecondaryTeam = true;
+                        break;
+                }
+            }
+
+            return showAsSecondaryTeam;
         }
 
         public void InitMercenary(Mercenary mercenary, global::Pellabex.Senso.Model.Game game)
@@ -102,7 +112,7 @@ namespace Pellabex.Outpost.Game.View
 
             GameMode gameMode = GameController.Instance.GameMode;
             mercenaryStatusView.UpdateVisiblity(true, IsUserMercenaryView, gameMode == GameMode.Supply,
-                gameMode == GameMode.Survival, true, ShowAsSecondaryTeam);
+                gameMode == GameMode.Survival, true, ShowAsSecondaryTeam(Mercenary.TeamIndex));
             mercenaryStatusView.SetUserNameText(Mercenary.Name);
             MercenaryOnEnergyUpdated(Mercenary, Mercenary.Energy);
             UpdateMercenaryStatusView();

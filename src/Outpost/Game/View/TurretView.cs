@@ -22,34 +22,11 @@ namespace Pellabex.Outpost.Game.View
         // instance
         private Weapon weapon;
 		/// <summary>
-		/// Player mode colours by the user's own team. Spectator modes use fixed rules: team 1 in
-		/// Supply, every turret in Survival, and no other mode.
+		/// Coloured as the bars of the turret's mercenary are.
 		/// </summary>
 		private bool ShowAsSecondaryTeam
 		{
-			get
-			{
-				bool showAsSecondaryTeam = false;
-
-				if (GameController.Instance.GameUserMode == GameUserMode.Player)
-				{
-					showAsSecondaryTeam = !GameController.Instance.IsUserMercenaryTeam(weapon.Mercenary.TeamIndex);
-				}
-				else
-				{
-					switch (GameController.Instance.GameMode)
-					{
-						case GameMode.Supply:
-							showAsSecondaryTeam = weapon.Mercenary.TeamIndex == 1;
-							break;
-						case GameMode.Survival:
-							showAsSecondaryTeam = true;
-							break;
-					}
-				}
-
-				return showAsSecondaryTeam;
-			}
+			get { return MercenaryView.ShowAsSecondaryTeam(weapon.Mercenary.TeamIndex); }
 		}
 		private TurretStatusView turretStatusView;
         private int statusViewVisibilityCheckCounter;
