@@ -236,7 +236,10 @@ namespace UnityEngine
             }
         }
 
-        // Global shader values only change what is drawn; nothing is.
+        /// <summary>Global colours set by id, kept as the shaders would read them.</summary>
+        private static readonly Dictionary<int, Color> globalColors = new Dictionary<int, Color>();
+
+        // The other global shader values only change what is drawn; nothing is.
 
         public static void EnableKeyword(string keyword)
         {
@@ -248,6 +251,7 @@ namespace UnityEngine
 
         public static void SetGlobalColor(int nameID, Color value)
         {
+            globalColors[nameID] = value;
         }
 
         public static void SetGlobalColor(string name, Color value)

@@ -309,6 +309,7 @@ namespace Game.Tests.Match
             var marker = Field<DeathBetMarkerView>(Field<MercenaryStatusView>(botView, "mercenaryStatusView"), "deathBetMarkerView");
             Assert.True(botView.HasDeathBet);
             Assert.True(marker.gameObject.activeInHierarchy);
+            Assert.Equal("Ann", Text(marker, "userNameText"));
 
             battle.Feed(ObserverMessageProcessor.ProcessDeathBetResultMessage, "Ann", BotId, true);
 

@@ -1,10 +1,15 @@
 namespace Pellabex.Outpost.Game.View
 {
     /// <summary>
-    /// Marks an aim helper drawn on the ground around a mercenary (straight, angle or ballistic
-    /// arc). No caller reaches a reticle through this interface yet, so it names no members.
+    /// An aim helper drawn on the ground around a mercenary (straight, angle or ballistic arc).
+    /// Reset builds its mesh once its params are set; Enable and Disable show and hide it.
     /// </summary>
     public interface IReticleView
     {
+        void Reset();
+
+        void Enable();
+
+        void Disable();
     }
 }

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Graphics;
+using Pellabex.Outpost.Model.Config;
 using Pellabex.Outpost.Pooling;
 using Pellabex.Outpost.Utils;
 using Pellabex.Parzival.Assets;
@@ -17,9 +18,10 @@ namespace Pellabex.Outpost.Game.View
     /// View of a mercenary, made from the Prefabs/Battle/MercenaryContainer prefab rather than a
     /// pool. The class model (CMClass.PrefabId) and its weapons go under the asset container, whose
     /// object follows the view's Show/Hide. Fire helpers are kept per FireHelperType under the
-    /// reticle container; damage, heal and shield impacts trigger the container's effects. Its
-    /// status bar (Prefabs/BattleUI/Universal/MercenaryStatus) floats in the UI's mercenary status
-    /// container, follows the mercenary's updates and is shown, hidden and destroyed with the view.
+    /// reticle container, each drawing the reticle of the weapon it aims; damage, heal and shield
+    /// impacts trigger the container's effects. Its status bar
+    /// (Prefabs/BattleUI/Universal/MercenaryStatus) floats in the UI's mercenary status container,
+    /// follows the mercenary's updates and is shown, hidden and destroyed with the view.
     /// </summary>
     public class MercenaryView : EntityView
     {
@@ -30,6 +32,11 @@ namespace Pellabex.Outpost.Game.View
         /// Indexed by FireHelperType: primary, special, flare.
         /// </summary>
         [SerializeField] private GameObject[] fireHelperGameObjects;
+
+        /// <summary>
+        /// The reticle on each fire helper, indexed like fireHelperGameObjects.
+        /// </summary>
+        private readonly IReticleView[] reticleViews = new IReticleView[3];
 
         [SerializeField] private VfxTrigger damageVfxTrigger;
         [SerializeField] private VfxTrigger healVfxTrigger;
@@ -97,6 +104,16 @@ namespace Pellabex.Outpost.Game.View
 
             Mercenary.Respawned += MercenaryOnRespawned;
             Mercenary.EnergyUpdated += MercenaryOnEnergyUpdated;
+
+            CMWeapon[] helperWeapons =
+            {
+                mercenary.Weapon.CmWeapon, mercenary.SpecialWeapon.CmWeapon,
+                ConfigManager.ConfigModel.GetWeaponById("flare_launcher")
+            };
+            for (int i = 0; i < reticleViews.Length; i++)
+            {
+                reticleViews[i] = CreateReticleView(fireHelperGameObjects[i], helperWeapons[i]);
+            }
 
             HideFireHelper();
             Init(mercenary, null);
@@ -183,11 +200,64 @@ namespace Pellabex.Outpost.Game.View
             {
                 fireHelperGameObjects[i].SetActive(i == (int) fireHelperType);
             }
+
+            IReticleView reticleView = reticleViews[(int) fireHelperType];
+            if (reticleView != null)
+            {
+                reticleView.Enable();
+                // Coloured by what GameController.EndFire decides: the weapon can fire, or a flare is held.
+                ReticleUtils.SetFireState(Mercenary.CanFireWeapon(fireHelperType != FireHelperType.Primary) || Mercenary.HasFlare);
+            }
         }
 
         public void HideFireHelper()
         {
             reticleContainerView.Disable();
+
+            foreach (IReticleView reticleView in reticleViews)
+            {
+                reticleView?.Disable();
+            }
+        }
+
+        /// <summary>
+        /// Sets up the helper's reticle for the weapon from its config: the arc of a projectile
+        /// under gravity, the spread of several projectiles over an angle, else a straight line to
+        /// the projectile's range. A weapon without a projectile gets none.
+        /// </summary>
+        private static IReticleView CreateReticleView(GameObject fireHelperGameObject, CMWeapon cmWeapon)
+        {
+            CMProjectile cmProjectile = cmWeapon.Projectile;
+            if (cmProjectile == null)
+            {
+                return null;
+            }
+
+            IReticleView reticleView;
+            if (cmProjectile.Gravity != 0f)
+            {
+                var ballisticArcReticleView = fireHelperGameObject.GetComponent<BallisticArcReticleView>();
+                CMEffect expireEffect = cmProjectile.ExpireEffect;
+                float explosionRadius = expireEffect != null && expireEffect.HasExplosion ? expireEffect.Explosion.EffectRadius : -1f;
+                ballisticArcReticleView.SetParams(cmProjectile.Gravity, explosionRadius, cmWeapon.ProjectileOffset[1],
+                    new Vector2(cmProjectile.SpeedXZ, cmProjectile.SpeedY));
+                reticleView = ballisticArcReticleView;
+            }
+            else if (cmWeapon.Projectiles > 1 && cmWeapon.Angle > 0f)
+            {
+                var angleReticleView = fireHelperGameObject.GetComponent<AngleReticleSlicedView>();
+                angleReticleView.SetParams(cmWeapon.Angle, cmProjectile.Range, cmWeapon.ProjectileOffset);
+                reticleView = angleReticleView;
+            }
+            else
+            {
+                var straightReticleView = fireHelperGameObject.GetComponent<StraightReticleView>();
+                straightReticleView.SetParams(cmProjectile.Range, cmWeapon.ProjectileOffset);
+                reticleView = straightReticleView;
+            }
+
+            reticleView.Reset();
+            return reticleView;
         }
 
         /// <summary>

@@ -45,6 +45,7 @@ public class DeathBetMarkerView : BaseUIView {
     base.Init(id, parent);
 
     this.time = time;
+    userNameText.text = userName;
     
     // Unregistering before registering means a second Init on the same instance still leaves only
     // one timer callback.
