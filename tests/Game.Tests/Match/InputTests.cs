@@ -17,14 +17,14 @@ namespace Game.Tests.Match
     /// the stand-in server receives for each.</summary>
     public class InputTests : EngineTest
     {
-        private static void Press(Joystick stick, Vector2 offset, int pointer = 1)
+        internal static void Press(Joystick stick, Vector2 offset, int pointer = 1)
         {
             var at = (Vector2)stick.transform.position;
             stick.OnPointerDown(new PointerEventData(EventSystem.current) { pointerId = pointer, position = at + offset });
             stick.OnDrag(new PointerEventData(EventSystem.current) { pointerId = pointer, position = at + offset });
         }
 
-        private static void Release(Joystick stick, Vector2 offset, int pointer = 1)
+        internal static void Release(Joystick stick, Vector2 offset, int pointer = 1)
         {
             stick.OnPointerUp(new PointerEventData(EventSystem.current) { pointerId = pointer, position = (Vector2)stick.transform.position + offset });
         }

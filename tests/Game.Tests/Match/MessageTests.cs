@@ -154,7 +154,7 @@ namespace Game.Tests.Match
             AssertBackInPool(view);
         }
 
-        private static void AssertBackInPool(Component view)
+        internal static void AssertBackInPool(Component view)
         {
             var pool = Field<PoolManager>(view, "poolManager");
             RunUntil(() => Field<List<IPoolable>>(pool, "items").Contains((IPoolable)view), $"{view.name} did not go back to its pool", 3);

@@ -175,6 +175,37 @@ namespace Game.Tests.Senso
         }
 
         [Fact]
+        public void ARaisedShieldTakesTheEnemyShotThatWouldHaveHitItsOwnerUnlessTheShotComesFromOutsideItsArc()
+        {
+            var game = Supply(Open(16));
+            var soldier = Join(game, "soldier", 0);
+            var guardian = Join(game, "guardian", 1);
+            Start(game);
+            Place(soldier, 2, 8);
+            // The rifle shot, 2 a tick from 2.5, lands 0.2 short of the guardian.
+            Place(guardian, 6.7f, 8);
+            guardian.SpecialWeapon.Energy = 1;
+
+            guardian.RequestFire(true, 2, 8);
+            guardian.RequestAim(true, 2, 8);
+            TickUntil(game, () => guardian.SpecialWeapon.IsFiring());
+            soldier.RequestFire(false, 12, 8);
+            var updates = Tick(game, 6);
+
+            var impact = Assert.Single(updates.OfType<GameUpdate_ProjectileImpact>());
+            Assert.Equal((guardian.SpecialWeapon, "rifle_hit", 60f), (impact.Entity, impact.EffectId, impact.Damage));
+            Assert.Contains(updates, u => u is GameUpdate_WeaponUpdate w && w.Weapon == guardian.SpecialWeapon);
+            Assert.Equal((1400f, 340f), (guardian.Energy, guardian.SpecialWeapon.Health));
+
+            guardian.RequestAim(true, 12, 8);
+            soldier.RequestFire(false, 12, 8);
+            Tick(game, 6);
+
+            Assert.True(guardian.SpecialWeapon.IsFiring());
+            Assert.Equal((1400f - 60f, 340f), (guardian.Energy, guardian.SpecialWeapon.Health));
+        }
+
+        [Fact]
         public void AStunShotIsGuidedByItsShooterAndFreezesItsTarget()
         {
             var game = Supply(Open(16));
