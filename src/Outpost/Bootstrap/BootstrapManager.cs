@@ -189,6 +189,7 @@ namespace Pellabex.Outpost.Bootstrap
             ConfigManager.InitError -= ConfigManagerOnInitError;
             
             ProcessError(error);
+            step = BootstrapStep.Default;
         }
 
         
@@ -444,6 +445,7 @@ namespace Pellabex.Outpost.Bootstrap
             if (!string.IsNullOrEmpty(www.error))
             {
                 ProcessError(www.error);
+                step = BootstrapStep.Config;
                 return;
             }
 
@@ -723,6 +725,7 @@ namespace Pellabex.Outpost.Bootstrap
             {
                 login = LoginState.Default;
                 ProcessError($"[BootstrapManager.OnUserAuthComplete] userAuthResponse is null");
+                step = BootstrapStep.Social;
             }
         }
 
@@ -836,6 +839,7 @@ namespace Pellabex.Outpost.Bootstrap
             {
                 login = LoginState.Default;
                 ProcessError($"[BootstrapManager.OnUserAuthError] user does not exist");
+                step = BootstrapStep.Social;
             } else
             {
                 ProcessLogin();
@@ -871,6 +875,7 @@ namespace Pellabex.Outpost.Bootstrap
             {
                 login = LoginState.Default;
                 ProcessError($"[BootstrapManager.OnUserCreateComplete] userCreateResponse is null");
+                step = BootstrapStep.Social;
             }
         }
 
@@ -887,6 +892,7 @@ namespace Pellabex.Outpost.Bootstrap
             
             login = LoginState.Default;
             ProcessError(message);
+            step = BootstrapStep.Social;
         }
 
 
