@@ -162,7 +162,8 @@ namespace Pellabex.Outpost.Cutscene
 					mercenary.transform.localRotation = this.oldObject.transform.localRotation;
 					mercenary.transform.localScale = this.oldObject.transform.localScale;
 					this.playableDirector.SetGenericBinding(output.sourceObject, mercenary);
-					this.oldObject.SetActive(false);
+					if (this.oldObject != mercenary)
+						this.oldObject.SetActive(false);
 					break;
 				}
 			}
