@@ -249,9 +249,9 @@ namespace Pellabex.Outpost.Game.Camera
 			var width = runtimeTileManager.Logic.Width;
 			var height = runtimeTileManager.Logic.Height;
 			mapCentre = width / 2.0f;
-			// On a 40 x 30 map with the default border, this gives a Rect at (5, 8) of size 30 x
+			// On a 40 x 30 map with the default border, this gives a Rect at (5, 10) of size 30 x
 			// 12. If the margins leave less than 1 unit, the whole map is used instead.
-			clampArea = new Rect(border.x, border.w, width - (border.x + border.z), height - (border.y + border.w));
+			clampArea = new Rect(border.x, border.y, width - (border.x + border.z), height - (border.y + border.w));
 
 			if (clampArea.width < 1 || clampArea.height < 1)
 			{
