@@ -174,6 +174,7 @@ namespace Pellabex.Outpost.Game.Input
             // movement nor fire is processed even if their flags are true.
             if (!InputEnabled)
             {
+                ReleaseLiftedAimingTouch();
                 return;
             }
 
@@ -186,10 +187,35 @@ namespace Pellabex.Outpost.Game.Input
             {
                 ProcessFire();
             }
+            else
+            {
+                ReleaseLiftedAimingTouch();
+            }
         }
 
         private void ProcessMovement()
         {
+        }
+
+        private void ReleaseLiftedAimingTouch()
+        {
+            if (touchFingerId == -1)
+            {
+                return;
+            }
+
+            foreach (Touch touch in UnityEngine.Input.touches)
+            {
+                if (touch.fingerId == touchFingerId && touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled)
+                {
+                    return;
+                }
+            }
+
+            joystick.RemoveBusyPointerId(touchFingerId);
+            secondaryJoystick.RemoveBusyPointerId(touchFingerId);
+
+            touchFingerId = -1;
         }
 
         /// <summary>
