@@ -87,7 +87,9 @@ namespace Pellabex.Outpost.Game.Message {
                     case EntityType.Mercenary:
                         var mercView = gameView.GetEntityView<MercenaryView>(entity);
                         // Damage is shown as a negative whole number. Example: 12.6 becomes -13.
-                        mercView.ShowEnergyUpdateView(-Mathf.RoundToInt(damage));
+                        if (mercView != null) {
+                            mercView.ShowEnergyUpdateView(-Mathf.RoundToInt(damage));
+                        }
 
                         // The damage flash appears only when the local player's mercenary is hit.
                         if (gameController.IsUserMercenary(entityId)) {
