@@ -130,7 +130,8 @@ namespace Pellabex.Outpost.Game.Message
                             {
                                 Mercenary mercenary = weapon.Mercenary;
                                 MercenaryView mercenaryView = gameView.GetMercenaryView(mercenary.Id);
-                                mercenaryView.ImpactShield();
+                                if (mercenaryView != null)
+                                    mercenaryView.ImpactShield();
                             }
                         }
                         break;
@@ -146,7 +147,8 @@ namespace Pellabex.Outpost.Game.Message
                 {
                     Mercenary mercenary = weapon.Mercenary;
                     MercenaryView mercenaryView = gameView.GetMercenaryView(mercenary.Id);
-                    mercenaryView.ImpactShield();
+                    if (mercenaryView != null)
+                        mercenaryView.ImpactShield();
                 } else
                 {
                     Debug.LogWarning(string.Format("[ProjectileMessageProcessor.ProcessProjectileImpactMessage] missing entity with id {0}", hitEntityId));
