@@ -69,7 +69,7 @@ namespace Pellabex.Outpost.Game.View
                 {
                     // The hit is taken at tile coordinates on the origin's height, so distance is
                     // measured in the flat plane.
-                    Vector3 pos = new Vector3(cp.TileX, offset.y, cp.TileZ);
+                    Vector3 pos = new Vector3(cp.TileX, offsetTransform.y, cp.TileZ);
                     float distance = Vector3.Distance(pos, offsetTransform);
                     Vector3 hitPoint = (dir * distance) + offsetDir;
                     vertices[i] = hitPoint;
