@@ -65,7 +65,7 @@ namespace Pellabex.Outpost.Game.View
                 Ray ray = new Ray(position, dir);
                 rays[i] = ray;
                 RaycastHit hit;
-                if (Physics.Raycast(ray, out hit, range))
+                if (Physics.Raycast(ray, out hit, range) && hit.transform.GetComponent<MeshFilter>() != null)
                 {
                     Transform target = hit.transform;
                     MeshInfo targetMeshInfo;
