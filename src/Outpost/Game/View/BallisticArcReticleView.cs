@@ -48,9 +48,9 @@ namespace Pellabex.Outpost.Game.View {
             vy = initialVelocity.y;
             // The flight time comes from the quadratic formula; with zero gravity the arc
             // collapses to a single point at the start height. A negative discriminant (vy * vy
-            // below gravity) makes Sqrt return NaN.
+            // below 2 * gravity * yStart) makes Sqrt return NaN.
             if (gravity != 0)
-                time = (-vy - Mathf.Sqrt(vy * vy - gravity)) / gravity;
+                time = (-vy - Mathf.Sqrt(vy * vy - 2f * gravity * yStart)) / gravity;
             else
                 time = 0;
         }
