@@ -292,14 +292,12 @@ namespace Pellabex.Outpost.Game.View
         }
 
         /// <summary>
-        /// Clears the text references so a pooled entry holds none from its last use, and stops any
-        /// running tweens.
+        /// Stops any running tweens. The text references stay, as the owner sets them once for
+        /// every pooled use.
         /// </summary>
         public void Reset()
         {
             rectTransform.localScale = Vector3.one;
-            if (textList != null)
-                System.Array.Clear(textList, 0, textList.Length);
             ClearTweenFlow();
             ClearDeathTween();
         }
