@@ -164,10 +164,9 @@ namespace Pellabex.Outpost.Game.View
                 }
                 
                 userNameText.enableVertexGradient = false;
-                // The font size grows every time this runs for the user. Only the non-user branch
-                // resets it to initialNameSize, so calling UpdateVisiblity repeatedly for the user
-                // keeps enlarging the name.
-                userNameText.fontSize += playerNameSizeIncrease;
+                // The user's name is drawn playerNameSizeIncrease larger than initialNameSize. The
+                // non-user branch resets it to initialNameSize.
+                userNameText.fontSize = initialNameSize + playerNameSizeIncrease;
                 healthBarLayoutElement.minHeight = initialHealthHeight;
                 healthBarLayoutElement.minWidth = initialHealthWidth;
                 mercenaryHealthBarFillImage.sprite = defaultHealthBarSprite;
@@ -237,6 +236,8 @@ namespace Pellabex.Outpost.Game.View
             else if (!healthBarTweenInProgress)
             {
                 UpdateMercenaryHealthUI(true);
+                healthTemp = healthTarget;
+                healthTempBack = healthTarget;
             }
         }
         
@@ -288,6 +289,9 @@ namespace Pellabex.Outpost.Game.View
             // destroyed flow. ClearTween would destroy it a second time.
             tween.destroy();
             healthBarTweenInProgress = false;
+            UpdateMercenaryHealthUI(true);
+            healthTemp = healthTarget;
+            healthTempBack = healthTarget;
         }
 
         private void OnHealthTweenUpdate(AbstractGoTween tween)
@@ -417,15 +421,18 @@ namespace Pellabex.Outpost.Game.View
                 anchorPos = target;
             }
             
+            // The set does not re-sort when a key changes, so the view is removed while its stored
+            // y still holds, then moved, and then added again.
+            if (!Disposed)
+            {
+                SortedSet.Remove(this);
+            }
+
             rectTransform.anchoredPosition = anchorPos;
             
             // re-insert at the correct spot in the sorted set
             if (!Disposed)
             {
-                // The set does not re-sort when a key changes, so the view is removed and added
-                // again after every move. Removing after the position has already changed can miss
-                // the stored entry, because lookup uses the new y.
-                SortedSet.Remove(this);
                 SortedSet.Add(this);
             }
         }
@@ -455,10 +462,14 @@ namespace Pellabex.Outpost.Game.View
     {
         public int Compare(MercenaryStatusView item0, MercenaryStatusView item1)
         {
-            // Truncating the float difference to int makes any two views less than one unit apart
-            // in y compare as equal, and SortedSet then keeps only one of them. Items higher on
-            // screen sort first, e.g. y 300 before y 120.
-            return (int)(item1.transform.position.y - item0.transform.position.y);
+            // Views at the same y are ordered by instance id so that SortedSet keeps both. Items
+            // higher on screen sort first, e.g. y 300 before y 120.
+            int result = item1.transform.position.y.CompareTo(item0.transform.position.y);
+            if (result != 0)
+            {
+                return result;
+            }
+            return item0.GetInstanceID().CompareTo(item1.GetInstanceID());
         }
     }
 }
