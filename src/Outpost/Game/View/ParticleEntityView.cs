@@ -52,8 +52,9 @@ namespace Pellabex.Outpost.Game.View
             poolManager.Return(this);
         }
 
-        private void OnDestroy()
+        protected override void OnDestroy()
         {
+            base.OnDestroy();
             ClearRoutine();
         }
 
