@@ -78,6 +78,11 @@ namespace Pellabex.Outpost.Game.View
 
         private void Update()
         {
+            if (!initialised)
+            {
+                return;
+            }
+
             timer += Time.deltaTime;
 
             // The shrink starts only after warningTime. Once shrinkTime reaches duration the ring
