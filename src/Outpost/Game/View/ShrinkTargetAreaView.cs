@@ -42,6 +42,9 @@ namespace Pellabex.Outpost.Game.View
 
         private void Update()
         {
+            if (!initialised)
+                Reset();
+
             // The fade stops once alpha passes 0.99, so it never reaches 1 exactly. Show restarts
             // it by setting alpha back to 0.
             if (currentAlpha < 0.99f)
@@ -231,8 +234,10 @@ namespace Pellabex.Outpost.Game.View
         public void Hide()
         {
             gameObject.SetActive(false);
-            // Hide needs meshRenderer, which Reset sets. Calling it before any Show or
-            // UpdateTargetArea leaves meshRenderer unassigned.
+            // Hide needs meshRenderer, which Reset sets, so it initialises first when called
+            // before any Show or UpdateTargetArea.
+            if (!initialised)
+                Reset();
             meshRenderer.sharedMaterial.SetFloat(ShaderProperties.Alpha, 0f);
             currentAlpha = 0;
         }
