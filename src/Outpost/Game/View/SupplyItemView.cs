@@ -14,6 +14,7 @@ namespace Pellabex.Outpost.Game.View
         public override void Show()
         {
             base.Show();
+            dropped = false;
             parachute.gameObject.SetActive(true);
             shadow.SetActive(true);
         }
@@ -33,7 +34,7 @@ namespace Pellabex.Outpost.Game.View
                 return;
 
             // The parachute is switched off once, when the item comes down to within 0.01 of
-            // ground height. Hide/Show turns it back on, but dropped stays true.
+            // ground height. Show turns it back on and clears dropped.
             if (transform.position.y > 0.01f)
                 return;
 
