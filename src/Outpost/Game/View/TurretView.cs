@@ -50,16 +50,17 @@ namespace Pellabex.Outpost.Game.View
 
                 GameObject turretStatusGameObject = Instantiate(turretStatusPrefabGameObject) as GameObject;
 
-                turretStatusGameObject.name = string.Format("TurretStatus_{0}", Entity);
                 turretStatusView = turretStatusGameObject.GetComponent<TurretStatusView>();
                 turretStatusGameObject.transform.SetParent(GameUIView.Instance.EntityStatusContainerRectTransform, false);
-				turretStatusView.Init(turretStatusView.gameObject.name, null, this, ShowAsSecondaryTeam);
-				
-				var health = weapon.Health;
-				// Fill is current health over the CmWeapon's max health.
-				turretStatusView.UpdateHealthBarFill(health / weapon.CmWeapon.Health);
-				turretStatusView.UpdateMercenaryHealthText(health);
             }
+
+            turretStatusView.gameObject.name = string.Format("TurretStatus_{0}", Entity);
+			turretStatusView.Init(turretStatusView.gameObject.name, null, this, ShowAsSecondaryTeam);
+			
+			var health = weapon.Health;
+			// Fill is current health over the CmWeapon's max health.
+			turretStatusView.UpdateHealthBarFill(health / weapon.CmWeapon.Health);
+			turretStatusView.UpdateMercenaryHealthText(health);
         }
 
 		public void UpdateEnergy(float energy)
