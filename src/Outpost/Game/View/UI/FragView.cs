@@ -52,9 +52,12 @@ public class FragView : BaseUIView {
   #region API
   public void AddFrag(string userName0, string userName1, bool friendly) {
     // Fading starts only when the count is above the maximum, so with maxItemCount 4 the sixth
-    // AddFrag fades the first entry. The faded entry stays in the list until its outro completes.
+    // AddFrag fades the first entry. The faded entry leaves the list when its fade starts and stays a
+    // child view until its outro completes.
     if (fragItemViews.Count > maxItemCount) {
-      fragItemViews[0].FadeAndDestroy();
+      FragItemView oldestFragItemView = fragItemViews[0];
+      fragItemViews.RemoveAt(0);
+      oldestFragItemView.FadeAndDestroy();
     }
     
     FragItemView newFragItemView = (FragItemView)OutpostGameObjectPoolManager.Instance.Get<FragItemView>();
