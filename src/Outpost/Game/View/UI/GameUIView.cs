@@ -123,7 +123,7 @@ namespace Pellabex.Outpost.Game.View.UI
 			Init (id, parent);
 			this.gameMode = gameMode;
 			// Only the score view that matches the mode stays active. For any other mode scoreView
-			// is left unassigned, so Refresh will dereference null in every state that touches it.
+			// is left unassigned, and Refresh skips it in every state.
 			switch (this.gameMode)
 			{
 				case GameMode.Supply:
@@ -186,7 +186,7 @@ namespace Pellabex.Outpost.Game.View.UI
                     // Unlike the later states, None, Initial and Matchmaking hide the observer
                     // view without recursing into its children.
                     observerView.Hide(false, false);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
@@ -195,7 +195,7 @@ namespace Pellabex.Outpost.Game.View.UI
 					exitButton.gameObject.SetActive (!isPlayer);
 					matchmakingStatusView.Hide (false, true);
 					observerView.Hide (false, false);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
@@ -204,7 +204,7 @@ namespace Pellabex.Outpost.Game.View.UI
 					exitButton.gameObject.SetActive (!isPlayer);
 					matchmakingStatusView.Hide (false, true);
                     observerView.Hide(false, false);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
@@ -225,7 +225,7 @@ namespace Pellabex.Outpost.Game.View.UI
 						matchmakingStatusView.Show (false, true);
 						observerView.Hide (false, false);
 					}
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
 					// The joystick and special-weapon controls are hidden separately from the
 					// control view itself, since Started shows the joysticks one by one.
@@ -239,7 +239,7 @@ namespace Pellabex.Outpost.Game.View.UI
 					HideExitButton();
 					matchmakingStatusView.Hide (false, true);
 					observerView.Hide (false, true);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
@@ -254,7 +254,7 @@ namespace Pellabex.Outpost.Game.View.UI
 						observerView.Show (false, false);
 						observerView.TeamBetView.Hide(false, true);
 					}
-					scoreView.Show (false, true);
+					scoreView?.Show (false, true);
 					if (isPlayer)
 					{
 						controlView.Show (false, true);
@@ -271,7 +271,7 @@ namespace Pellabex.Outpost.Game.View.UI
 					exitButton.gameObject.SetActive (!isPlayer);
 					matchmakingStatusView.Hide (false, true);
 					observerView.Hide (false, true);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
@@ -280,7 +280,7 @@ namespace Pellabex.Outpost.Game.View.UI
 					HideExitButton();
 					matchmakingStatusView.Hide (false, true);
 					observerView.Hide (false, true);
-					scoreView.Hide (false, true);
+					scoreView?.Hide (false, true);
 					controlView.Hide (false, true);
                     fragView.Hide(false, true);
 					HideEntityStatusView();
