@@ -263,11 +263,11 @@ namespace Pellabex.Outpost.UI.View
 
 		private void SetAmountText()
 		{
-			// Below max level, XP shows "current/next" with the next level's LevelXp, and the
+			// Below max level, XP shows "current/next" with the XP needed within the level, and the
 			// slider moves only while the value is under that threshold.
 			if (currencyType == XP_TYPE && !AppUser.Instance.IsMaxLevel)
 			{
-				var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp;
+				var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp - (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level).LevelXp;
 				numberTarget.text = $"{DynamicNumber.ToString("N0", CultureInfo.InvariantCulture)}/{levelXP.ToString()}";
 				if (DynamicNumber < levelXP && slider != null)
 				{
@@ -342,8 +342,8 @@ namespace Pellabex.Outpost.UI.View
 
 		private void OnCurrencyAnimComplete(AbstractGoTween tween)
 		{
-			// The level-up is raised only when the level-relative new XP reaches the next level's
-			// LevelXp, and only if a handler is attached.
+			// The level-up is raised only when the level-relative new XP reaches the XP needed
+			// within the level, and only if a handler is attached.
 			if (currencyType == XP_TYPE && !AppUser.Instance.IsMaxLevel)
 			{
 				CheckForFighterLevelUp();
@@ -357,7 +357,7 @@ namespace Pellabex.Outpost.UI.View
 
 		private void CheckForFighterLevelUp()
 		{
-			var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp;
+			var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp - (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level).LevelXp;
 			if (newQuantity >= levelXP && UserLevelUp != null)
 			{
 				UserLevelUp(oldQuantity, newQuantity, (int)AppUser.Instance.Level, (int)AppUser.Instance.Level + 1);
