@@ -48,6 +48,7 @@ namespace Pellabex.Outpost.UI.View
             // Eases a fifth of the remaining gap each frame, so 0 to 1 reaches 0.2, then 0.36, and
             // so on, frame-rate dependent.
             ratio += (targetRatio - ratio) / 5f;
+            if (Mathf.Approximately(ratio, targetRatio)) ratio = targetRatio;
 
             // fontMaterial gives this text its own material instance, so other texts keep their
             // offset.
