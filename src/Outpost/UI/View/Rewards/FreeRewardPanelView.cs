@@ -125,9 +125,9 @@ namespace Pellabex.Outpost.UI.View.Rewards
             // zero only when the time has run out.
             remainingTimeText.text = DateUtils.TimespanToFormattedString(TimeSpan.FromSeconds(Mathf.CeilToInt((float)freeReward.UnlockRemainingTime.TotalSeconds)));
 
-            // At zero or less, Refresh re-evaluates the state. If the reward is still not
-            // Unlocked, the timer is registered again and keeps ticking.
-            if (freeReward.UnlockRemainingTime.TotalSeconds <= 0)
+            // At zero or less, Refresh re-evaluates the state once the reward is Unlocked. Until
+            // then the timer stays registered and keeps ticking.
+            if (freeReward.UnlockRemainingTime.TotalSeconds <= 0 && freeReward.State == RewardState.Unlocked)
             {
                 Refresh();
             }
