@@ -108,6 +108,13 @@ namespace Pellabex.Outpost.UI.View.Rewards
         {
             base.Enable(recursively);
 
+            // Resumes the countdown that Disable stopped.
+            if (rewardCooldownContainer.activeSelf)
+            {
+                TimeManager.UnregisterTimerCallback("TimeManager.OneSecondTimer", OnTimeManagerOneSecondTimerTick);
+                TimeManager.RegisterTimerCallback("TimeManager.OneSecondTimer", OnTimeManagerOneSecondTimerTick);
+            }
+
             if (Busy)
             {
                 return;
