@@ -162,8 +162,8 @@ namespace Pellabex.Parzival.Analytics
 				parameters
 				);
 			// Custom properties are added after the Firebase call, so Firebase does not get them
-			// but the log and Unity Analytics do. This also changes the caller's dictionary, and a
-			// key already in it makes Add throw.
+			// but the log and Unity Analytics do. This also changes the caller's dictionary; a key
+			// already in it keeps its value.
 			ApplyCustomProperties (eventData);
 			var logString = new StringBuilder ();
 			logString.Append ($"[AnalyticManager.LogEvent] sending {eventName}");
@@ -208,8 +208,11 @@ namespace Pellabex.Parzival.Analytics
 		{
 			foreach (var propertyName in customProperties.Keys)
 			{
-				// Throws if the event already has a key with the same name as a custom property.
-				eventData.Add (propertyName, customProperties[propertyName]);
+				// An event key with the same name as a custom property keeps the event's value.
+				if (!eventData.ContainsKey (propertyName))
+				{
+					eventData.Add (propertyName, customProperties[propertyName]);
+				}
 			}
 
 			customPropertyProcessor?.Invoke (eventData);
