@@ -194,7 +194,7 @@ namespace Pellabex.Parzival.Assets
                     LogWarning($"AssetManager.LoadAssetBundleInternal overriding asset bundle {assetBundle.name}");
                 }
 
-                _assetBundles.Add(assetBundle.name, assetBundle);
+                _assetBundles[assetBundle.name] = assetBundle;
 
                 // This loop only logs names. Assets are reached by file name without extension,
                 // the same key scheme UnloadAssetBundle uses.
