@@ -54,8 +54,8 @@ namespace Pellabex.Parzival.Date {
 			var hoursString = string.Empty;
 			var minutesString = string.Empty;
 			var secondsString = string.Empty;
-			if (timeSpan.Hours > 0) {
-				hoursString = string.Format("{0}{1}", timeSpan.Hours, LocalisationManager.GetLocale("hour_short"));
+			if ((int)timeSpan.TotalHours > 0) {
+				hoursString = string.Format("{0}{1}", (int)timeSpan.TotalHours, LocalisationManager.GetLocale("hour_short"));
 			}else if (timeSpan.Seconds > 0) {
 				secondsString = string.Format("{0}{1}", timeSpan.Seconds, LocalisationManager.GetLocale("second_short"));
 			}
