@@ -18,8 +18,10 @@ namespace Pellabex.Parzival.Graphics {
             PreRendered?.Invoke(Camera);
         }
 
-        private void OnRender() {
-            Rendered?.Invoke(Camera);
+        private void OnRenderObject() {
+            if(Camera.current == Camera) {
+                Rendered?.Invoke(Camera);
+            }
         }
 
         private void OnPostRender() {

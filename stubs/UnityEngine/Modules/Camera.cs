@@ -56,6 +56,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The camera now rendering; nothing renders here, so there is none.</summary>
+        public static Camera current => null;
+
         public float fieldOfView
         {
             get => m_FieldOfView;
