@@ -33,8 +33,10 @@ namespace Pellabex.Parzival.Graphics {
 			Object.DontDestroyOnLoad(gameObject);
 			selectGraphicLevel = SelectGraphicLevel();
 			// SelectGraphicLevel can return null when no Default entry exists, and SetGraphicLevel
-			// would then throw.
-			SetGraphicLevel(selectGraphicLevel);
+			// is then skipped.
+			if (selectGraphicLevel != null) {
+				SetGraphicLevel(selectGraphicLevel);
+			}
 		}
 
 		private void SetGraphicLevel(GraphicLevel graphicLevel) {
