@@ -48,11 +48,17 @@ namespace Pellabex.Parzival.Graphics
             RenderTextureDescriptor renderTextureDescriptor = new RenderTextureDescriptor(textureWidth, textureHeight, RenderTextureFormat.ARGB32, 16);
             // MSAA follows the quality setting so the off-screen image matches the level of
             // antialiasing used on screen.
-            renderTextureDescriptor.msaaSamples = QualitySettings.antiAliasing;
+            renderTextureDescriptor.msaaSamples = Mathf.Max(1, QualitySettings.antiAliasing);
             renderTextureDescriptor.autoGenerateMips = false;
             renderTextureDescriptor.useMipMap = false;
+            if (renderTexture != null)
+            {
+                camera.targetTexture = null;
+                renderTexture.Release();
+                Destroy(renderTexture);
+            }
             renderTexture = new RenderTexture(renderTextureDescriptor);
-            renderTexture.antiAliasing = QualitySettings.antiAliasing;
+            renderTexture.antiAliasing = Mathf.Max(1, QualitySettings.antiAliasing);
 
             targetRawImage = targetImage;
             targetRawImage.texture = renderTexture;
@@ -266,12 +272,15 @@ namespace Pellabex.Parzival.Graphics
 		        // animator so that animator drives it.
 		        GameObject weapon = weapons[0];
 
-		        weaponMainParent = weapon.transform.parent;
-		        weapon.transform.SetParent(secondaryAnimator.transform, false);
+		        if (weapon.transform.parent != secondaryAnimator.transform)
+		        {
+			        weaponMainParent = weapon.transform.parent;
+			        weapon.transform.SetParent(secondaryAnimator.transform, false);
 
-		        // The handler is added on each trigger and removed when the clip completes, so it
-		        // runs only once per trigger.
-		        secondaryAnimator.GetComponent<SecondaryAnimatorListener>().AnimationComplete += OnAnimationComplete;
+			        // The handler is added when the weapon moves over and removed when the clip
+			        // completes, so it runs once however often the clip is triggered meanwhile.
+			        secondaryAnimator.GetComponent<SecondaryAnimatorListener>().AnimationComplete += OnAnimationComplete;
+		        }
 
 		        secondaryAnimator.SetTrigger(animatorParameterId);
 	        }
