@@ -114,9 +114,9 @@ namespace Pellabex.Parzival.Localisation
 					$"[LocalisationManager.AddLanguage] overriding language id {languageId} with language {language}");
 			}
 
-			// Add throws on a duplicate key, so the warning above is followed by an exception
-			// instead of an override.
-			languages.Add(languageId, language);
+			// The indexer replaces an existing key, so the warning above is followed by an
+			// override.
+			languages[languageId] = language;
 
 			return languages.Count;
 		}
