@@ -56,7 +56,7 @@ namespace Pellabex.Parzival.Net
       if (routeTypeMap.ContainsKey(route))
         Debug.LogWarning(string.Format("[WebServiceManager.AddRouteTypeMap] overriding route {0} type map with type {1}", route, type.FullName));
 
-      routeTypeMap.Add(route, type);
+      routeTypeMap[route] = type;
 
       return routeTypeMap.Count;
     }
