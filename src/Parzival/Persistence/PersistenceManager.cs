@@ -55,7 +55,7 @@ namespace Pellabex.Parzival.Persistence
       {
         string directoryPath = Path.GetDirectoryName(filePath);
 
-        if (!Directory.Exists(directoryPath))
+        if (!string.IsNullOrEmpty(directoryPath) && !Directory.Exists(directoryPath))
           Directory.CreateDirectory(directoryPath);
 
         File.WriteAllText(filePath, content);
