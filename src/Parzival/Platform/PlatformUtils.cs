@@ -145,7 +145,7 @@ namespace Pellabex.Parzival.Platform
       };
 
       int localNotificationId = EtceteraAndroid.scheduleNotification(configuration);
-      localNotificationMap.Add(id, localNotificationId);
+      localNotificationMap[id] = localNotificationId;
 
       return localNotificationId;
     }
