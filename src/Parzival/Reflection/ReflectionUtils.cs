@@ -56,8 +56,9 @@ namespace Pellabex.Parzival.Reflection
     {
       if (jsonUtilityFromJsonMethodInfo == null)
       {
-        jsonUtilityFromJsonMethodInfo =
-          GetMemberInfo(typeof(JsonUtility), FromJsonMethodName) as MethodInfo;
+        jsonUtilityFromJsonMethodInfo = Array.Find(
+          typeof(JsonUtility).GetMethods(BindingFlags.Static | BindingFlags.Public),
+          m => m.Name == FromJsonMethodName && m.IsGenericMethodDefinition);
       }
 
       if (!JsonUtilityFromJsonGenericMethodInfoMap.ContainsKey(type))
