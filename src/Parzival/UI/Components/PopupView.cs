@@ -136,6 +136,9 @@ namespace Pellabex.Parzival.UI.Components
         {
             base.OnDestroy();
 
+            EventManager.Unregister("DisableOverlayView.MouseDown",
+                    DisableOverlayOnMouseDown);
+
             // Clears every subscriber so handlers do not keep references to a destroyed view.
             if (Closed != null)
             {
