@@ -123,15 +123,14 @@ namespace Pellabex.Parzival.UI
 
         public static void AddCanvas(UILayer layer, RectTransform canvas)
         {
-            // Dictionary.Add throws on a duplicate key, so the layer is not actually replaced
-            // after this warning.
+            // An existing canvas for the layer is replaced after this warning.
             if (canvases.ContainsKey(layer))
             {
                 Debug.LogWarning(
                         $"UIManager.AddCanvas overriding layer {layer}");
             }
 
-            canvases.Add(layer, canvas);
+            canvases[layer] = canvas;
         }
 
         /// <summary>
@@ -326,9 +325,9 @@ namespace Pellabex.Parzival.UI
         {
             if (loadingPanelView != null)
             {
-                // The field is not cleared. The destroyed object compares equal to null in Unity,
-                // so the next show builds a new panel.
+                // The field is cleared, so the next show builds a new panel.
                 Object.Destroy(loadingPanelView.gameObject);
+                loadingPanelView = null;
             }
         }
 
