@@ -14,6 +14,7 @@ namespace Pellabex.Parzival.Vfx
         private float stopTolerance;
 
         private Quaternion baseRotation;
+        private bool hasBaseRotation;
         private Vector3 lastPosition;
         private float stopToleranceSqr;
 
@@ -22,11 +23,15 @@ namespace Pellabex.Parzival.Vfx
             // Captured once in Start. OnDisable restores it, so a re-enabled object spins from its
             // authored pose.
             baseRotation = transform.localRotation;
+            hasBaseRotation = true;
         }
 
         private void OnDisable()
         {
-            transform.localRotation = baseRotation;
+            if (hasBaseRotation)
+            {
+                transform.localRotation = baseRotation;
+            }
         }
 
         private void OnEnable()
