@@ -117,13 +117,14 @@ namespace Pellabex.Analytics
         }
 
         /// <summary>
-        /// Only the most recently played source is stored in the field. If the trigger fires again
-        /// before this wait ends, the earlier coroutine returns the newer source.
+        /// Only the most recently played source is stored in the field, so the source is copied
+        /// before the wait and that copy is the one returned.
         /// </summary>
         public IEnumerator Return(float delay)
         {
+            PoolableAudioSource source = poolableAudioSource;
             yield return new WaitForSecondsRealtime(delay);
-            AudioManager.Instance.AudioSourcePoolManager.Return(poolableAudioSource);
+            AudioManager.Instance.AudioSourcePoolManager.Return(source);
         }
     }
     
@@ -253,6 +254,7 @@ namespace Pellabex.Analytics
             
             if (Mathf.Approximately(fade, 0))
             {
+                Go.killAllTweensWithTarget(musicPoolableAudioSource.Source);
                 musicPoolableAudioSource.Stop();
                 AudioManager.Instance.AudioSourcePoolManager.Return(musicPoolableAudioSource);
                 musicPoolableAudioSource = null;
