@@ -65,6 +65,7 @@ namespace Pellabex.Senso.Model
                 Collider.Position.Y = 0.005f;
                 Speed.X = 0;
                 Speed.Z = 0;
+                Speed.Y = 0;
             }
         }
 
