@@ -167,7 +167,7 @@ namespace Pellabex.Senso.Model
                     {
                         // Angle differences above 10 snap straight to the server angle instead of
                         // blending.
-                        Angle = Mathf.DeltaAngle(Angle, angle) > 10 ? angle : Angle.LerpAngle(angle, config.PredictionAngleIF, deltaTime);
+                        Angle = Mathf.Abs(Mathf.DeltaAngle(Angle, angle)) > 10 ? angle : Angle.LerpAngle(angle, config.PredictionAngleIF, deltaTime);
                         TargetLinearSpeed = TargetLinearSpeed.Lerp(targetLinearSpeed, config.PredictionTargetLinearSpeedIF, deltaTime);
 
                         var _ourpostPosition = Collider.Position.ToVector3();
@@ -208,7 +208,7 @@ namespace Pellabex.Senso.Model
                             }
                         }
 
-                        var deltaAngle = Mathf.DeltaAngle(Angle, angle);
+                        var deltaAngle = Mathf.Abs(Mathf.DeltaAngle(Angle, angle));
 
                         if (deltaAngle > 10)
                         {
