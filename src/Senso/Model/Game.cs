@@ -826,8 +826,9 @@ namespace Pellabex.Senso.Model
                 case "trigger_drop_alarm":
                     var alert = new DropAlert(this, Entity.GetNewId(), weapon);
                     alert.Spawn(0, 0, weapon.Collider.Position, new Point(), 0, 0);
-                    // Dictionary.Add throws if this weapon already has a pending alert.
-                    dropAlerts.Add(weapon, alert);
+                    // A new alarm from the same weapon replaces its pending alert.
+                    if (dropAlerts.ContainsKey(weapon)) gameUpdates.Add(new GameUpdate_DropAlertOut(dropAlerts[weapon]));
+                    dropAlerts[weapon] = alert;
                     gameUpdates.Add(new GameUpdate_DropAlertIn(alert));
                     break;
                 case "spawn_special_crate":
@@ -899,14 +900,15 @@ namespace Pellabex.Senso.Model
 
         private void ServerUpdate_UpdateExplosions()
         {
-            // Explosions live for exactly one tick. Each is detonated once and the whole set is
-            // then cleared.
+            // Explosions live for exactly one tick. Each is detonated once and then removed.
+            // Explosions queued during detonation wait for the next pass.
             var explosionList = new Explosion[explosions.Count];
             explosions.Values.CopyTo(explosionList, 0);
 
             foreach (var explosion in explosionList)
                 DetonateExplosion(explosion);
-            explosions.Clear();
+            foreach (var explosion in explosionList)
+                explosions.Remove(explosion.Id);
         }
 
         private void ServerUpdate_UpdateWeapons()
