@@ -59,7 +59,9 @@ namespace Pellabex.Senso.Model.Net
 						Score = result.Score, 
 						MVP = result.MVP, 
 						TeamIndex = result.TeamIndex, 
-						MercenaryIndex = result.MercenaryIndex
+						MercenaryIndex = result.MercenaryIndex,
+						TeamRank = result.TeamRank,
+						MercenaryRank = result.MercenaryRank
 					};
 					filteredResults.Results[ i ] = filteredResult;
 				}
