@@ -37,7 +37,7 @@ namespace Pellabex.Outpost.Game.View
             {
                 // The hit point takes the ray origin's Y height, so the length is measured mostly
                 // in the horizontal plane.
-                Vector3 hitPoint = new Vector3(collision.TileX, offset.y, collision.TileZ);
+                Vector3 hitPoint = new Vector3(collision.TileX, position.y, collision.TileZ);
                 float length = Vector3.Distance(hitPoint, position);
                 vertices[0] = new Vector3(-halfWidth, 0, 0) + localOffset;
                 vertices[1] = new Vector3(-halfWidth, 0, length) + localOffset;
