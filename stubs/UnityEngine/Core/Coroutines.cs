@@ -206,9 +206,9 @@ namespace UnityEngine
             s_Entries.Add(new Entry { Owner = owner, Method = methodName, Time = UnityEngine.Time.time + time });
         }
 
-        internal static void Cancel(MonoBehaviour owner)
+        internal static void Cancel(MonoBehaviour owner, string methodName = null)
         {
-            s_Entries.RemoveAll(e => e.Owner == owner);
+            s_Entries.RemoveAll(e => e.Owner == owner && (methodName == null || e.Method == methodName));
         }
 
         internal static void Run()

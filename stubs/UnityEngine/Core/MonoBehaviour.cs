@@ -35,5 +35,7 @@ namespace UnityEngine
 
         public void Invoke(string methodName, float time) => Invokes.Add(this, methodName, time);
 
+        public void CancelInvoke(string methodName) => Invokes.Cancel(this, methodName);
+
     }
 }

@@ -131,6 +131,8 @@ namespace Pellabex.Outpost.Game.View.UI {
     }
 
     public void FadeAndDestroy() {
+      // FragView may fade an entry before its timed fade, which must then not fade it again.
+      CancelInvoke("FadeAndDestroy");
       listItemFlash.OutroComplete += ListItemFlashOnOutroComplete;
       listItemFlash.MoveAndDestroy();
     }
