@@ -6,6 +6,7 @@ using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Senso.Math;
 using Pellabex.Outpost.Model;
+using Pellabex.Outpost.Pooling;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Senso.Model;
 using Pellabex.Senso.Model.Net;
@@ -79,6 +80,10 @@ namespace Game.Tests.Match
             var botHealthFill = Field<UnityEngine.UI.Image>(Field<GumSlider>(botStatus, "mercenaryHealthBarFillSlider"), "fillImage");
             RunUntil(() => Mathf.Approximately(botHealthFill.fillAmount, 0.4f), "the bot's health bar did not fall to 400 of 1000", 3);
             Assert.Equal("400", Text(botStatus, "mercenaryHealthText"));
+            // A heal that comes while the damage still animates is drawn once the animation ends.
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, BotId, At(10, 11, 90), 100f, 1000f, 1f, 0f, 0f);
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryUpdateMessage, BotId, At(10, 11, 90), 900f, 1000f, 1f, 0f, 0f);
+            RunUntil(() => Mathf.Approximately(botHealthFill.fillAmount, 0.9f), "the bot's health bar did not rise to 900 after the damage animation", 3);
             Assert.Equal(0, bot.TeamIndex);
             Assert.Equal(2, user.Supplies);
             Assert.Equal(7, user.BatteryNumericalValue);
@@ -105,6 +110,25 @@ namespace Game.Tests.Match
 
             Assert.True(user.Alive);
             Assert.Equal(1000f, user.Energy);
+        }
+
+        [Fact]
+        public void AKillPastTheFeedsMaximumFadesTheOldestEntryWhichGoesBackToItsPoolOnce()
+        {
+            using var battle = new Battle().Begun();
+            SetField(battle.UI.FragView, "maxItemCount", 4u);
+
+            for (int i = 0; i < 6; i++)
+            {
+                battle.Feed(MercenaryMessageProcessor.ProcessMercenaryDeadMessage, UserId, BotId, 3f);
+                battle.Feed(MercenaryMessageProcessor.ProcessMercenaryRespawnMessage, UserId, At(4, 4), 1000f, 1000f);
+            }
+            FrameLoop.Run(6);
+
+            Assert.Empty(Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
+            var pool = Field<Dictionary<System.Type, List<IPoolable>>>(OutpostGameObjectPoolManager.Instance, "itemMap")[typeof(FragItemView)];
+            Assert.Equal(pool.Count, pool.Distinct().Count());
+            AssertNoException();
         }
 
         [Fact]

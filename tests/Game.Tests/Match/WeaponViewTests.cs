@@ -42,6 +42,18 @@ namespace Game.Tests.Match
             battle.Feed(WeaponMessageProcessor.ProcessWeaponOutMessage, 300, new Point(5, 0, 5));
             MessageTests.AssertBackInPool(view);
             Assert.False(bar.gameObject.activeSelf);
+
+            // Until the pool hands that view out again, the turrets of an engineer on the user's team take the others.
+            Join(battle, 4, "engineer", 0);
+            TurretView reused = null;
+            for (int id = 301; reused != view; id++)
+            {
+                battle.Feed(WeaponMessageProcessor.ProcessWeaponInMessage, id, "turret_gun", 4, 1u, 300f, At(6, 6));
+                reused = battle.View.GetEntityView<TurretView>(battle.Game.GetWeapon(id));
+            }
+            Assert.Same(bar, Field<TurretStatusView>(reused, "turretStatusView"));
+            Assert.True(bar.gameObject.activeSelf);
+            Assert.Equal("300", Field<TMP_Text>(bar, "healthText").text);
         }
 
         [Fact]

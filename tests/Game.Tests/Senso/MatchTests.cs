@@ -103,6 +103,12 @@ namespace Game.Tests.Senso
             Place(b, 4, 4);
             game.RespawnMercenary(0, a);
             Assert.InRange(Point.DistanceXZ(a.Collider.Position, b.Collider.Position), 1.5f, 5f);
+
+            // An area shared by all teams (255) may come first, and a team may have no area of its own.
+            var shared = Open(20);
+            shared.SpawnAreas = new[] { Spawn(255, 10, 10), Spawn(0, 4, 4) };
+            var spawn = new World("shared", shared, 2, false, 1).GetSpawnPointForTeam(1);
+            Assert.Equal((10f, 10f), (spawn.X, spawn.Z));
         }
 
         [Fact]
