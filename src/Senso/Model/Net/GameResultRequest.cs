@@ -37,7 +37,6 @@ namespace Pellabex.Senso.Model.Net
 
 		public static UserGameResultRequestData FromUserGameResult( UserGameResult result )
 		{
-			// Score is cast to uint, so a negative score would wrap.
 			return new UserGameResultRequestData( ( int ) result.GameMode, result.UserId, result.ClassId, ( int ) result.GameResult, result.Score, result.MVP, result.TeamIndex, result.MercenaryIndex, result.TeamRank, result.MercenaryRank, result.TeamCount, result.MercenaryCount );
 		}
 	}
