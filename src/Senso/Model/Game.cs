@@ -1130,7 +1130,6 @@ namespace Pellabex.Senso.Model
         public Projectile Server_CreateProjectile(Weapon weapon, CMProjectile cmProjectile, float angle,
             float targetLinearSpeed, float range)
         {
-            var finalAngle = angle;
             var offset = weapon.CmWeapon.ProjectileOffset;
             // The muzzle offset is rotated by the firing angle, so it follows the direction of
             // fire.
@@ -1165,7 +1164,7 @@ namespace Pellabex.Senso.Model
 
             var projectile = new Projectile(this, Entity.GetNewId(), cmProjectile, weapon);
             Shared_SpawnEntity(projectile, cmProjectile.ColliderRadius, cmProjectile.ColliderHeight, centerPosition,
-                speed, finalAngle, targetLinearSpeed);
+                speed, angle, targetLinearSpeed);
             gameUpdates.Add(new GameUpdate_ProjectileIn(projectile, range));
 
             if (projectile.CmProjectile.Homing > 0) FindTargetForProjectile(projectile);
