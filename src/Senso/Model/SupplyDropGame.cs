@@ -228,8 +228,6 @@ namespace Pellabex.Senso.Model
         /// </summary>
         float GetMatchHeuristicValue(Mercenary a, Mercenary b, Mercenary c, Mercenary d, Mercenary e, Mercenary f)
         {
-            float dist = 0f;
-
             float f1 = 0f;
             
             // A mercenary with no controller adds 0 to its team's strength.
@@ -250,9 +248,7 @@ namespace Pellabex.Senso.Model
                 diff = 1f;
             }
 
-            dist = 500f / diff;
-
-            return dist;
+            return 500f / diff;
         }
 
         /// <summary>
