@@ -80,20 +80,19 @@ namespace Pellabex.Senso.Physics
 				return result;
 			}
 
-			// Names are swapped: minX holds the larger coordinate, so this rejects segments fully
-			// outside the box.
-			float minX = FloatUtils.Max (Start.X, End.X);
-			float maxX = FloatUtils.Min (Start.X, End.X);
+			// Rejects segments fully outside the box.
+			float maxX = FloatUtils.Max (Start.X, End.X);
+			float minX = FloatUtils.Min (Start.X, End.X);
 
-			float minY = FloatUtils.Max (Start.Y, End.Y);
-			float maxY = FloatUtils.Min (Start.Y, End.Y);
+			float maxY = FloatUtils.Max (Start.Y, End.Y);
+			float minY = FloatUtils.Min (Start.Y, End.Y);
 
-			float minZ = FloatUtils.Max (Start.Z, End.Z);
-			float maxZ = FloatUtils.Min (Start.Z, End.Z);
+			float maxZ = FloatUtils.Max (Start.Z, End.Z);
+			float minZ = FloatUtils.Min (Start.Z, End.Z);
 
-			if (minX < B.Left || maxX > B.Right ||
-				minY < B.Back || maxY > B.Front ||
-				minZ < B.Bottom || maxZ > B.Top) {
+			if (maxX < B.Left || minX > B.Right ||
+				maxY < B.Back || minY > B.Front ||
+				maxZ < B.Bottom || minZ > B.Top) {
 				return result;
 			}
 
