@@ -31,7 +31,7 @@ namespace Pellabex.Senso.Model
         public Cylinder Collider;
         public Point Speed;
         /// <summary>
-        /// Angle in which the entity is facing. 0 to face right (+x) and PI/2 to face up (+z)
+        /// Angle in which the entity is facing. 0 to face right (+x) and 90 to face up (+z)
         /// </summary>
         public float Angle;
         public bool Alive = false;
