@@ -142,7 +142,7 @@ namespace Pellabex.Parzival.Vfx
             {
                 // ratio falls from 1 to 0 over the fade. The head shrinks on every axis, the tail
                 // only in width, and AlphaDepth on both rises from 0 to 1.3.
-                float ratio = Mathf.Clamp01(1.0f - (fadeOutTime / (float)fadeOutDuration));
+                float ratio = Mathf.Clamp01(1.0f - (fadeOutTime / fadeOutDuration));
                 headScale *= ratio;
                 tailScale.x = ratio * 0.5f;
 
