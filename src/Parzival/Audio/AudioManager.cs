@@ -403,8 +403,7 @@ namespace Pellabex.Parzival.Audio
             var audioSourceInst = Instantiate(referenceSource);
             audioSourceInst.gameObject.name = "PoolableAudioSource:" + audioSourceInst.GetInstanceID();
             audioSourceInst.transform.SetParent(transform);
-            var poolableAudioSource = new PoolableAudioSource(audioSourceInst);
-            return poolableAudioSource;
+            return new PoolableAudioSource(audioSourceInst);
         }
 
         /// <summary>
