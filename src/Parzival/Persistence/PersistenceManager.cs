@@ -73,9 +73,7 @@ namespace Pellabex.Parzival.Persistence
     {
       try
       {
-        string content = File.ReadAllText(filePath);
-
-        return content;
+        return File.ReadAllText(filePath);
       }
       catch (Exception e)
       {
