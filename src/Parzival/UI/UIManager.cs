@@ -403,10 +403,9 @@ namespace Pellabex.Parzival.UI
                 optionLocales = new[] { "option_accept".ToLocale() };
             }
 
-            PopupView popupView = ShowPopup(titleLocale,
+            return ShowPopup(titleLocale,
                     bodyLocale,
                     optionLocales);
-            return popupView;
         }
 
         public static PopupView ShowNotificationPermissionPopup
