@@ -51,17 +51,17 @@ namespace Pellabex.Parzival.Graphics {
 				if (UnityEngine.Screen.orientation == ScreenOrientation.LandscapeLeft  ||
 				    UnityEngine.Screen.orientation == ScreenOrientation.LandscapeRight)
 				{
-					var a = (float) UnityEngine.Screen.width / UnityEngine.Screen.height;
+					var aspectRatio = (float) UnityEngine.Screen.width / UnityEngine.Screen.height;
 					// The enum value is used as an index, so resolutionSizes needs an entry for
 					// every non-Ultra value.
 					height = levelConfig.resolutionSizes[(int) graphicLevel.maxResolution];
-					width = Mathf.CeilToInt(height * a);
+					width = Mathf.CeilToInt(height * aspectRatio);
 				} else if (UnityEngine.Screen.orientation == ScreenOrientation.Portrait ||
 				           UnityEngine.Screen.orientation == ScreenOrientation.PortraitUpsideDown)
 				{
-					var a = (float) UnityEngine.Screen.height / UnityEngine.Screen.width;
+					var aspectRatio = (float) UnityEngine.Screen.height / UnityEngine.Screen.width;
 					width = levelConfig.resolutionSizes[(int) graphicLevel.maxResolution];
-					height = Mathf.CeilToInt(width * a);
+					height = Mathf.CeilToInt(width * aspectRatio);
 				}
 			}
 
@@ -78,15 +78,15 @@ namespace Pellabex.Parzival.Graphics {
 			if (maxResolution != GraphicMaxResolution.Ultra) {
 				if (UnityEngine.Screen.orientation == ScreenOrientation.LandscapeLeft ||
 				    UnityEngine.Screen.orientation == ScreenOrientation.LandscapeRight) {
-					var a = (float)UnityEngine.Screen.width / UnityEngine.Screen.height;
+					var aspectRatio = (float)UnityEngine.Screen.width / UnityEngine.Screen.height;
 					height = levelConfig.resolutionSizes[(int)maxResolution];
-					width = Mathf.CeilToInt(height * a);
+					width = Mathf.CeilToInt(height * aspectRatio);
 					return;
 				} else if (UnityEngine.Screen.orientation == ScreenOrientation.Portrait ||
 				           UnityEngine.Screen.orientation == ScreenOrientation.PortraitUpsideDown) {
-					var a = (float)UnityEngine.Screen.height / UnityEngine.Screen.width;
+					var aspectRatio = (float)UnityEngine.Screen.height / UnityEngine.Screen.width;
 					width = levelConfig.resolutionSizes[(int)maxResolution];
-					height = Mathf.CeilToInt(width * a);
+					height = Mathf.CeilToInt(width * aspectRatio);
 					return;
 				}
 			}
