@@ -353,14 +353,14 @@ namespace Pellabex.Parzival.UnityObject
                 // matching name / tags.
                 if (goChildCount > 0)
                 {
-                    GameObject[] rgo = new GameObject[goChildCount];
+                    GameObject[] childGameObjects = new GameObject[goChildCount];
                     for (int j = 0; j < goChildCount; j++)
                     {
                         GameObject childGameObject = rootGameObject.transform.GetChild(j).gameObject;
-                        rgo[j] = childGameObject;
+                        childGameObjects[j] = childGameObject;
                     }
                     
-                    FindGameObjects(gameObjects, searchToken, strategyType, rgo);
+                    FindGameObjects(gameObjects, searchToken, strategyType, childGameObjects);
                 }
             }
         }
