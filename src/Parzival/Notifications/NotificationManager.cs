@@ -5,7 +5,6 @@ using Pellabex.Parzival.Event;
 using Pellabex.Parzival.Net;
 using Pellabex.Parzival.Platform;
 using Pellabex.Parzival.UI;
-using Pellabex.Parzival.UI.Components;
 using UnityEngine;
 
 namespace Pellabex.Parzival.Notifications
@@ -41,7 +40,7 @@ namespace Pellabex.Parzival.Notifications
 
     public static void EnableNotificationsPopup()
     {
-      PopupView popup = UIManager.ShowNotificationPermissionPopup(EnableNotificationOnClose,
+      UIManager.ShowNotificationPermissionPopup(EnableNotificationOnClose,
         EnableNotificationOnOptionSelected);
     }
 
