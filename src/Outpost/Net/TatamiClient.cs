@@ -483,7 +483,7 @@ namespace Pellabex.Outpost.Net
                         break;
                 }
 
-                if (type == 5)
+                if (type == (ushort) ServerMessageCode.Pong)
                     ProcessTcpPongMessage();
             }
 
