@@ -64,7 +64,7 @@ namespace Pellabex.Outpost
 
             switch (targetScene.buildIndex)
             {
-                case 0: // main scene
+                case (int) OutpostSceneConstants.SceneIndex.Main:
                     if (Bootstrapped)
                     {
                         var sceneData = (MainSceneData)OutpostModel.LoadSceneData;
@@ -178,14 +178,14 @@ namespace Pellabex.Outpost
                         }
                     }
 
-                    Parzival.Scenes.SceneManager.EnableScene(0);
+                    Parzival.Scenes.SceneManager.EnableScene((int) OutpostSceneConstants.SceneIndex.Main);
 
                     SceneManager.SetActiveScene(SceneManager.GetSceneAt(0));
 
                     break;
 
                 case OutpostScene.Game:
-                    Parzival.Scenes.SceneManager.LoadSceneAsync(1, LoadSceneMode.Additive, false,
+                    Parzival.Scenes.SceneManager.LoadSceneAsync((int) OutpostSceneConstants.SceneIndex.Net, LoadSceneMode.Additive, false,
                         OnGameSceneLoadComplete, OnGameSceneLoadProgress);
 
                     break;
@@ -202,7 +202,7 @@ namespace Pellabex.Outpost
             if (progress < 0.9F)
                 return;
 
-            Parzival.Scenes.SceneManager.DisableScene(0);
+            Parzival.Scenes.SceneManager.DisableScene((int) OutpostSceneConstants.SceneIndex.Main);
 
             asyncOperation.allowSceneActivation = true;
         }
