@@ -170,11 +170,11 @@ namespace Pellabex.Outpost
                 case OutpostScene.Main:
                     for (var i = 0; i < SceneManager.sceneCount; i++)
                     {
-                        var scene2 = SceneManager.GetSceneAt(i);
-                        if (scene2.name != "Main")
+                        var loadedScene = SceneManager.GetSceneAt(i);
+                        if (loadedScene.name != "Main")
                         {
-                            Parzival.Scenes.SceneManager.DisableScene(scene2);
-                            SceneManager.UnloadSceneAsync(scene2);
+                            Parzival.Scenes.SceneManager.DisableScene(loadedScene);
+                            SceneManager.UnloadSceneAsync(loadedScene);
                         }
                     }
 
