@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Pellabex.Outpost.Game.View;
 using Pellabex.Outpost.Game.View.UI;
 using Pellabex.Outpost.Model.Config;
+using Pellabex.Outpost.Model.Persistence;
 using Pellabex.Parzival.Pooling;
 using Pellabex.Parzival.Scenes;
 using Pellabex.Parzival.UnityObject;
@@ -49,7 +50,7 @@ namespace Pellabex.Outpost.Pooling
             // scene leaves the pools as they are.
             switch (targetScene.buildIndex)
             {
-                case 0:
+                case (int) OutpostSceneConstants.SceneIndex.Main:
                     // RemoveType returns early for unregistered types, so entering scene 0 before
                     // any battle is harmless.
                     RemoveType<SupplyItemView>();
@@ -60,7 +61,7 @@ namespace Pellabex.Outpost.Pooling
                     RemoveType<DestroyableCrateStatus>();
                     RemoveType<DestroyableCrateView>();
                     break;
-                case 1:
+                case (int) OutpostSceneConstants.SceneIndex.Net:
                     AddType<SupplyItemView>(new GameObjectPoolTypeSettings(PoolableResetType.ResetOnGet, 10, 20,
                         "Prefabs/Mock/MockSupplyItem", false));
 
