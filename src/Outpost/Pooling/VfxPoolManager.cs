@@ -38,12 +38,12 @@ namespace Pellabex.Outpost.Pooling
                 component.transform.SetParent(VfxPoolContainer.Instance.transform);
             }
 
-            if (!(item is Component gameObject))
+            if (!(item is Component instance))
             {
                 return;
             }
 
-            gameObject.gameObject.SetActive(false);
+            instance.gameObject.SetActive(false);
         }
     }
 }
