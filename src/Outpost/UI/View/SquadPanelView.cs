@@ -63,9 +63,9 @@ namespace Pellabex.Outpost.UI.View
             {
                 RemoveChildrenUIView(itemView);
             }
-            foreach (var itemView in mercenaryRows)
+            foreach (var mercenaryRow in mercenaryRows)
             {
-                Destroy(itemView);
+                Destroy(mercenaryRow);
             }
             mercenaryItemViews.Clear();
             mercenaryRows.Clear();
