@@ -83,8 +83,8 @@ namespace Pellabex.Outpost.UI.View
 			transform.localScale = Vector3.one;
 
 			var configLevel = ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level).LevelXp;
-			this.oldQuantity = currencyType == XP_TYPE ? (int)oldQuantity - (int)configLevel : oldQuantity;
-			this.newQuantity = currencyType == XP_TYPE ? (int)newQuantity - (int)configLevel : newQuantity;
+			this.oldQuantity = currencyType == XP_TYPE ? oldQuantity - configLevel : oldQuantity;
+			this.newQuantity = currencyType == XP_TYPE ? newQuantity - configLevel : newQuantity;
 			this.currencyType = currencyType;
 			this.numberTarget = numberTarget;
 			this.slider = slider;
@@ -109,7 +109,7 @@ namespace Pellabex.Outpost.UI.View
 			BuildCurrencyTweenFlow();
 
 			// Label shows the level-relative difference, e.g. old 1,200 and new 1,450 give "+250".
-			incText.text = "+" + ((int)(this.newQuantity - this.oldQuantity)).ToString("N0");
+			incText.text = "+" + (this.newQuantity - this.oldQuantity).ToString("N0");
 			incText.transform.parent.SetAsLastSibling();
 			incText.gameObject.SetActive(true);
 			incText.transform.localPosition = Vector3.zero;
