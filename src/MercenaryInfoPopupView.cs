@@ -169,8 +169,8 @@ public class MercenaryInfoPopupView : BaseUIView
 	private void Refresh(bool upgrade)
 	{
 		var cmClass   = UserMercenary.CmClass;
-		var cmWeapon0 = UserMercenary.CmClass.Weapon;
-		var cmWeapon1 = UserMercenary.CmClass.SpecialWeapon;
+		var cmWeapon = UserMercenary.CmClass.Weapon;
+		var cmSpecialWeapon = UserMercenary.CmClass.SpecialWeapon;
 
 		levelText.ApplyFormattedLocaleId("mercenary_result_level_text", UserMercenary.Level);
 		nameText.ApplyLocaleId(cmClass.NameLocaleId);
@@ -198,8 +198,8 @@ public class MercenaryInfoPopupView : BaseUIView
 		nameText.ApplyLocaleId(UserMercenary.CmClass.NameLocaleId);
 		weaponNameLabelText.ApplyLocaleId("weapon");
 		specialWeaponNameLabelText.ApplyLocaleId("special_weapon");
-		weaponNameText.ApplyLocaleId(cmWeapon0.NameLocaleId);
-		specialWeaponNameText.ApplyLocaleId(cmWeapon1.NameLocaleId);
+		weaponNameText.ApplyLocaleId(cmWeapon.NameLocaleId);
+		specialWeaponNameText.ApplyLocaleId(cmSpecialWeapon.NameLocaleId);
 		healthText.ApplyLiteral(UserMercenary.CmClass.Energy.ToString());
 
 		upgradeButton.gameObject.SetActive(UserMercenary.IsUpgradable);
@@ -219,14 +219,14 @@ public class MercenaryInfoPopupView : BaseUIView
 		// Increment is always 0 here, so rows show only the current value. Range falls back to
 		// MeleeRange for weapons without a projectile.
 		AddStatListItemView(false, weaponDamageStatSprite, "weapon_stat_damage", cmClass.DamageEffect.Damage, 0f);
-		AddStatListItemView(false, weaponReloadDurationStatSprite, "weapon_stat_reload_duration", cmWeapon0.ReloadDuration, 0f);
-		AddStatListItemView(false, weaponProjectileCountStatSprite, "weapon_stat_projectile_count", cmWeapon0.Projectiles, 0f);
-		AddStatListItemView(false, weaponRangeStatSprite, "weapon_stat_range", cmWeapon0.HasProjectile ? cmWeapon0.Projectile.Range : cmWeapon0.MeleeRange, 0f);
+		AddStatListItemView(false, weaponReloadDurationStatSprite, "weapon_stat_reload_duration", cmWeapon.ReloadDuration, 0f);
+		AddStatListItemView(false, weaponProjectileCountStatSprite, "weapon_stat_projectile_count", cmWeapon.Projectiles, 0f);
+		AddStatListItemView(false, weaponRangeStatSprite, "weapon_stat_range", cmWeapon.HasProjectile ? cmWeapon.Projectile.Range : cmWeapon.MeleeRange, 0f);
 
 		AddStatListItemView(true, specialWeaponDamageStatSprite, "weapon_stat_damage", cmClass.SpecialDamageEffect.Damage, 0f);
-		AddStatListItemView(true, specialWeaponReloadDurationStatSprite, "weapon_stat_special_reload_duration", cmWeapon1.ReloadDuration, 0f);
-		AddStatListItemView(true, specialWeaponProjectileCountStatSprite, "weapon_stat_projectile_count", cmWeapon1.Projectiles, 0f);
-		AddStatListItemView(true, specialWeaponRangeStatSprite, "weapon_stat_range", cmWeapon1.HasProjectile ? cmWeapon1.Projectile.Range : cmWeapon1.MeleeRange, 0f);
+		AddStatListItemView(true, specialWeaponReloadDurationStatSprite, "weapon_stat_special_reload_duration", cmSpecialWeapon.ReloadDuration, 0f);
+		AddStatListItemView(true, specialWeaponProjectileCountStatSprite, "weapon_stat_projectile_count", cmSpecialWeapon.Projectiles, 0f);
+		AddStatListItemView(true, specialWeaponRangeStatSprite, "weapon_stat_range", cmSpecialWeapon.HasProjectile ? cmSpecialWeapon.Projectile.Range : cmSpecialWeapon.MeleeRange, 0f);
 	}
 
 	private void AddStatListItemView(bool special, Sprite sprite, string categoryLocaleId, float value, float increment)
