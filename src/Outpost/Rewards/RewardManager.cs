@@ -75,8 +75,8 @@ namespace Pellabex.Outpost.Rewards
                 // A missing key reads as "0", so the elapsed time is measured from tick zero and
                 // the popup shows on the first unlock. A non-numeric stored string makes
                 // Convert.ToInt64 throw.
-                var lastTicksPerOpenCompleteTicks = Convert.ToInt64(PlayerPrefs.GetString("last_notification_request", "0"));
-                if ((ticks - lastTicksPerOpenCompleteTicks) > checkDuration)
+                var lastNotificationRequestTicks = Convert.ToInt64(PlayerPrefs.GetString("last_notification_request", "0"));
+                if ((ticks - lastNotificationRequestTicks) > checkDuration)
                 {
                     NotificationManager.EnableNotificationsPopup();
                 }
