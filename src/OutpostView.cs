@@ -88,7 +88,7 @@ public class OutpostView : BaseUIView
         snapScrollRect.SnapEnd += SnapScrollRectOnSnapEnd;
 
         // Root index starts at 1 until the first snap event sets it.
-        RootPanelIndex = 1;
+        RootPanelIndex = (int) RootPanel.Battle;
     }
 
 
