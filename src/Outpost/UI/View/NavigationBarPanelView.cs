@@ -76,7 +76,7 @@ namespace Pellabex.Outpost.UI.View
 			}
 
 			// Battle panel selected at the start
-			int selectedIndex = 1;
+			int selectedIndex = (int) RootPanel.Battle;
 			// Initial state is applied without animation, so the marker starts under index 1
 			// instead of sliding in.
 			buttons[selectedIndex].ShowActive(false);
