@@ -77,10 +77,10 @@ namespace Pellabex.Outpost.Game.View
 
             // Figure out if a tile has been hit first
             // Brute force the search area with a square area based on the range
-            int minYMinXTileX = (int)UnityEngine.Mathf.FloorToInt(minX + .5f);
-            int minYMaxXTileX = (int)UnityEngine.Mathf.FloorToInt(maxX + .5f);
-            int minYMinXTileY = (int)UnityEngine.Mathf.FloorToInt(minY + .5f);
-            int minYMaxXTileY = (int)UnityEngine.Mathf.FloorToInt(maxY + .5f);
+            int minYMinXTileX = UnityEngine.Mathf.FloorToInt(minX + .5f);
+            int minYMaxXTileX = UnityEngine.Mathf.FloorToInt(maxX + .5f);
+            int minYMinXTileY = UnityEngine.Mathf.FloorToInt(minY + .5f);
+            int minYMaxXTileY = UnityEngine.Mathf.FloorToInt(maxY + .5f);
 
             // SegmentPosition 2 is beyond any point on the segment, so the first real hit always
             // replaces it.
