@@ -77,10 +77,10 @@ namespace Pellabex.Outpost.Game.View
 
             // Figure out if a tile has been hit first
             // Brute force the search area with a square area based on the range
-            int minYMinXTileX = UnityEngine.Mathf.FloorToInt(minX + .5f);
-            int minYMaxXTileX = UnityEngine.Mathf.FloorToInt(maxX + .5f);
-            int minYMinXTileY = UnityEngine.Mathf.FloorToInt(minY + .5f);
-            int minYMaxXTileY = UnityEngine.Mathf.FloorToInt(maxY + .5f);
+            int minTileX = UnityEngine.Mathf.FloorToInt(minX + .5f);
+            int maxTileX = UnityEngine.Mathf.FloorToInt(maxX + .5f);
+            int minTileY = UnityEngine.Mathf.FloorToInt(minY + .5f);
+            int maxTileY = UnityEngine.Mathf.FloorToInt(maxY + .5f);
 
             // SegmentPosition 2 is beyond any point on the segment, so the first real hit always
             // replaces it.
@@ -96,9 +96,9 @@ namespace Pellabex.Outpost.Game.View
             var endRaw = rayOrigin + (rayDirection * range);
             Point endingPoint = new Point(endRaw.x, 0.5f, endRaw.z);
 
-            for (var x = minYMinXTileX; x <= minYMaxXTileX; x++)
+            for (var x = minTileX; x <= maxTileX; x++)
             {
-                for (var y = minYMinXTileY; y <= minYMaxXTileY; y++)
+                for (var y = minTileY; y <= maxTileY; y++)
                 {
                     int tileX = x;
                     int tileY = y;
