@@ -195,7 +195,7 @@ namespace Pellabex.Outpost.Game.View
                     targetAreaVertices[index] = point;
                     // U follows the arc length scaled by uvScale, so texture density stays the
                     // same as the radius changes. V runs from 0 to 1 across the profile.
-                    targetAreaUvs[index] = new Vector2((float)length * uvScale, j / (float)(targetAreaMeshProfile.Length - 1));
+                    targetAreaUvs[index] = new Vector2(length * uvScale, j / (float)(targetAreaMeshProfile.Length - 1));
 
                     // The last column and the top profile row have no quad to start, so they only
                     // contribute vertices.
