@@ -159,12 +159,11 @@ namespace Pellabex.Outpost.Game.View
                     targetAreaTriangles.Add(0);
             }
 
-            float crateLength = cicumference;
             float targetMeshLength = lengthAdjustment;
             float partialMeshLength = partialMeshCount * lengthAdjustment;
             // U starts at minus half the circumference, which centres the texture coordinates on
             // zero.
-            float targetLength = -crateLength * 0.5f;
+            float targetLength = -cicumference * 0.5f;
             for (int i = 0; i <= meshCountFinal; i++)
             {
                 int vertexOffset = i * targetAreaMeshProfile.Length;
