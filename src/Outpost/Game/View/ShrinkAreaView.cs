@@ -124,7 +124,7 @@ namespace Pellabex.Outpost.Game.View
             }
             else
             {
-                stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilComp, 6); //notequal
+                stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilComp, (int)UnityEngine.Rendering.CompareFunction.NotEqual);
                 stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilRef, 200);
             }
         }
