@@ -191,7 +191,7 @@ namespace Pellabex.Outpost.Game.View
 
         private void UpdateTornado()
         {
-            var angles = Vector3.zero;
+            var pivot = Vector3.zero;
 
             // Here radius is the arc step, not the ring radius. It grows with ring size: arcLength
             // times floor(radius/4), at least once.
@@ -308,11 +308,11 @@ namespace Pellabex.Outpost.Game.View
                     // Each profile point is pushed out to the ring radius on Z, then turned about
                     // Y by the segment angle.
                     var p = this.tornadoMeshProfile[pr] + new Vector3(0, 0, this.radius);
-                    var pivot = new Vector3(0, angle, 0);
+                    var angles = new Vector3(0, angle, 0);
 
                     // The arguments are passed as point, pivot, angles: the zero vector acts as
                     // the pivot and the Y angle as the rotation.
-                    var v = RotatePointAroundPivot(p, angles, pivot);
+                    var v = RotatePointAroundPivot(p, pivot, angles);
 
                     int mod = extr * this.tornadoMeshProfile.Length + pr;
                     this.tornadoVertices[mod] = v;
