@@ -205,9 +205,9 @@ namespace Pellabex.Outpost.Game.View
             float fraction = numVertsF % 1;
             // Any fractional part adds one shorter final segment, so the ring closes at exactly
             // 360 degrees.
-            bool belowEpsilon = fraction > 0;
+            bool needsPartial = fraction > 0;
 
-            int numVerts = numVertsFloor + (belowEpsilon ? 1 : 0);
+            int numVerts = numVertsFloor + (needsPartial ? 1 : 0);
 
             //Derived the angle of each extrusion, in case there are leftover decimals remaining to be rendered at the end of the mesh.
             float anglePerVert = 360f / circumference * radius;
@@ -294,7 +294,7 @@ namespace Pellabex.Outpost.Game.View
                     //Final extrusion can be a smaller arc distance - it is required if numVertices is a decimal.
                     //In this case we have to adjust our 'arc distance per frame'. 
                     //This also means we can no longer use the fixed anglePerVert that is used for all other extrusions
-                    if (belowEpsilon && extr == numVerts)
+                    if (needsPartial && extr == numVerts)
                     {
                         angle = (anglePerVert * (extr - 1)) + finalExtrusion;
                         wz = startZ + arcLength * (extr - 1) + finalLength;
