@@ -193,14 +193,13 @@ namespace Pellabex.Outpost.Game.View
         {
             var pivot = Vector3.zero;
 
-            // Here radius is the arc step, not the ring radius. It grows with ring size: arcLength
-            // times floor(radius/4), at least once.
-            float radius = this.arcLength;
-            radius *= Mathf.Max(1, Mathf.Floor(this.radius / 4));
+            // The arc step grows with ring size: arcLength times floor(radius/4), at least once.
+            float arcStep = this.arcLength;
+            arcStep *= Mathf.Max(1, Mathf.Floor(this.radius / 4));
             float circumference = 2 * Mathf.PI * this.radius;
             // For example, with ring radius 10 and arcLength 1 the step is 2, the circumference is
             // about 62.83, and numVertsF is about 31.4.
-            float numVertsF = circumference / radius;
+            float numVertsF = circumference / arcStep;
             int numVertsFloor = Mathf.FloorToInt(numVertsF);
             float fraction = numVertsF % 1;
             // Any fractional part adds one shorter final segment, so the ring closes at exactly
@@ -210,7 +209,7 @@ namespace Pellabex.Outpost.Game.View
             int numVerts = numVertsFloor + (needsPartial ? 1 : 0);
 
             //Derived the angle of each extrusion, in case there are leftover decimals remaining to be rendered at the end of the mesh.
-            float anglePerVert = 360f / circumference * radius;
+            float anglePerVert = 360f / circumference * arcStep;
             float finalExtrusion = 360f - (anglePerVert * numVertsFloor);
 
             // Each segment boundary has one ring of profile points, with the start and end
@@ -271,8 +270,8 @@ namespace Pellabex.Outpost.Game.View
 
             //Generate extrusion indices
             float length = circumference;
-            float arcLength = radius;
-            float finalLength = fraction * radius;
+            float arcLength = arcStep;
+            float finalLength = fraction * arcStep;
             // V coordinates start at minus half the circumference, so the UVs are centred on the
             // seam.
             float startZ = -length * 0.5f;
