@@ -270,7 +270,6 @@ namespace Pellabex.Outpost.Game.View
 
             //Generate extrusion indices
             float length = circumference;
-            float arcLength = arcStep;
             float finalLength = fraction * arcStep;
             // V coordinates start at minus half the circumference, so the UVs are centred on the
             // seam.
@@ -296,12 +295,12 @@ namespace Pellabex.Outpost.Game.View
                     if (needsPartial && extr == numVerts)
                     {
                         angle = (anglePerVert * (extr - 1)) + finalExtrusion;
-                        wz = startZ + arcLength * (extr - 1) + finalLength;
+                        wz = startZ + arcStep * (extr - 1) + finalLength;
                     }
                     else
                     {
                         angle = anglePerVert * extr;
-                        wz = startZ + arcLength * extr;
+                        wz = startZ + arcStep * extr;
                     }
 
                     // Each profile point is pushed out to the ring radius on Z, then turned about
