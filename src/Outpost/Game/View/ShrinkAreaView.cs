@@ -277,12 +277,12 @@ namespace Pellabex.Outpost.Game.View
 
             for (int extr = 0; extr <= numVerts; ++extr)
             {
-                int extrExtrErr = extr * this.tornadoMeshProfile.Length;
+                int vertexOffset = extr * this.tornadoMeshProfile.Length;
                 // Points to the next ring of profile points; this is only used while extr is less
                 // than numVerts.
-                int prevExtrExtrErr = (extr + 1) * this.tornadoMeshProfile.Length;
+                int nextVertexOffset = (extr + 1) * this.tornadoMeshProfile.Length;
 
-                int prevExtrTriErr = extr * (this.tornadoMeshProfile.Length - 1) * 2 * 3;
+                int triangleOffset = extr * (this.tornadoMeshProfile.Length - 1) * 2 * 3;
 
                 //Cube extrusion generation
                 for (int pr = 0; pr < this.tornadoMeshProfile.Length; ++pr)
@@ -312,25 +312,25 @@ namespace Pellabex.Outpost.Game.View
                     // the pivot and the Y angle as the rotation.
                     var v = RotatePointAroundPivot(p, pivot, angles);
 
-                    int mod = extr * this.tornadoMeshProfile.Length + pr;
-                    this.tornadoVertices[mod] = v;
-                    this.tornadoUvs[mod] = new Vector2(wz * this.uvScale, pr / (float)(this.tornadoMeshProfile.Length - 1));
+                    int index = extr * this.tornadoMeshProfile.Length + pr;
+                    this.tornadoVertices[index] = v;
+                    this.tornadoUvs[index] = new Vector2(wz * this.uvScale, pr / (float)(this.tornadoMeshProfile.Length - 1));
 
                     //Cube triangle indices
                     if (extr < numVerts && pr < this.tornadoMeshProfile.Length - 1)
                     {
-                        int extrF = extrExtrErr + pr;
-                        int prevExtrF = prevExtrExtrErr + pr;
+                        int vertex = vertexOffset + pr;
+                        int nextVertex = nextVertexOffset + pr;
 
-                        int triF = prevExtrTriErr + (pr * 2 * 3);
+                        int triangleIndex = triangleOffset + (pr * 2 * 3);
 
-                        this.tornadoTriangles[triF + 0] = prevExtrF + 1;
-                        this.tornadoTriangles[triF + 1] = extrF + 1;
-                        this.tornadoTriangles[triF + 2] = extrF;
+                        this.tornadoTriangles[triangleIndex + 0] = nextVertex + 1;
+                        this.tornadoTriangles[triangleIndex + 1] = vertex + 1;
+                        this.tornadoTriangles[triangleIndex + 2] = vertex;
 
-                        this.tornadoTriangles[triF + 3] = prevExtrF;
-                        this.tornadoTriangles[triF + 4] = prevExtrF + 1;
-                        this.tornadoTriangles[triF + 5] = extrF;
+                        this.tornadoTriangles[triangleIndex + 3] = nextVertex;
+                        this.tornadoTriangles[triangleIndex + 4] = nextVertex + 1;
+                        this.tornadoTriangles[triangleIndex + 5] = vertex;
                     }
                 }
             }
