@@ -52,17 +52,16 @@ namespace Pellabex.Outpost.Game.View
 
                     localPlayerTeam.ApplyMercenaryVisibility(mercenary);
 
-                    // The names are swapped: endX and endZ are the lower bounds and startX and
-                    // startZ the upper, exclusive ones.
+                    // maxX and maxZ are exclusive upper bounds.
                     var bounds = GameCamera.Instance.VisibleTileArea;
-                    int endX = Mathf.CeilToInt(bounds.xMin);
-                    int startX = Mathf.CeilToInt(bounds.xMax);
-                    int endZ = Mathf.CeilToInt(bounds.yMin);
-                    int startZ = Mathf.CeilToInt(bounds.yMax);
+                    int minX = Mathf.CeilToInt(bounds.xMin);
+                    int maxX = Mathf.CeilToInt(bounds.xMax);
+                    int minZ = Mathf.CeilToInt(bounds.yMin);
+                    int maxZ = Mathf.CeilToInt(bounds.yMax);
                     
-                    for (var x = endX; x < startX; ++ x)
+                    for (var x = minX; x < maxX; ++ x)
                     {
-                        for (var z = endZ; z < startZ; ++ z)
+                        for (var z = minZ; z < maxZ; ++ z)
                         {
                             var tile = world.GetTile(x, z);
 
@@ -126,12 +125,12 @@ namespace Pellabex.Outpost.Game.View
             }
             
             var bounds = GameCamera.Instance.VisibleTileArea;
-            int endX = (int)bounds.xMin;
-            int endZ = (int)bounds.yMin;
+            int minX = (int)bounds.xMin;
+            int minZ = (int)bounds.yMin;
 
-            for (var x = endX; x < bounds.xMax; ++x)
+            for (var x = minX; x < bounds.xMax; ++x)
             {
-                for (var z = endZ; z < bounds.yMax; ++z)
+                for (var z = minZ; z < bounds.yMax; ++z)
                 {
                     var finalX = x;
                     var finalZ = z;
