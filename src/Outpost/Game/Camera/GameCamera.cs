@@ -233,15 +233,13 @@ namespace Pellabex.Outpost.Game.Camera
 		private static float DampingAdditive(float t, float b)
 		{
 			t = Mathf.Clamp01(t);
-			var moveAmount = b + t * (K * (0.5f + Mathf.Clamp01(1.0f - t) * 0.5f));
-			return moveAmount;
+			return b + t * (K * (0.5f + Mathf.Clamp01(1.0f - t) * 0.5f));
 		}
 
 		private static float DampingSubstractive(float t, float b)
 		{
 			t = Mathf.Clamp01(t);
-			var moveAmount = b - t * (K * (0.5f + Mathf.Clamp01(1.0f - t) * 0.5f));
-			return moveAmount;
+			return b - t * (K * (0.5f + Mathf.Clamp01(1.0f - t) * 0.5f));
 		}
 
 		public void UpdateSettings(RuntimeTileManager runtimeTileManager)
