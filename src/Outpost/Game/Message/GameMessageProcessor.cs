@@ -725,12 +725,10 @@ namespace Pellabex.Outpost.Game.Message
 				}
 			}
 
-			GameResultPanelData newGameResultPanelData = new GameResultPanelData(gameController.GameMode,
+			return new GameResultPanelData(gameController.GameMode,
 				gameResult, opponentGameResult, gameDuration, teamMates, opponents, validUserGameResultResponseData,
 				previousMedals, medalsToAdd, victoryRewardPointsToAdd, previousSoftCurrency, softCurrencyToAdd, rewardId
 			);
-
-			return newGameResultPanelData;
 		}
 
 		/// <summary>
