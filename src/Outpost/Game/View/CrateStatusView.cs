@@ -65,7 +65,7 @@ namespace Pellabex.Outpost.Game.View
         /// The health value is shown rounded to the nearest whole number.
         /// </summary>
         public void UpdateMercenaryHealthText(float energy) {
-            ((TMP_Text)healthText).text = Mathf.RoundToInt(energy).ToString();
+            healthText.text = Mathf.RoundToInt(energy).ToString();
         }
 
         private void Update() {
