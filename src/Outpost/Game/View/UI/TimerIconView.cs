@@ -64,10 +64,10 @@ namespace Pellabex.Outpost.Game.View.UI
 
         private void OnTickUpdate(AbstractGoTween obj)
         {
-            var rotationrEulerY = tickerHand.rectTransform.localRotation.eulerAngles;
+            var handEulerAngles = tickerHand.rectTransform.localRotation.eulerAngles;
             // Only the z angle is replaced; x and y of the current rotation are kept.
-            rotationrEulerY.z = tickerTemp;
-            tickerHand.rectTransform.localRotation = Quaternion.Euler(rotationrEulerY);
+            handEulerAngles.z = tickerTemp;
+            tickerHand.rectTransform.localRotation = Quaternion.Euler(handEulerAngles);
         }
         
         private void OnTickComplete(AbstractGoTween obj)
