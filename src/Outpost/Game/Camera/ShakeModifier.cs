@@ -43,11 +43,11 @@ namespace Pellabex.Outpost.Game.Camera
 
 			if (targetTransform != null)
 			{
-				var toolDirection = mainCamera.transform.position - targetTransform.position;
+				var targetToCamera = mainCamera.transform.position - targetTransform.position;
 
-				toolDirection.Normalize();
+				targetToCamera.Normalize();
 
-				direction = transform.InverseTransformDirection(toolDirection);
+				direction = transform.InverseTransformDirection(targetToCamera);
 			}
 
 			direction *= x;
