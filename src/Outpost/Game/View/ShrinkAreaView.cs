@@ -256,13 +256,13 @@ namespace Pellabex.Outpost.Game.View
             //resize triangle indices if required
             if (numtri < this.tornadoTriangles.Count)
             {
-                int numvertexRemove = this.tornadoTriangles.Count - numtri;
-                this.tornadoTriangles.RemoveRange(numtri, numvertexRemove);
+                int numtriRemove = this.tornadoTriangles.Count - numtri;
+                this.tornadoTriangles.RemoveRange(numtri, numtriRemove);
             }
             else if (numtri > this.tornadoTriangles.Count)
             {
-                int numvertexAdd = numtri - this.tornadoTriangles.Count;
-                for (int v = 0; v < numvertexAdd; ++v)
+                int numtriAdd = numtri - this.tornadoTriangles.Count;
+                for (int v = 0; v < numtriAdd; ++v)
                 {
                     this.tornadoTriangles.Add(0);
                 }
