@@ -124,7 +124,7 @@ namespace Pellabex.Outpost.Game.View
             }
             else
             {
-                stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilComp, 6); //notequal
+                stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilComp, (int)UnityEngine.Rendering.CompareFunction.NotEqual);
                 stormOverlayMaterial.SetFloat(VfxShaderProperties.VfxStencilRef, 200);
             }
         }
@@ -191,26 +191,25 @@ namespace Pellabex.Outpost.Game.View
 
         private void UpdateTornado()
         {
-            var angles = Vector3.zero;
+            var pivot = Vector3.zero;
 
-            // Here radius is the arc step, not the ring radius. It grows with ring size: arcLength
-            // times floor(radius/4), at least once.
-            float radius = this.arcLength;
-            radius *= Mathf.Max(1, Mathf.Floor(this.radius / 4));
+            // The arc step grows with ring size: arcLength times floor(radius/4), at least once.
+            float arcStep = this.arcLength;
+            arcStep *= Mathf.Max(1, Mathf.Floor(this.radius / 4));
             float circumference = 2 * Mathf.PI * this.radius;
             // For example, with ring radius 10 and arcLength 1 the step is 2, the circumference is
             // about 62.83, and numVertsF is about 31.4.
-            float numVertsF = circumference / radius;
+            float numVertsF = circumference / arcStep;
             int numVertsFloor = Mathf.FloorToInt(numVertsF);
             float fraction = numVertsF % 1;
             // Any fractional part adds one shorter final segment, so the ring closes at exactly
             // 360 degrees.
-            bool belowEpsilon = fraction > 0;
+            bool needsPartial = fraction > 0;
 
-            int numVerts = numVertsFloor + (belowEpsilon ? 1 : 0);
+            int numVerts = numVertsFloor + (needsPartial ? 1 : 0);
 
             //Derived the angle of each extrusion, in case there are leftover decimals remaining to be rendered at the end of the mesh.
-            float anglePerVert = 360f / circumference * radius;
+            float anglePerVert = 360f / circumference * arcStep;
             float finalExtrusion = 360f - (anglePerVert * numVertsFloor);
 
             // Each segment boundary has one ring of profile points, with the start and end
@@ -257,13 +256,13 @@ namespace Pellabex.Outpost.Game.View
             //resize triangle indices if required
             if (numtri < this.tornadoTriangles.Count)
             {
-                int numvertexRemove = this.tornadoTriangles.Count - numtri;
-                this.tornadoTriangles.RemoveRange(numtri, numvertexRemove);
+                int numtriRemove = this.tornadoTriangles.Count - numtri;
+                this.tornadoTriangles.RemoveRange(numtri, numtriRemove);
             }
             else if (numtri > this.tornadoTriangles.Count)
             {
-                int numvertexAdd = numtri - this.tornadoTriangles.Count;
-                for (int v = 0; v < numvertexAdd; ++v)
+                int numtriAdd = numtri - this.tornadoTriangles.Count;
+                for (int v = 0; v < numtriAdd; ++v)
                 {
                     this.tornadoTriangles.Add(0);
                 }
@@ -271,20 +270,19 @@ namespace Pellabex.Outpost.Game.View
 
             //Generate extrusion indices
             float length = circumference;
-            float arcLength = radius;
-            float finalLength = fraction * radius;
+            float finalLength = fraction * arcStep;
             // V coordinates start at minus half the circumference, so the UVs are centred on the
             // seam.
             float startZ = -length * 0.5f;
 
             for (int extr = 0; extr <= numVerts; ++extr)
             {
-                int extrExtrErr = extr * this.tornadoMeshProfile.Length;
+                int vertexOffset = extr * this.tornadoMeshProfile.Length;
                 // Points to the next ring of profile points; this is only used while extr is less
                 // than numVerts.
-                int prevExtrExtrErr = (extr + 1) * this.tornadoMeshProfile.Length;
+                int nextVertexOffset = (extr + 1) * this.tornadoMeshProfile.Length;
 
-                int prevExtrTriErr = extr * (this.tornadoMeshProfile.Length - 1) * 2 * 3;
+                int triangleOffset = extr * (this.tornadoMeshProfile.Length - 1) * 2 * 3;
 
                 //Cube extrusion generation
                 for (int pr = 0; pr < this.tornadoMeshProfile.Length; ++pr)
@@ -294,45 +292,45 @@ namespace Pellabex.Outpost.Game.View
                     //Final extrusion can be a smaller arc distance - it is required if numVertices is a decimal.
                     //In this case we have to adjust our 'arc distance per frame'. 
                     //This also means we can no longer use the fixed anglePerVert that is used for all other extrusions
-                    if (belowEpsilon && extr == numVerts)
+                    if (needsPartial && extr == numVerts)
                     {
                         angle = (anglePerVert * (extr - 1)) + finalExtrusion;
-                        wz = startZ + arcLength * (extr - 1) + finalLength;
+                        wz = startZ + arcStep * (extr - 1) + finalLength;
                     }
                     else
                     {
                         angle = anglePerVert * extr;
-                        wz = startZ + arcLength * extr;
+                        wz = startZ + arcStep * extr;
                     }
 
                     // Each profile point is pushed out to the ring radius on Z, then turned about
                     // Y by the segment angle.
                     var p = this.tornadoMeshProfile[pr] + new Vector3(0, 0, this.radius);
-                    var pivot = new Vector3(0, angle, 0);
+                    var angles = new Vector3(0, angle, 0);
 
                     // The arguments are passed as point, pivot, angles: the zero vector acts as
                     // the pivot and the Y angle as the rotation.
-                    var v = RotatePointAroundPivot(p, angles, pivot);
+                    var v = RotatePointAroundPivot(p, pivot, angles);
 
-                    int mod = extr * this.tornadoMeshProfile.Length + pr;
-                    this.tornadoVertices[mod] = v;
-                    this.tornadoUvs[mod] = new Vector2(wz * this.uvScale, pr / (float)(this.tornadoMeshProfile.Length - 1));
+                    int index = extr * this.tornadoMeshProfile.Length + pr;
+                    this.tornadoVertices[index] = v;
+                    this.tornadoUvs[index] = new Vector2(wz * this.uvScale, pr / (float)(this.tornadoMeshProfile.Length - 1));
 
                     //Cube triangle indices
                     if (extr < numVerts && pr < this.tornadoMeshProfile.Length - 1)
                     {
-                        int extrF = extrExtrErr + pr;
-                        int prevExtrF = prevExtrExtrErr + pr;
+                        int vertex = vertexOffset + pr;
+                        int nextVertex = nextVertexOffset + pr;
 
-                        int triF = prevExtrTriErr + (pr * 2 * 3);
+                        int triangleIndex = triangleOffset + (pr * 2 * 3);
 
-                        this.tornadoTriangles[triF + 0] = prevExtrF + 1;
-                        this.tornadoTriangles[triF + 1] = extrF + 1;
-                        this.tornadoTriangles[triF + 2] = extrF;
+                        this.tornadoTriangles[triangleIndex + 0] = nextVertex + 1;
+                        this.tornadoTriangles[triangleIndex + 1] = vertex + 1;
+                        this.tornadoTriangles[triangleIndex + 2] = vertex;
 
-                        this.tornadoTriangles[triF + 3] = prevExtrF;
-                        this.tornadoTriangles[triF + 4] = prevExtrF + 1;
-                        this.tornadoTriangles[triF + 5] = extrF;
+                        this.tornadoTriangles[triangleIndex + 3] = nextVertex;
+                        this.tornadoTriangles[triangleIndex + 4] = nextVertex + 1;
+                        this.tornadoTriangles[triangleIndex + 5] = vertex;
                     }
                 }
             }
