@@ -267,7 +267,7 @@ namespace Pellabex.Outpost.UI.View
 			// slider moves only while the value is under that threshold.
 			if (currencyType == XP_TYPE && !AppUser.Instance.IsMaxLevel)
 			{
-				var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp - (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level).LevelXp;
+				var levelXP = AppUser.Instance.CurrentLevelXp;
 				numberTarget.text = $"{DynamicNumber.ToString("N0", CultureInfo.InvariantCulture)}/{levelXP.ToString()}";
 				if (DynamicNumber < levelXP && slider != null)
 				{
@@ -357,7 +357,7 @@ namespace Pellabex.Outpost.UI.View
 
 		private void CheckForFighterLevelUp()
 		{
-			var levelXP = (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level + 1).LevelXp - (uint)ConfigManager.ConfigModel.GetUserLevelByLevel((int)AppUser.Instance.Level).LevelXp;
+			var levelXP = AppUser.Instance.CurrentLevelXp;
 			if (newQuantity >= levelXP && UserLevelUp != null)
 			{
 				UserLevelUp(oldQuantity, newQuantity, (int)AppUser.Instance.Level, (int)AppUser.Instance.Level + 1);
