@@ -108,9 +108,7 @@ namespace Pellabex.Senso.Model
 			// Key 255 holds spawn areas shared by every team.
 			this.spawnAreas[255] = new List<SpawnArea> ();
 			for (int t = 0; t < this.teamCount; t++) {
-				if (!this.spawnAreas.ContainsKey (t)) {
-					this.spawnAreas [t] = new List<SpawnArea> ();
-				}
+				this.spawnAreas [t] = new List<SpawnArea> ();
 			}
 			for (int i = 0; i < this.map.SpawnAreas.Length; i++) {
 				SpawnArea sa = this.map.SpawnAreas [i];
