@@ -140,11 +140,11 @@ public class DefaultRewardView : BaseUIView
         // the same for every slot.
         if (AppUser.Instance.DefaultRewards.Any(reward => reward.State == RewardState.Unlocking))
         {
-            overviewView.SetReward(Reward, rewardForceCostResponse.HardCurrencyCost, isThisRewardUnaffordable, true);
+            overviewView.SetReward(Reward, rewardForceCostResponse.HardCurrencyCost, !isThisRewardUnaffordable, true);
         }
         else
         {
-            overviewView.SetReward(Reward, rewardForceCostResponse.HardCurrencyCost, isThisRewardUnaffordable, false);
+            overviewView.SetReward(Reward, rewardForceCostResponse.HardCurrencyCost, !isThisRewardUnaffordable, false);
         }
 
         overviewView.PurchaseClick += OnPurchaseClicked;

@@ -38,6 +38,8 @@ namespace Game.Tests.App
 
             var overview = TapForOverview(DefaultRewardViews()[0]);
             Assert.True(overview.transform.Find("buyButton").gameObject.activeSelf);
+            // The user can pay the price, so it keeps its own colours.
+            Assert.Null(overview.transform.Find("buyNowAmountField").GetComponent<TMP_Text>().colorGradientPreset);
             overview.BuyButtonClick();
             ChooseOption(Popup("force_reward_popup_title"), 1);
 

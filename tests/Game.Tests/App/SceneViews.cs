@@ -48,6 +48,7 @@ namespace Game.Tests.App
                 ["=NewsPanelView.panelIndex"] = (int)RootPanel.News,
                 ["=ShopPanelView.panelIndex"] = (int)RootPanel.Shop,
                 ["=GuildPanelView.panelIndex"] = -1,
+                ["=CrateOverviewView.unaffordableGradient"] = ScriptableObject.CreateInstance<TMP_ColorGradient>(),
             });
             return views.Build<OutpostView>(GameObject.Find("[UI]").transform.Find("Middlegroud"));
         }
