@@ -314,10 +314,6 @@ namespace Pellabex.Outpost.Game
                 ProcessError(MatchmakingErrorType.Network);
                 return;
             }
-            
-            // gameMapName is cleared before the config is built, so
-            // MatchmakingGameConfig.GameMapName arrives empty when maps loaded first.
-            gameMapName = string.Empty;
 
             gameMap = SerializationUtils.DeserializeObject<Map>(new MemoryStream(data as byte[]));
             HackMapSpawnAreaTeamIndices(gameMap);

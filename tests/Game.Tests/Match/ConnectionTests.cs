@@ -62,6 +62,7 @@ namespace Game.Tests.Match
             using var battle = new Battle().Matched();
 
             Assert.Equal(24, battle.Controller.GameMap.Width);
+            Assert.Equal("arena_0_supply", battle.Game.World.MapName);
             Assert.Equal(Battle.UserId, battle.Controller.UserMercenaryId);
             Assert.Same(battle.Mercenary(Battle.UserId), battle.Controller.UserMercenary);
             Assert.Equal(AppUser.Instance.SelectedMercenary.ClassId, battle.Controller.UserMercenary.CmClass.Id);
