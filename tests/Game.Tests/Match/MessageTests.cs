@@ -110,6 +110,13 @@ namespace Game.Tests.Match
 
             Assert.True(user.Alive);
             Assert.Equal(1000f, user.Energy);
+
+            // A killer that has already left takes no frag, but the death still counts.
+            battle.Feed(MercenaryMessageProcessor.ProcessMercenaryDeadMessage, UserId, 99, 3f);
+
+            Assert.False(user.Alive);
+            Assert.Equal(1, bot.Frags);
+            Assert.Single(Field<List<FragItemView>>(battle.UI.FragView, "fragItemViews"));
         }
 
         [Fact]

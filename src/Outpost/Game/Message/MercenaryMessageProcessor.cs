@@ -214,27 +214,28 @@ namespace Pellabex.Outpost.Game.Message
 
             if (mercenary != null)
             {
+                mercenary.Alive = false;
+
+                var view = gameView.GetMercenaryView(id);
+                view?.ProcessDead();
+                // Only a killer still known here, not one that has left, gets the frag and the
+                // frag feed entry.
                 if (killerMercenary != null)
                 {
-                    // A death is applied only when both the victim and the killer are known.
-                    mercenary.Alive = false;
-
-                    var view = gameView.GetMercenaryView(id);
-                    view?.ProcessDead();
                     // A self-kill adds no frag, but it still shows in the frag feed.
                     if (mercenary != killerMercenary)
                     {
                         killerMercenary.Frags++;
                     }
                     gameUIView.AddFragView(killerMercenary, mercenary);
+                }
 
-                    if(gameController.IsUserMercenary(id) && respawnDelay > 0f)
-                    {
-                        gameController.DeactivateSpecialFire(false);
-                        // The delay is rounded to whole seconds, so 2.5 becomes 2 (Unity rounds
-                        // halves to even) and 2.6 becomes 3.
-                        gameUIView.ShowRespawnCountdown((uint) Mathf.RoundToInt(respawnDelay));
-                    }
+                if(gameController.IsUserMercenary(id) && respawnDelay > 0f)
+                {
+                    gameController.DeactivateSpecialFire(false);
+                    // The delay is rounded to whole seconds, so 2.5 becomes 2 (Unity rounds
+                    // halves to even) and 2.6 becomes 3.
+                    gameUIView.ShowRespawnCountdown((uint) Mathf.RoundToInt(respawnDelay));
                 }
             }
 
