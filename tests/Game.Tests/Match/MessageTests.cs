@@ -214,6 +214,12 @@ namespace Game.Tests.Match
 
             Assert.Null(battle.Game.GetItem(200));
             Assert.Null(battle.View.GetEntityView<SupplyItemView>(supply));
+
+            // Clearing the views of a type hands each back to its pool once.
+            var flareView = battle.View.GetEntityView<FlareItemView>(battle.Game.GetItem(202));
+            battle.View.ClearEntityViews<FlareItemView>();
+            var pool = Field<Dictionary<System.Type, List<IPoolable>>>(OutpostGameObjectPoolManager.Instance, "itemMap")[typeof(FlareItemView)];
+            Assert.Single(pool, item => item == (IPoolable)flareView);
         }
 
         [Fact]

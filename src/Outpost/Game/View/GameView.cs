@@ -311,16 +311,14 @@ namespace Pellabex.Outpost.Game.View
         }
 
         /// <summary>
-        /// Iterates over a copy because RemoveEntity removes entries from entityViews. That means
-        /// each view is also returned to the pool here after RemoveEntity has already returned or
-        /// destroyed it.
+        /// Iterates over a copy because RemoveEntity removes entries from entityViews, and returns
+        /// or destroys each view.
         /// </summary>
         public void ClearEntityViews()
         {
             foreach (EntityView entityView in entityViews.Values.ToList())
             {
                 RemoveEntity(entityView.Entity);
-                OutpostGameObjectPoolManager.Instance.Return(entityView);
             }
             
             entityViews.Clear();
@@ -338,7 +336,6 @@ namespace Pellabex.Outpost.Game.View
                 {
                     RemoveEntity(entityView.Entity);
                     entityViews.Remove(entityView.Entity);
-                    OutpostGameObjectPoolManager.Instance.Return(entityView);
                 }
             }
         }
