@@ -4,6 +4,7 @@ using Pellabex.Outpost.Model.Net;
 using Pellabex.Parzival.Time;
 using Pellabex.Senso.Model.Net;
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
@@ -49,7 +50,8 @@ namespace Pellabex.Outpost.Net
 
         // handling inbound/outbound connections
         private readonly Queue<byte[]> tcpDataQueue = new Queue<byte[]>();
-        private readonly Queue<byte[]> udpDataQueue = new Queue<byte[]>();
+        // Filled by the UDP receive callback on a thread-pool thread, emptied in OnUpdate.
+        private readonly ConcurrentQueue<byte[]> udpDataQueue = new ConcurrentQueue<byte[]>();
 
         private Client client;
         private BinaryConnection binaryConnection;
@@ -340,9 +342,8 @@ namespace Pellabex.Outpost.Net
 
             // process all reliable and unsorted unreliable and record type and order tick
             // track order tick of the youngest packet, sort packets by OT after
-            while (udpDataQueue.Count > 0)
+            while (udpDataQueue.TryDequeue(out var data))
             {
-                var data = udpDataQueue.Dequeue();
                 if (data == null || data.Length > dataBuffer.Length) continue;
 
                 data.CopyTo(dataBuffer, 0);
@@ -468,11 +469,12 @@ namespace Pellabex.Outpost.Net
                         {
                             var authenticated = reader.ReadBoolean();
 
-                            SwitchState(TatamiClientState.Authenticated);
+                            SwitchState(authenticated ? TatamiClientState.Authenticated : TatamiClientState.Unauthenticated);
 
                             AuthenticationResult?.Invoke(this, authenticated);
 
-                            StartTcpLagCheck();
+                            if (authenticated)
+                                StartTcpLagCheck();
                         }
 
                         break;

@@ -73,6 +73,11 @@ namespace Game.Tests.Match
                 w.Write((byte)1); w.Write((byte)1); w.Write((ushort)ClientMessageCode.AuthRequest); w.Write(42); w.Write("secret");
             }
             Assert.Equal(expected.ToArray(), authRequest);
+            // A refusal leaves the client unauthenticated, with no latency check, so it may ask again.
+            server.Send(Reliable(ServerMessageCode.AuthResult, w => w.Write(false)));
+            RunUntil(() => client.State == TatamiClientState.Unauthenticated, "a refused client is not unauthenticated", 3);
+            client.SendAuthRequest(42, "secret");
+            Assert.Equal(authRequest, server.Receive());
             server.Send(Reliable(ServerMessageCode.AuthResult, w => w.Write(true)));
             RunUntil(() => client.State == TatamiClientState.Authenticated, "not authenticated", 3);
             Assert.Equal(ClientMessageCode.Ping, (ClientMessageCode)BitConverter.ToUInt16(server.Receive(), 2));
