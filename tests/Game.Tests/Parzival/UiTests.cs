@@ -96,11 +96,11 @@ namespace Game.Tests.Parzival
             Assert.False(vignette.gameObject.activeSelf);
         }
 
-        private static SnapScrollRect CreateSnapScrollRect(float snapThreshold)
+        private static SnapScrollRect CreateSnapScrollRect(float snapThreshold, Transform parent = null)
         {
             var gameObject = new GameObject("Scroll");
             gameObject.SetActive(false);
-            gameObject.AddComponent<RectTransform>();
+            gameObject.AddComponent<RectTransform>().SetParent(parent, false);
             var content = new GameObject("Content").AddComponent<RectTransform>();
             content.SetParent(gameObject.transform, false);
             var scroll = gameObject.AddComponent<SnapScrollRect>();
@@ -150,17 +150,26 @@ namespace Game.Tests.Parzival
         }
 
         [Theory]
-        [InlineData(10f, 2f, 2)]
-        [InlineData(2f, 10f, 1)]
-        public void AVerticalListHandsSidewaysDragsToThePagesAroundIt(float deltaX, float deltaY, int page)
+        [InlineData(10f, 2f, false, 2)]
+        [InlineData(2f, 10f, false, 1)]
+        [InlineData(10f, 2f, true, 2)]
+        public void AVerticalListHandsSidewaysDragsToThePagesAroundIt(float deltaX, float deltaY, bool snappingList, int page)
         {
             var pages = CreateSnapScrollRect(0f);
-            var listObject = new GameObject("List");
-            listObject.SetActive(false);
-            listObject.AddComponent<RectTransform>().SetParent(pages.content, false);
-            var list = listObject.AddComponent<NestedScrollRect>();
+            NestedScrollRect list;
+            if (snappingList)
+            {
+                list = CreateSnapScrollRect(0f, pages.content);
+            }
+            else
+            {
+                var listObject = new GameObject("List");
+                listObject.SetActive(false);
+                listObject.AddComponent<RectTransform>().SetParent(pages.content, false);
+                list = listObject.AddComponent<NestedScrollRect>();
+                listObject.SetActive(true);
+            }
             list.horizontal = false;
-            listObject.SetActive(true);
 
             list.OnBeginDrag(new PointerEventData(null) { delta = new Vector2(deltaX, deltaY) });
             pages.horizontalNormalizedPosition = 0.8f;

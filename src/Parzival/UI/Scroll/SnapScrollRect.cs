@@ -121,6 +121,10 @@ namespace Pellabex.Parzival.UI.Scroll
                 return;
             }
 
+            // Ends the drag, here or in the parents, before an animated snap below turns
+            // interactable off.
+            base.OnEndDrag(eventData);
+
             if (snapThreshold > 0)
             {
                 var dragDelta = Mathf.Abs(horizontalNormalizedPosition
@@ -169,8 +173,6 @@ namespace Pellabex.Parzival.UI.Scroll
                         horizontalNormalizedPosition / normalizedStep);
                 SetItemIndex(snapItemIndex);
             }
-
-            base.OnEndDrag(eventData);
         }
 
         //
